@@ -7,7 +7,7 @@ namespace Rhino.ZalriTra.Services
 {
     public abstract class ServiceBase<T> where T : BaseEntity
 	{
-		public static SQLiteConnection GetSQLiteConnection(bool open=true)
+		public SQLiteConnection GetSQLiteConnection(bool open=true)
 		{
 			return new SQLiteConnection(ConfigHelper.DbPath ?? "", true) { Trace = false };
 
@@ -37,6 +37,14 @@ namespace Rhino.ZalriTra.Services
 			using (var conn = GetSQLiteConnection())
 			{
 				conn.Update(info);
+			}
+		}
+
+		public virtual void Delete(T info)
+		{
+			using (var conn = GetSQLiteConnection())
+			{
+				conn.Delete(info);
 			}
 		}
 	}

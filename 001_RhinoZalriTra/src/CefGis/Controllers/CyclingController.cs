@@ -46,8 +46,8 @@ namespace Rhino.ZalriTra.CefGis.Controllers
         {
             this._webBrowser = webBrowser;
             CefSharp.IFrame framer = webBrowser.GetBrowser().MainFrame;
-            CefBrowserPool.SetFrame(BrowserWindow.CyclingWindow, framer);
-            CefBrowserPool.currentBrower = BrowserWindow.CyclingWindow;
+            CefBrowserPool.SetFrame(BrowserWindow.Cycling, framer);
+            CefBrowserPool.currentBrower = BrowserWindow.Cycling;
         }
 
 
@@ -289,7 +289,7 @@ namespace Rhino.ZalriTra.CefGis.Controllers
 
                 if (r.data != null)
                 {
-                    CefBrowserPool.GetFrame(BrowserWindow.mapWindow).EvaluateScriptAsync(string.Format("gotoReview('{0}')", r.data.RankingId.ToString()));
+                    CefBrowserPool.GetFrame(BrowserWindow.Main).EvaluateScriptAsync(string.Format("gotoReview('{0}')", r.data.RankingId.ToString()));
                 }
                 UIHelper.CloseMapWindow();
 
@@ -351,17 +351,17 @@ namespace Rhino.ZalriTra.CefGis.Controllers
             switch (model)
             {
                 case "0":
-                    recorderData.SendDataMode = SendDataMode.WindResistance;
+                    recorderData.SendDataMode = SendDataMode.Freedom;
                     SeedFecWindResistance();
                     break;
                 case "1":
                     break;
                 case "2":
-                    recorderData.SendDataMode = SendDataMode.ResistanceMode;
+                    recorderData.SendDataMode = SendDataMode.Resistance;
                     SeedFecResistance(data);
                     break;
                 case "3":
-                    recorderData.SendDataMode = SendDataMode.TrackResistance;
+                    recorderData.SendDataMode = SendDataMode.Track;
                     int index = Route.GetStepIndex(recorderData.EndDistance);
                     var grade = Route.GetPatchByIndex(index, false, recorderData.EndDistance, 5);
 

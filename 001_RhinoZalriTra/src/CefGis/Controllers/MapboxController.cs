@@ -44,8 +44,8 @@ namespace Rhino.ZalriTra.CefGis.Controllers
         public MapboxController(ChromiumWebBrowser webBrowser)
         {
             CefSharp.IFrame framer = webBrowser.GetBrowser().MainFrame;
-            CefBrowserPool.SetFrame(BrowserWindow.mapWindow, framer);
-            CefBrowserPool.currentBrower = BrowserWindow.mapWindow;
+            CefBrowserPool.SetFrame(BrowserWindow.Main, framer);
+            CefBrowserPool.currentBrower = BrowserWindow.Main;
             LocationHelp.InitLocation();
         }
 
@@ -84,7 +84,7 @@ namespace Rhino.ZalriTra.CefGis.Controllers
         {
             base.Dispose();
             //释放相关资源
-            var frame = CefBrowserPool.GetFrame(BrowserWindow.mapWindow);
+            var frame = CefBrowserPool.GetFrame(BrowserWindow.Main);
             frame.EvaluateScriptAsync(string.Format("backgroundDispose()"));
         }
 
@@ -95,10 +95,10 @@ namespace Rhino.ZalriTra.CefGis.Controllers
         public static void CyclingModelDispose()
         {
             baseExit = true;
-            CefBrowserPool.currentBrower = BrowserWindow.mapWindow;
+            CefBrowserPool.currentBrower = BrowserWindow.Main;
             try
             {
-                var frame = CefBrowserPool.GetFrame(BrowserWindow.mapWindow);
+                var frame = CefBrowserPool.GetFrame(BrowserWindow.Main);
                 frame.EvaluateScriptAsync(string.Format("backgroundDispose()"));
             }
             catch { }

@@ -9,6 +9,12 @@ namespace Rhino.ZalriTra.CefGis.Model
 
         Cycling,
 
-        Stop
+        Stop,
+
+        //暂停
+        Pause,
+
+        //即将结束
+        Prestop
     }
 }

@@ -9,6 +9,9 @@ namespace Rhino.ZalriTra.CefGis.Model
 
         Resistance = 1,
 
-        Track = 2
+        Track = 2,
+
+        //速度按路线坡度计算
+        Server = 3
     }
 }

@@ -98,7 +98,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
                 }
 
                 //如果状态是骑行毫秒数是0，那么才设置开始时间
-                if (recorderData.CyclingState == CyclingStateEnum.Run && Ticks == 0)
+                if (recorderData.CyclingState == CyclingStateEnum.Cycling && Ticks == 0)
                 {
                     recorderData.StartTime = Now;
                 }
@@ -175,7 +175,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
 
             // Ticks and RiderDatas grow only while running and not completed, so a paused or
             // finished ride records nothing more.
-            if (recorderData.CyclingState == CyclingStateEnum.Run && !recorderData.IsCompleted)
+            if (recorderData.CyclingState == CyclingStateEnum.Cycling && !recorderData.IsCompleted)
             {
                 //地图动画下一次的毫秒数
                 Ticks++;
@@ -474,7 +474,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
 
         protected void CallJs(string js)
         {
-            var frame = CefBrowserPool.GetFrame(BrowserWindow.MainBrowser);
+            var frame = CefBrowserPool.GetFrame(BrowserWindow.Cycling);
             if (frame.IsValid)
             {
                 //开启异步执行，否则会引起线程锁定

@@ -113,7 +113,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
                     outData.FirstPoint = firstPoint.Point;
             }
             // When the end countdown reaches zero, a running rider is stopped.
-            if (outData.EndCountDown <= 0 && recorderData.CyclingState == CyclingStateEnum.Run)
+            if (outData.EndCountDown <= 0 && recorderData.CyclingState == CyclingStateEnum.Cycling)
             {
                 this.CacheAnimate();
             }
@@ -256,7 +256,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
                     this.currentDistance = 0;
                 }
             }
-            else if (this.recorderData.CyclingState == CyclingStateEnum.Run)
+            else if (this.recorderData.CyclingState == CyclingStateEnum.Cycling)
             {
                 this.currentDistance = recorderData.EndDistance + SpeedToDistance(targetData._Speed);
             }

@@ -25,7 +25,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
         /// route1 线路
         /// param  设置参数
         /// </summary>
-        public GlobalCyclingModel(Route route1, SelectParamModel param) : base(route1, CyclingModel.Normal)
+        public GlobalCyclingModel(Route route1, SelectParamModel param) : base(route1, CyclingModel.GlobalCycling)
         {
             //骑行记录数据
             recorderData = new RecorderDataModel
@@ -38,7 +38,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
                 EndDistance = param.EndDistance == default(double) ? 0d : param.EndDistance,//本次骑行起始距离
                 IsCompleted = false,
                 IsNeedRanking = false,
-                CyclingState = CyclingStateEnum.Prepar,
+                CyclingState = CyclingStateEnum.Prepare,
                 CurrentRoute = route,
                 CurrentRouteStartDistance = param.EndDistance == default(double) ? 0d : param.EndDistance,//当前路线的起始距离
                 GlobalCyclingId = param.GlobalCyclingId
@@ -80,7 +80,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
         /// </summary>
         protected override void Run(TargetData targetData)
         {
-            if (recorderData.CyclingState == CyclingStateEnum.Prepar)
+            if (recorderData.CyclingState == CyclingStateEnum.Prepare)
             {  //准备状态 距离保持之前
                 if (recorderData.EndDistance != default(double))
                 {
@@ -91,7 +91,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
                     currentDistance = default(double);
                 }
             }
-            else if (recorderData.CyclingState == CyclingStateEnum.Ongoing)
+            else if (recorderData.CyclingState == CyclingStateEnum.Cycling)
             {
                 // Each tick adds the distance covered at the current speed to the last saved
                 // distance. Other states, including a stop, keep the previous currentDistance.

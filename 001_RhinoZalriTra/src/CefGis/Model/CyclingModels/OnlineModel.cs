@@ -50,7 +50,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
                 EndDistance = ed,
                 IsCompleted = false,
                 IsNeedRanking = false,
-                CyclingState = CyclingStateEnum.Prepar,
+                CyclingState = CyclingStateEnum.Prepare,
                 CurrentRoute = route,
                 CurrentRouteStartDistance = (param.EndDistance == default(double))?0d: param.EndDistance//当前路线的起始距离
             };
@@ -91,10 +91,10 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
         }
         protected override void Run(TargetData targetData)
         {
-            // While in Prepar, currentDistance is never set here, so it keeps its earlier value.
-            if (recorderData.CyclingState != CyclingStateEnum.Prepar)
+            // While in Prepare, currentDistance is never set here, so it keeps its earlier value.
+            if (recorderData.CyclingState != CyclingStateEnum.Prepare)
             {
-                if (recorderData.CyclingState == CyclingStateEnum.Ongoing)
+                if (recorderData.CyclingState == CyclingStateEnum.Cycling)
                     currentDistance = recorderData.EndDistance + SpeedToDistance(targetData._Speed);
             }
 

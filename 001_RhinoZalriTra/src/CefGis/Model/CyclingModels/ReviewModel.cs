@@ -54,7 +54,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
                 PreDistance = 0d,
                 IsCompleted = false,
                 IsNeedRanking = true,
-                CyclingState = CyclingStateEnum.Prepar,
+                CyclingState = CyclingStateEnum.Prepare,
                 CurrentRoute = route,
                 CurrentRouteStartDistance = 0d //当前路路线的起始距离   回顾骑行 就是0
             };
@@ -137,7 +137,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
                 sort = RankingSortDataList,
                 myranking = RankingSortDataList.FindIndex(n => n.UserId == recorderData.BelongUserId) + 1,
             };
-            if (recorderData.CyclingState != CyclingStateEnum.Ongoing)
+            if (recorderData.CyclingState != CyclingStateEnum.Cycling)
             {
                 // The rider positions are sent only while riding, but the ranking list is still
                 // sent in every state.
@@ -147,10 +147,10 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
 
         protected override void Run(TargetData targetData)
         {
-            // The moved distance is worked out first and then replaced while in Prepar. Other
+            // The moved distance is worked out first and then replaced while in Prepare. Other
             // states, including Prestop, keep advancing.
             currentDistance = recorderData.EndDistance + SpeedToDistance(targetData._Speed);
-            if (recorderData.CyclingState == CyclingStateEnum.Prepar)
+            if (recorderData.CyclingState == CyclingStateEnum.Prepare)
             {  //准备状态 距离保持之前
                 currentDistance = recorderData.EndDistance;
             }

@@ -34,7 +34,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
                 EndDistance = default(double),//本次骑行起始距离
                 IsCompleted = false,
                 IsNeedRanking = true,
-                CyclingState = CyclingStateEnum.Prepar,
+                CyclingState = CyclingStateEnum.Prepare,
                 CurrentRoute = route,
                 StartTime = DateTime.Now,
                 CurrentRouteStartDistance = 0d //当前路线的起始距离
@@ -70,7 +70,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
             var dis = SpeedToDistance(targetData._Speed);
             currentDistance = recorderData.EndDistance + dis;
             //准备状态 距离保持之前
-            if (recorderData.CyclingState == CyclingStateEnum.Prepar ||
+            if (recorderData.CyclingState == CyclingStateEnum.Prepare ||
                 recorderData.CyclingState == CyclingStateEnum.Prestop)
             {
                 currentDistance = recorderData.EndDistance;

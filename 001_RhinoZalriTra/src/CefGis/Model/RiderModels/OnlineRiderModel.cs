@@ -33,7 +33,7 @@ namespace Rhino.ZalriTra.CefGis.Model.RiderModels
                 };
                 // Anything but riding keeps the marker at the previous distance instead of moving
                 // it forward.
-                if(cyclingState != CyclingStateEnum.骑行中)
+                if(cyclingState != CyclingStateEnum.Cycling)
                 {
                     result.NextDistance = preDistance;
                 }
