@@ -89,6 +89,9 @@ namespace Rhino.ZalriTra
                 AppCenter.Start("<appcenter-app-secret>", typeof(Analytics), typeof(Crashes));
             }
             
+            // Before any browser exists: the shell's views host them.
+            CefSharpSettingsFunc();
+
             // Called last so the version and the dictionary snapshot exist before Prism registers
             // types and creates the shell.
             base.OnStartup(e);

@@ -107,7 +107,7 @@ namespace Rhino.ZalriTra.Services
             return await _roomApi.GetRemoteWorkoutRecords(id, pageIndex);
         }
 
-        public async Task<JsonResult> SaveShowImg(int roomId, int index, byte[] bytes)
+        public async Task<JsonResult> SaveShowImg(int roomId, int index, byte[] bytes = null)
         {
             return await _roomApi.SaveShowImg(roomId, index, bytes);
         }

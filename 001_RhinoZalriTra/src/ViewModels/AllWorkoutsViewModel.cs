@@ -160,10 +160,10 @@ namespace Rhino.ZalriTra.ViewModels
                 FilterViewModel.SelectedTargets.ToArray(),
                 FilterViewModel.SelectedTSS.ToArray(),
                FilterViewModel.SelectedIFs.ToArray(),
-            FilterViewModel.SelectedIntervals.ToArray(), isCollected: null,
+            FilterViewModel.SelectedIntervals.ToArray(), isFavorite: null,
                 isRecommend: FilterViewModel.IsRecommend,
                 hasVideo: FilterViewModel.HasVideo,
-                    hasSpeedMate: null
+                    isCreated: null
 
                 );
 

@@ -1,7 +1,6 @@
 using Prism.Commands;
 using Prism.Ioc;
 using Prism.Mvvm;
-using Rhino.ZalriTra.Controls;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Apis;

@@ -3,7 +3,6 @@ using Prism.Ioc;
 using Prism.Mvvm;
 using Prism.Regions;
 using Rhino.ZalriTra.Device;
-using Rhino.ZalriTra.Dto;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Apis;

@@ -1,6 +1,5 @@
 using Prism.Commands;
 using Prism.Mvvm;
-using Rhino.ZalriTra.Events;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;
 using System;

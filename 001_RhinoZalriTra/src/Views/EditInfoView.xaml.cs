@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;
 using Prism.Ioc;
-using Rhino.ZalriTra.CefGis.Helper;
 using Rhino.ZalriTra.CefGis.Units;
 
 namespace Rhino.ZalriTra.Views

@@ -1,5 +1,4 @@
 using Prism.Regions;
-using Rhino.ZalriTra.Core;
 using Rhino.ZalriTra.CustomControls;
 using Rhino.ZalriTra.Devices;
 using Rhino.ZalriTra.Devices.ANT;

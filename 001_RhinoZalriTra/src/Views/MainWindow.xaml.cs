@@ -2,7 +2,6 @@ using CefSharp;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
-using Rhino.ZalriTra.CefGis.ANT;
 using Rhino.ZalriTra.CefGis.SocketService;
 using Rhino.ZalriTra.CefGis.Units;
 using Rhino.ZalriTra.Devices;
@@ -11,7 +10,6 @@ using Rhino.ZalriTra.Devices.ANT;
 using Rhino.ZalriTra.Helper;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Properties;
-using Rhino.ZalriTra.Protocols;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Helper;
 using SQLite;
@@ -29,7 +27,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using Rhino.ZalriTra.CefGis.ViewModels;
 
 namespace Rhino.ZalriTra.Views
 {

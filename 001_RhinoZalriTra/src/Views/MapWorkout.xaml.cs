@@ -18,7 +18,6 @@ using UserControl = System.Windows.Controls.UserControl;
 using RadioButton = System.Windows.Controls.RadioButton;
 using Color = System.Drawing.Color;
 using ColorTranslator = System.Drawing.ColorTranslator;
-using Rhino.ZalriTra.Model.Common;
 
 namespace Rhino.ZalriTra.Views
 {

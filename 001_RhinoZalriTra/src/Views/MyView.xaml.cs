@@ -4,7 +4,6 @@ using Rhino.ZalriTra.CefGis.Units;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Apis;
-using Rhino.ZalriTra.Services.Apis.Helper;
 using System.Net.Http;
 using System.Windows;
 using System.Windows.Controls;

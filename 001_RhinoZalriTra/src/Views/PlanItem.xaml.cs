@@ -1,5 +1,3 @@
-using Rhino.ZalriTra.Events;
-using Rhino.ZalriTra.Events.Utils;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;
 using System;

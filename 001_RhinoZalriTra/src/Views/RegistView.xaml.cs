@@ -1,5 +1,4 @@
 using Prism.Events;
-using Rhino.ZalriTra.Core;
 using Rhino.ZalriTra.Helper;
 using Rhino.ZalriTra.Services;
 using System;

@@ -1,6 +1,5 @@
 using Prism.Events;
 using Prism.Ioc;
-using Rhino.ZalriTra.Core;
 using Rhino.ZalriTra.Helper;
 using Rhino.ZalriTra.Services;
 using System;

@@ -1,4 +1,3 @@
-using Rhino.ZalriTra.Events;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;
 using System.Windows;

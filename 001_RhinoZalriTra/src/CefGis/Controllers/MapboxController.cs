@@ -2,15 +2,13 @@ using CefSharp;
 using CefSharp.WinForms;
 using Rhino.ZalriTra.CefGis.Model.CyclingModels;
 using Rhino.ZalriTra.CefGis.Model.RouteModels;
-using Rhino.ZalriTra.CefGis.Services;
 using Rhino.ZalriTra.CefGis.SocketService;
 using Rhino.ZalriTra.CefGis.Units;
-using Rhino.ZalriTra.CefGis.Views.cycling;
 using Rhino.ZalriTra.Helper;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Helper;
-using Rhino.ZalriTra.Services.SerivceInterface;
+using Rhino.ZalriTra.Helper.Extensions;
 using Rhino.ZalriTra.Views;
 using System;
 using System.Collections.Generic;
@@ -20,10 +18,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Xml.XPath;
 using Rhino.ZalriTra.CefGis.Model;
-using Rhino.ZalriTra.CefGis.Model.RankingModels;
 using GeoJSON.Net;
 using Rhino.ZalriTra.Devices;
-using Rhino.ZalriTra.CefGis.Z2Serializer;
 
 namespace Rhino.ZalriTra.CefGis.Controllers
 {

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using Rhino.ZalriTra.CefGis.Model.RouteModels;
 using Rhino.ZalriTra.CefGis.Units;
-using Rhino.ZalriTra.CefGis.Units.Targets;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Apis;

@@ -15,7 +15,7 @@ namespace Rhino.ZalriTra.CefGis.Units
         [JsonIgnore]
         public int Max { get; set; }
         public string Color { get; set; }
-        public object Precent { get; set; }
+        public double Precent { get; set; }
         [JsonIgnore]
         public List<Record> Contaniner { get; set; }
     }

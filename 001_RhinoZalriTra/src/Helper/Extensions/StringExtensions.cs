@@ -35,5 +35,13 @@ namespace Rhino.ZalriTra.Helper.Extensions
             byte[] packetBytes = Convert.FromBase64String(encodedString);
             return Encoding.UTF8.GetString(packetBytes);
         }
+
+        /// <summary>
+        /// The enum member a page names, by name (any case) or by number.
+        /// </summary>
+        public static T ParseEnum<T>(this string source) where T : struct
+        {
+            return (T)Enum.Parse(typeof(T), source, true);
+        }
     }
 }

@@ -1,6 +1,5 @@
 using Rhino.ZalriTra.CefGis.Model.RiderModels;
 using Rhino.ZalriTra.CefGis.Model.RouteModels;
-using Rhino.ZalriTra.CefGis.Model.UITool;
 using Rhino.ZalriTra.CefGis.SocketService;
 using Rhino.ZalriTra.Services;
 using System;
@@ -8,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Rhino.ZalriTra.Model;
-using Rhino.ZalriTra.Services.Extension;
 using Rhino.ZalriTra.Devices;
 using DevExpress.Charts.Model;
 using Prism.Events;

@@ -4,7 +4,6 @@ using System.Linq;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.CefGis.Model.RouteModels;
 using Rhino.ZalriTra.CefGis.Model.RiderModels;
-using Rhino.ZalriTra.CefGis.Model.UITool;
 using Rhino.ZalriTra.CefGis.SocketService;
 using Rhino.ZalriTra.Devices;
 using GeoJSON.Net.Geometry;

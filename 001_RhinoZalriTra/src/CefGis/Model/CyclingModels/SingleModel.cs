@@ -1,10 +1,8 @@
 using Rhino.ZalriTra.CefGis.Model.RiderModels;
 using Rhino.ZalriTra.CefGis.Model.RouteModels;
-using Rhino.ZalriTra.CefGis.Model.UITool;
 using Rhino.ZalriTra.CefGis.SocketService;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;
-using Rhino.ZalriTra.Services.Extension;
 using System;
 using System.Collections.Generic;
 using System.Linq;

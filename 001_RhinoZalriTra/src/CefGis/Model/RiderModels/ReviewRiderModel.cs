@@ -1,6 +1,5 @@
 using GeoJSON.Net.Geometry;
 using Rhino.ZalriTra.CefGis.Units;
-using Rhino.ZalriTra.CefGis.Units.Targets;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Helper;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Rhino.ZalriTra.Model;
-using Rhino.ZalriTra.Units;
-using Rhino.ZalriTra.Units.Geographies;
 using Rhino.ZalriTra.CefGis.Units;
 
 
