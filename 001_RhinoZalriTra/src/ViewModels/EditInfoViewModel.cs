@@ -11,6 +11,7 @@ using Rhino.ZalriTra.Services.Apis;
 using Rhino.ZalriTra.Views;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Text;
 using System.Windows.Input;

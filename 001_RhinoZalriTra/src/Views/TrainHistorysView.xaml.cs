@@ -3,6 +3,7 @@ using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.ViewModels;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
