@@ -14,6 +14,7 @@ using Rhino.ZalriTra.Devices;
 using Rhino.ZalriTra.Devices.ANT;
 using Rhino.ZalriTra.Helper;
 using Rhino.ZalriTra.Model;
+using Rhino.ZalriTra.Model.Enum;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Helper;
 using Rhino.ZalriTra.Views;
@@ -56,11 +57,11 @@ namespace Rhino.ZalriTra.ViewModels
         public void StartTrain(int workoutId)
         {
             var plan = _workoutService.GetTrainingPlanDataDetail(workoutId);
-            // Training starts only when a discovered device is tracking and reports power.
+            // Training starts only when a discovered device is connected and reports power.
             // Otherwise the user is asked to pair, and confirming opens the devices page.
-            if (!AntConnector.Instance().discoveredDevices.Any(d => d.State == DeviceState.TRACKING_DEVICE &&
-                                                                    (d.Sensor == SensorType.BIKE_HRPOWERSPD ||
-                                                                     d.Sensor == SensorType.BIKE_POWER)))
+            if (!AntConnector.Instance().discoveredDevices.Any(d => d.State == DeviceState.Connected &&
+                                                                    (d.Sensor == SensorType.Trainer ||
+                                                                     d.Sensor == SensorType.Power)))
             {
                 if (this.ShowMsg(GetLang("Common.ConnectDeviceMsg"), GetLang("Common.GoPaired"), false) == true)
                 {

@@ -4,10 +4,10 @@ using System.Windows;
 using Prism.Commands;
 using Rhino.ZalriTra.Devices;
 using Rhino.ZalriTra.Devices.ANT;
-using Rhino.ZalriTra.Devices.Elite;
 using Rhino.ZalriTra.Devices.Interfaces;
 using Rhino.ZalriTra.Helper;
 using Rhino.ZalriTra.Model;
+using Rhino.ZalriTra.Model.Enum;
 using Rhino.ZalriTra.Services;
 
 namespace Rhino.ZalriTra.ViewModels
@@ -138,15 +138,15 @@ namespace Rhino.ZalriTra.ViewModels
 
         private void Execute()
         {
-            if (Device.State == DeviceState.PAIRED || Device.State == DeviceState.SEARCHING)
+            if (Device.State == DeviceState.Disconnected || Device.State == DeviceState.Searching)
             {
 
                 // Only power and trainer sensors are limited to one active connection per sensor
                 // type. Other types may connect side by side.
-                if (Device.Sensor == SensorType.POWER || Device.Sensor == SensorType.ER1)
+                if (Device.Sensor == SensorType.Power || Device.Sensor == SensorType.Trainer)
                 {
                     //在设备已连接的情况时，直接强制连接会报500错误，所以先判断是否已经有设备已连接
-                    if (AntConnector.Instance().discoveredDevices.Any(d => (d.State == DeviceState.CONNECTED || d.State == DeviceState.CONNECTING) && d.Sensor == Device.Sensor))
+                    if (AntConnector.Instance().discoveredDevices.Any(d => (d.State == DeviceState.Connected || d.State == DeviceState.Connecting) && d.Sensor == Device.Sensor))
                     {
                         ShowMsg(GetLang("Device.Msg1"), "", true);
                         return;
@@ -157,7 +157,7 @@ namespace Rhino.ZalriTra.ViewModels
             }
             else
             {
-                // Any state other than paired or searching is treated as a request to disconnect.
+                // Any state other than disconnected or searching is treated as a request to disconnect.
                 Device.Disconnect(true);
             }
         }
@@ -190,7 +190,7 @@ namespace Rhino.ZalriTra.ViewModels
             DeviceId = $"ID: {Device.searchProfile.deviceNumber}";
 
             Name = HandlerName(Device.Name);
-            if (Device.State == DeviceState.CONNECTED)
+            if (Device.State == DeviceState.Connected)
             {
                 NoConnected = false;
 
@@ -247,23 +247,23 @@ namespace Rhino.ZalriTra.ViewModels
                 // branch. A sensor type not listed keeps its previous icon and flags.
                 switch (Device.Sensor)
                 {
-                    case SensorType.ER1:
+                    case SensorType.Trainer:
                         IcoUrl = "/Images/骑行台-已连接.PNG";
                         ShowPowerData = true;
                         break;
-                    case SensorType.CADENCE:
+                    case SensorType.Cadence:
                         IcoUrl = "/Images/踏频-已连接.PNG";
                         ShowCadenceData = true;
                         break;
-                    case SensorType.HEARTRATE:
+                    case SensorType.HeartRate:
                         IcoUrl = "/Images/心率计-已连接.PNG";
                         ShowHeartRateData = true;
                         break;
-                    case SensorType.POWER:
+                    case SensorType.Power:
                         IcoUrl = "/Images/功率计-已连接.PNG";
                         ShowPowerData = true;
                         break;
-                    case SensorType.ES:
+                    case SensorType.SpeedCadence:
                         IcoUrl = "/Images/速度-踏频-已连接.PNG";
                         ShowSpeedCadence = true;
                         break;
@@ -271,7 +271,7 @@ namespace Rhino.ZalriTra.ViewModels
                 }
 
             }
-            else if (Device.State != DeviceState.CONNECTING)
+            else if (Device.State != DeviceState.Connecting)
             {
                 NoConnected = true;
 
@@ -281,23 +281,23 @@ namespace Rhino.ZalriTra.ViewModels
                 HeartRate = "---";
                 switch (Device.Sensor)
                 {
-                    case SensorType.ER1:
+                    case SensorType.Trainer:
                         IcoUrl = "/Images/骑行台-未连接.PNG";
                         ShowPowerData = false;
                         break;
-                    case SensorType.CADENCE:
+                    case SensorType.Cadence:
                         IcoUrl = "/Images/踏频-未连接.PNG";
                         ShowCadenceData = false;
                         break;
-                    case SensorType.HEARTRATE:
+                    case SensorType.HeartRate:
                         IcoUrl = "/Images/心率计-未连接.PNG";
                         ShowHeartRateData = false;
                         break;
-                    case SensorType.POWER:
+                    case SensorType.Power:
                         IcoUrl = "/Images/功率计-未连接.PNG";
                         ShowPowerData = false;
                         break;
-                    case SensorType.ES:
+                    case SensorType.SpeedCadence:
                         IcoUrl = "/Images/速度-踏频-未连接.PNG";
                         ShowSpeedCadence = false;
                         break;

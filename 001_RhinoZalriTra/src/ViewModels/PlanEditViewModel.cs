@@ -2,7 +2,6 @@ using Prism.Commands;
 using Prism.Ioc;
 using Prism.Mvvm;
 using Prism.Regions;
-using Rhino.ZalriTra.Device;
 using Rhino.ZalriTra.Dto;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;

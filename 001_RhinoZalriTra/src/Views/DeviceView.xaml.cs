@@ -42,7 +42,6 @@ namespace Rhino.ZalriTra.Views
             antConnector = avgdmgr;
 
             this.device = device;
-            ViewModel.Device = device;
             this.MouseEnter += this.DeviceView_MouseEnter;
             this.MouseLeave += this.DeviceView_MouseLeave;
         }

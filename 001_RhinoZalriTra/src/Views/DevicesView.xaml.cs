@@ -1,6 +1,7 @@
 using Prism.Events;
 using Rhino.ZalriTra.Devices;
 using Rhino.ZalriTra.Devices.ANT;
+using Rhino.ZalriTra.Model.Enum;
 using Rhino.ZalriTra.Services;
 using System;
 using System.Collections.Generic;
@@ -119,37 +120,34 @@ namespace Rhino.ZalriTra.Views
             {
                 for (int j = 0; j < antConnector.discoveredDevices.Count; j++)
                 {
-                    for (int i = 0; i < 10; i++)
+                    var item = antConnector.discoveredDevices[j];
+                    // delete is true for a heart-rate sensor whose deviceNumber appears on
+                    // more than one discovered entry. For example, two heart-rate entries
+                    // numbered 12 are both hidden.
+                    bool delete = antConnector.discoveredDevices.Count(d => d.searchProfile.deviceNumber == item.searchProfile.deviceNumber) > 1 && item.Sensor == SensorType.HeartRate;
+
+                    bool createFlag = false;
+
+                    foreach (DeviceView mDev in gdDevices.Children)
                     {
-                        var item = antConnector.discoveredDevices[j];
-                        // delete is true for a heart-rate sensor whose deviceNumber appears on
-                        // more than one discovered entry. For example, two heart-rate entries
-                        // numbered 12 are both hidden.
-                        bool delete = antConnector.discoveredDevices.Count(d => d.searchProfile.deviceNumber == item.searchProfile.deviceNumber) > 1 && item.Sensor == Helper.SensorType.HEART_RATE;
-
-                        bool createFlag = false;
-
-                        foreach (DeviceView mDev in gdDevices.Children)
+                        // Tiles are matched to devices by reference.
+                        if (mDev.device == item)
                         {
-                            // Tiles are matched to devices by reference.
-                            if (mDev.device == item)
+                            createFlag = true;
+                            if (delete)
                             {
-                                createFlag = true;
-                                if (delete)
-                                {
-                                    // The break right after this removal stops the enumeration
-                                    // before the changed Children collection is read again.
-                                    gdDevices.Children.Remove(mDev);
-                                }
-                                break;
+                                // The break right after this removal stops the enumeration
+                                // before the changed Children collection is read again.
+                                gdDevices.Children.Remove(mDev);
                             }
+                            break;
                         }
-
-                        if (!createFlag && !delete)
-                        {
-                            gdDevices.Children.Add(new DeviceView(antConnector,item));
-                        }    
                     }
+
+                    if (!createFlag && !delete)
+                    {
+                        gdDevices.Children.Add(new DeviceView(antConnector,item));
+                    }    
                 }
                 
                 // Drops tiles whose device is no longer in discoveredDevices.
@@ -176,7 +174,7 @@ namespace Rhino.ZalriTra.Views
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            foreach (var x in antConnector.discoveredDevices.Where(d => d.State == DeviceState.Tracked))
+            foreach (var x in antConnector.discoveredDevices.Where(d => d.State == DeviceState.Connected))
             {
                 Console.WriteLine(x.GetProductionInformation());
             }

@@ -6,7 +6,6 @@ using Rhino.ZalriTra.CefGis.ANT;
 using Rhino.ZalriTra.CefGis.SocketService;
 using Rhino.ZalriTra.CefGis.Units;
 using Rhino.ZalriTra.Devices;
-using Rhino.ZalriTra.Devices.Models;
 using Rhino.ZalriTra.Devices.ANT;
 using Rhino.ZalriTra.Helper;
 using Rhino.ZalriTra.Model;

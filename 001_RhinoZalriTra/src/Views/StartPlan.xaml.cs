@@ -6,6 +6,7 @@ using Rhino.ZalriTra.Devices.Interfaces;
 using Rhino.ZalriTra.Helper;
 using Rhino.ZalriTra.Manager;
 using Rhino.ZalriTra.Model;
+using Rhino.ZalriTra.Model.Enum;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Helper;
 using System;
@@ -350,11 +351,11 @@ namespace Rhino.ZalriTra.Views
 
         private void UpdatePower()
         {
-            // A connected device whose Sensor is POWER is preferred; otherwise the first
-            // power-capable one, such as a trainer. SingleOrDefault throws if two POWER devices
+            // A connected device whose Sensor is Power is preferred; otherwise the first
+            // power-capable one, such as a trainer. SingleOrDefault throws if two Power devices
             // are connected. Power of -1 or less means no reading and becomes null, shown as ---.
-            var devices = _antConnector.discoveredDevices.Where(d => d.State == DeviceState.CONNECTED && d is IPowerDevice);
-            var dev = devices.SingleOrDefault(p => p.Sensor == SensorType.POWER);
+            var devices = _antConnector.discoveredDevices.Where(d => d.State == DeviceState.Connected && d is IPowerDevice);
+            var dev = devices.SingleOrDefault(p => p.Sensor == SensorType.Power);
             if (dev != null)
             {
                 var powerDevice = dev as IPowerDevice;
@@ -391,8 +392,8 @@ namespace Rhino.ZalriTra.Views
         {
             // Same choice as UpdatePower, for cadence. If no cadence-capable device is connected,
             // _Cadence keeps its last value.
-            var devices = _antConnector.discoveredDevices.Where(d => d.State == DeviceState.CONNECTED && d is ICadenceDevice);
-            var dev = devices.SingleOrDefault(p => p.Sensor == SensorType.CADENCE);
+            var devices = _antConnector.discoveredDevices.Where(d => d.State == DeviceState.Connected && d is ICadenceDevice);
+            var dev = devices.SingleOrDefault(p => p.Sensor == SensorType.Cadence);
 
             if (dev != null)
             {
@@ -434,7 +435,7 @@ namespace Rhino.ZalriTra.Views
 
             int? heartRate = null;
             var devices =
-                _antConnector.discoveredDevices.Where(d => d.State == DeviceState.CONNECTED);
+                _antConnector.discoveredDevices.Where(d => d.State == DeviceState.Connected);
             // With several heart-rate devices, the last one enumerated wins. A device that reports
             // heart rate is not also checked for speed.
             foreach (var device in devices)
@@ -769,12 +770,12 @@ namespace Rhino.ZalriTra.Views
         {
             _antConnector = AntConnector.Instance();
             // Either a connected trainer or a power meter lets the view open, but _device is only
-            // ever a FITNESS_MACHINE. With a power meter alone, _device stays null and no trainer
+            // ever a Trainer. With a power meter alone, _device stays null and no trainer
             // commands are sent.
-            var devices = _antConnector.discoveredDevices.Where(d => (d.State == DeviceState.CONNECTED) && (d.Sensor == SensorType.FITNESS_MACHINE || d.Sensor == SensorType.POWER));
+            var devices = _antConnector.discoveredDevices.Where(d => (d.State == DeviceState.Connected) && (d.Sensor == SensorType.Trainer || d.Sensor == SensorType.Power));
             if (devices.Count() > 0)
             {
-                _device = devices.FirstOrDefault(d => d.Sensor == SensorType.FITNESS_MACHINE);
+                _device = devices.FirstOrDefault(d => d.Sensor == SensorType.Trainer);
                 if (_device != null && _device is IRequiresRiderWeight)
                 {
                     (_device as IRequiresRiderWeight).RiderWeight = PubCommData.CurrentUser.Weight;

@@ -3,6 +3,7 @@ using Prism.Ioc;
 using Rhino.ZalriTra.Devices;
 using Rhino.ZalriTra.Devices.ANT;
 using Rhino.ZalriTra.Model;
+using Rhino.ZalriTra.Model.Enum;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Helper;
 using System;
@@ -82,7 +83,7 @@ namespace Rhino.ZalriTra.Views
         {
             // A workout starts only while a heart-rate or cadence sensor is connected. Otherwise
             // the user is offered the device page and nothing starts.
-            if (!AntConnector.Instance().discoveredDevices.Any(d => d.State == DeviceState.Connected && (d.Sensor == Helper.SensorType.HeartRate || d.Sensor == Helper.SensorType.Cadence)))
+            if (!AntConnector.Instance().discoveredDevices.Any(d => d.State == DeviceState.Connected && (d.Sensor == SensorType.HeartRate || d.Sensor == SensorType.Cadence)))
             {
                 if (ShowConfirmMsg(GetLang("Common.ConnectDeviceMsg"), GetLang("Common.GoPaired")))
                     GoToDevices();

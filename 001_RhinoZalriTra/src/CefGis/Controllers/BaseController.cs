@@ -3,6 +3,7 @@ using Rhino.ZalriTra.Devices.ANT;
 using Rhino.ZalriTra.Devices.Interfaces;
 using Rhino.ZalriTra.Helper;
 using Rhino.ZalriTra.Model;
+using Rhino.ZalriTra.Model.Enum;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Helper;
 using Rhino.ZalriTra.Views;
@@ -61,13 +62,13 @@ namespace Rhino.ZalriTra.CefGis.Controllers
 
             _antConnector = AntConnector.Instance();
 
-            // Only paired control or power sensors can take resistance commands.
-            var devices = _antConnector.discoveredDevices.Where(d => d.State == DeviceState.Paired && (d.Sensor == SensorType.Control || d.Sensor == SensorType.Power));
+            // Only connected trainer or power sensors can take resistance commands.
+            var devices = _antConnector.discoveredDevices.Where(d => d.State == DeviceState.Connected && (d.Sensor == SensorType.Trainer || d.Sensor == SensorType.Power));
 
             if (devices.Count() > 0)
             {
-                // A control sensor is preferred over a power sensor when both are paired.
-                _device = devices.OrderByDescending(d => d.Sensor == SensorType.Control).First();
+                // A trainer is preferred over a power sensor when both are connected.
+                _device = devices.OrderByDescending(d => d.Sensor == SensorType.Trainer).First();
 
                 //atp增加配置当前体重
                 if (null != _device && _device is IRequiresRiderWeight fitDevice)

@@ -10,6 +10,7 @@ using Rhino.ZalriTra.Devices;
 using Rhino.ZalriTra.Devices.Interfaces;
 using Rhino.ZalriTra.Helper;
 using Rhino.ZalriTra.Model;
+using Rhino.ZalriTra.Model.Enum;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Apis;
 using Rhino.ZalriTra.Services.SerivceInterface;
@@ -24,7 +25,7 @@ using System.Timers;
 namespace Rhino.ZalriTra.CefGis.Controllers
 {
     /// <summary>
-    /// Drives one ride window: picks the ride mode object, polls paired sensors on a timer once a
+    /// Drives one ride window: picks the ride mode object, polls connected sensors on a timer once a
     /// second, and forwards trainer resistance commands to the controlling ANT device.
     /// </summary>
     class CyclingController : BaseController
@@ -68,9 +69,9 @@ namespace Rhino.ZalriTra.CefGis.Controllers
                     return null;
                 }
 
-                // Only paired devices count; when several match, the first in discovery order is
+                // Only connected devices count; when several match, the first in discovery order is
                 // used.
-                var device = _antConnector.discoveredDevices.Where(d => d.State == DeviceState.Paired && d is ISpeedDevice)
+                var device = _antConnector.discoveredDevices.Where(d => d.State == DeviceState.Connected && d is ISpeedDevice)
                     .FirstOrDefault();
                 if (device != null)
                 {
@@ -91,7 +92,7 @@ namespace Rhino.ZalriTra.CefGis.Controllers
                     return null;
                 }
 
-                var device = _antConnector.discoveredDevices.Where(d => d.State == DeviceState.Paired && d is IHeartRateDevice)
+                var device = _antConnector.discoveredDevices.Where(d => d.State == DeviceState.Connected && d is IHeartRateDevice)
                     .FirstOrDefault();
                 if (device != null)
                 {
@@ -111,9 +112,9 @@ namespace Rhino.ZalriTra.CefGis.Controllers
                     return null;
                 }
 
-                // A device reporting the Power sensor type is preferred; any other paired device
+                // A device reporting the Power sensor type is preferred; any other connected device
                 // implementing IPowerDevice is the fallback.
-                var list = _antConnector.discoveredDevices.Where(d => d.State == DeviceState.Paired && d is IPowerDevice).ToList();
+                var list = _antConnector.discoveredDevices.Where(d => d.State == DeviceState.Connected && d is IPowerDevice).ToList();
                 var device = list.FirstOrDefault(d => d.Sensor == SensorType.Power);
 
                 if (device != null)
@@ -137,16 +138,16 @@ namespace Rhino.ZalriTra.CefGis.Controllers
                     return null;
                 }
 
-                var list = _antConnector.discoveredDevices.Where(d => d.State == DeviceState.Paired && d is ICadenceDevice).ToList();
+                var list = _antConnector.discoveredDevices.Where(d => d.State == DeviceState.Connected && d is ICadenceDevice).ToList();
                 // Preference order is a dedicated cadence sensor, then a combined cadence and
-                // speed sensor, then any paired device implementing ICadenceDevice.
-                var device = list.FirstOrDefault(d => d.Sensor == SensorType.BikeCadence);
+                // speed sensor, then any connected device implementing ICadenceDevice.
+                var device = list.FirstOrDefault(d => d.Sensor == SensorType.Cadence);
                 if (null != device)
                 {
                     return device as ICadenceDevice;
                 }
 
-                device = list.FirstOrDefault(d => d.Sensor == SensorType.BikeCadenceAndSpeed);
+                device = list.FirstOrDefault(d => d.Sensor == SensorType.SpeedCadence);
                 if (null != device)
                 {
                     return device as ICadenceDevice;

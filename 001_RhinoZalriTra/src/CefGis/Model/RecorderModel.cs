@@ -7,14 +7,12 @@ using Rhino.ZalriTra.CefGis.Units;
 using Rhino.ZalriTra.CefGis.Units.Geographies;
 using Rhino.ZalriTra.CefGis.Units.Targets;
 using Rhino.ZalriTra.CefGis.Units.Target;
-using Rhino.ZalriTra.Devices.Ant.Services;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Model.MqttModels;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Helper;
 using Rhino.ZalriTra.Services.Stores;
 using Newtonsoft.Json;
-using Rhino.ZalriTra.Devices.Services;
 using Rhino.ZalriTra.CefGis.Model.RouteModels;
 using Rhino.ZalriTra.CefGis.UI.Czm;
 
