@@ -4,12 +4,10 @@ using System.IO.Ports;
 using System.Windows;
 using GeoJSON.Net.Geometry;
 using Rhino.ZalriTra.CefGis.Units;
-using Rhino.ZalriTra.Devices.Ant.Services;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Helper;
 using Newtonsoft.Json;
-using Rhino.ZalriTra.Devices.Services;
 using Rhino.ZalriTra.CefGis.Model.RouteModels;
 
 namespace Rhino.ZalriTra.CefGis.Model
