@@ -479,7 +479,7 @@ UPDATE GlobalSetting SET Value={currentDbVision + 1} WHERE Id = 'db.update-versi
                 case "en":
                     currentCultreInfo = new CultureInfo("en-US");
                     break;
-                case "中文":
+                case "zh-CN":
                     currentCultreInfo = new CultureInfo("zh-CN");
                     break;
             }
