@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Rhino.ZalriTra.Devices;
 using Rhino.ZalriTra.Services.Helper;
 using Squirrel;
 

@@ -11,7 +11,6 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
-using Rhino.ZalriTra.Devices;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Models;
 using Rhino.ZalriTra.Services;

@@ -4,7 +4,6 @@ using Prism.Ioc;
 using Prism.Regions;
 using Rhino.ZalriTra.CefGis.SocketService;
 using Rhino.ZalriTra.CefGis.Units;
-using Rhino.ZalriTra.Devices;
 using Rhino.ZalriTra.Devices.ANT;
 using Rhino.ZalriTra.Helper;
 using Rhino.ZalriTra.Model;

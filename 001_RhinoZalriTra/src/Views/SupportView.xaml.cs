@@ -1,5 +1,4 @@
 using Prism.Events;
-using Rhino.ZalriTra.Devices.ANT;
 using Rhino.ZalriTra.Services;
 using System;
 using System.Windows;

@@ -1,5 +1,4 @@
 using Prism.Events;
-using Rhino.ZalriTra.Devices.ANT;
 using Rhino.ZalriTra.Helper;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;

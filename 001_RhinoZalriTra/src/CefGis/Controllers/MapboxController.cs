@@ -19,7 +19,6 @@ using Newtonsoft.Json.Linq;
 using System.Xml.XPath;
 using Rhino.ZalriTra.CefGis.Model;
 using GeoJSON.Net;
-using Rhino.ZalriTra.Devices;
 
 namespace Rhino.ZalriTra.CefGis.Controllers
 {

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Rhino.ZalriTra.Model;
-using Rhino.ZalriTra.Devices;
 using DevExpress.Charts.Model;
 using Prism.Events;
 using Newtonsoft.Json;

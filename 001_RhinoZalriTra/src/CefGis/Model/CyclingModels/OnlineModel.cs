@@ -5,7 +5,6 @@ using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.CefGis.Model.RouteModels;
 using Rhino.ZalriTra.CefGis.Model.RiderModels;
 using Rhino.ZalriTra.CefGis.SocketService;
-using Rhino.ZalriTra.Devices;
 using GeoJSON.Net.Geometry;
 using System.Data;
 

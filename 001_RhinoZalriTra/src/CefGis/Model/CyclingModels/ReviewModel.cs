@@ -4,7 +4,6 @@ using System.Linq;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.CefGis.Model.RouteModels;
 using Rhino.ZalriTra.CefGis.Model.RiderModels;
-using Rhino.ZalriTra.Devices;
 
 namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
 {
