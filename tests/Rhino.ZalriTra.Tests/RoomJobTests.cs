@@ -1,0 +1,269 @@
+using Rhino.ZalriTra.Helper;
+using Rhino.ZalriTra.Model;
+using Rhino.ZalriTra.Services;
+using System;
+using System.Linq;
+using System.Net;
+using Xunit;
+
+namespace Rhino.ZalriTra.Tests
+{
+    /// <summary>
+    /// The room jobs (RM-1..RM-10) through the services their view models call, with what those
+    /// pass. The view models take MainWindow's container, so they can't be built here.
+    /// </summary>
+    [Collection("cloud")]
+    public class RoomJobTests
+    {
+        readonly CloudServerFixture cloud;
+        readonly RoomService rooms = new RoomService();
+        readonly RoomMemberService roomMembers = new RoomMemberService();
+
+        public RoomJobTests(CloudServerFixture cloud)
+        {
+            this.cloud = cloud;
+            TestDatabase.Create();
+        }
+
+        static t_user As(t_user user) => PubCommData.CurrentUser = new UserService().Login(user.Phone, "secret").Result.data;
+
+        /// <summary>
+        /// A fresh member (left logged in) creates a room the way RoomEditViewModel's SaveCommand builds it.
+        /// </summary>
+        Room NewRoom(out t_user owner, string name = "Room")
+        {
+            owner = cloud.NewMember();
+            var province = CityHelper.GetProvince().First();
+            var city = CityHelper.GetCity(province).First();
+            var room = new Room
+            {
+                Name = name, Description = "Tuesday rides", MemberId = owner.Id, MemberHeadImg = owner.WxHeadImg, MemberNickName = owner.Nickname,
+                Num = Convert.ToInt32("50"), Province = province, City = city, Area = CityHelper.GetArea(province, city).First(), Created = DateTime.Now,
+                Data = new byte[] { 1, 2, 3 }
+            };
+            Assert.True(rooms.AddAndSync(room).Result.result);
+            return room;
+        }
+
+        RoomMember Member(Room room, t_user user) => rooms.GetRemoteDetail(room.Id).Result.data.Users.SingleOrDefault(m => m.MemberId == user.Id);
+
+        /// <summary>
+        /// A member asks to join and the owner approves, as RoomDetailViewModel and RoomDetailMemberItem do.
+        /// </summary>
+        t_user Approved(Room room, t_user owner)
+        {
+            var member = cloud.NewMember();
+            Assert.True(roomMembers.Join(room.Id).Result.result);
+            As(owner);
+            Assert.True(roomMembers.Handle(Member(room, member).Id, true).Result.result);
+            return As(member);
+        }
+
+        [Fact]
+        public void RM1_AllRoomsAreSearchedByAnyPartOfTheName()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var room = NewRoom(out _, $"山 & 海 {tag} Riders");
+            NewRoom(out _, "Other " + tag);
+            cloud.NewMember();
+
+            var found = rooms.GetRemoteList(0, $"山 & 海 {tag.ToUpper()}").Result;
+
+            Assert.True(found.result);
+            Assert.Equal(room.Id, found.data.Single().Id);
+            Assert.Empty(rooms.GetRemoteList(1, $"山 & 海 {tag}").Result.data);
+        }
+
+        [Fact]
+        public void RM2_MyRoomsListsOnlyTheRoomsICreated()
+        {
+            var room = NewRoom(out var owner);
+
+            var mine = rooms.GetRemoteMyList(0).Result.data;
+            cloud.NewMember();
+            var others = rooms.GetRemoteMyList(0).Result.data;
+
+            Assert.Equal(owner.Id, mine.Single(r => r.Id == room.Id).MemberId);
+            Assert.Empty(others);
+        }
+
+        [Fact]
+        public void RM3_ANewRoomKeepsItsLogoAndRegionAndOnlyItsOwnerEditsIt()
+        {
+            var room = NewRoom(out var owner);
+            var saved = rooms.GetRemoteMyList(0).Result.data.Single();
+            Assert.Equal(new byte[] { 1, 2, 3 }, new WebClient().DownloadData(saved.LogoUrl));
+            Assert.Equal(new[] { room.Province, room.City, room.Area }, new[] { saved.Province, saved.City, saved.Area });
+
+            var edit = new Room { Id = room.Id, Name = "Renamed", MemberId = owner.Id, Num = 200, Province = room.Province, Created = DateTime.Now };
+            Assert.True(rooms.AddAndSync(edit).Result.result);
+            var edited = rooms.GetRemoteDetail(room.Id).Result.data.Room;
+            cloud.NewMember();
+            var refused = rooms.AddAndSync(new Room { Id = room.Id, Name = "Taken", Num = 50, Created = DateTime.Now }).Result;
+
+            Assert.Equal(room.Id, edit.Id);
+            Assert.Equal("Renamed", edited.Name);
+            Assert.Equal(200, edited.Num);
+            Assert.Equal(saved.LogoUrl, edited.LogoUrl);
+            Assert.False(refused.result);
+            Assert.Equal("无权修改该房间", refused.errMsg);
+        }
+
+        [Fact]
+        public void RM4_DetailHoldsTheRoomItsOwnerSixImageSlotsAndRecordsInPages()
+        {
+            var room = NewRoom(out var owner);
+            var records = new WorkoutRecordService();
+            for (var i = 0; i < 21; i++)
+            {
+                var ride = SyncTests.Ride(owner, 100 + i, 300);
+                ride.RoomId = room.Id;
+                records.Sync(ride).Wait();
+            }
+
+            var detail = rooms.GetRemoteDetail(room.Id).Result.data;
+            var nextPage = rooms.GetRemoteWorkoutRecords(room.Id, 1).Result;
+
+            Assert.Equal("Tuesday rides", detail.Room.Description);
+            Assert.Equal(1, detail.Users.Single(m => m.MemberId == owner.Id).State);
+            Assert.Equal(Enumerable.Range(0, 6), detail.Imgs.Select(i => i.Index));
+            Assert.All(detail.Imgs, i => Assert.Equal("", i.Url));
+            Assert.Equal(20, detail.WorkoutRecords.Count);
+            Assert.Single(nextPage.data);
+            Assert.False(rooms.GetRemoteDetail(-1).Result.result);
+        }
+
+        [Fact]
+        public void RM5_AJoiningMemberWaitsUntilTheOwnerApproves()
+        {
+            var room = NewRoom(out var owner);
+            var member = cloud.NewMember();
+
+            Assert.True(roomMembers.Join(room.Id).Result.result);
+            var again = roomMembers.Join(room.Id).Result;
+            var pending = Member(room, member).State;
+            var joinedBefore = rooms.GetRemoteMyJoin(0, "").Result.data;
+            As(owner);
+            Assert.True(roomMembers.Handle(Member(room, member).Id, true).Result.result);
+            As(member);
+
+            Assert.Equal(0, pending);
+            Assert.False(again.result);
+            Assert.Equal("已申请加入该房间", again.errMsg);
+            Assert.Empty(joinedBefore);
+            Assert.Equal(1, Member(room, member).State);
+            Assert.Equal(room.Id, rooms.GetRemoteMyJoin(0, "").Result.data.Single().Id);
+        }
+
+        [Fact]
+        public void RM6_LeavingStopsTheActivePlanOfThatRoomOnly()
+        {
+            var room = NewRoom(out var owner);
+            var member = Approved(room, owner);
+            var plans = new PlanRecordService();
+            plans.AddPlan(new PlanRecord { Id = Guid.NewGuid().ToString(), MemberId = member.Id, PlanId = 1, IsActive = 1, Started = DateTime.Now, Updated = DateTime.Now, RoomId = room.Id });
+
+            Assert.True(roomMembers.Leave(room.Id).Result.result);
+            var active = plans.GetActiveByMemberId(PubCommData.CurrentUser.Id);
+            if (active != null && active.RoomId == room.Id)
+            {
+                plans.StopPlanNotSync(active);
+            }
+
+            Assert.Null(plans.GetActiveByMemberId(member.Id));
+            Assert.Equal(3, Member(room, member).State);
+            Assert.Empty(rooms.GetRemoteMyJoin(0, "").Result.data);
+            var again = roomMembers.Leave(room.Id).Result;
+            Assert.False(again.result);
+            Assert.Equal("未加入该房间", again.errMsg);
+        }
+
+        [Fact]
+        public void RM7_ARejectedMemberStaysOutAndMayAskAgain()
+        {
+            var room = NewRoom(out var owner);
+            var member = cloud.NewMember();
+            Assert.True(roomMembers.Join(room.Id).Result.result);
+            var request = Member(room, member).Id;
+
+            var notOwner = roomMembers.Handle(request, true).Result;
+            As(owner);
+            Assert.True(roomMembers.Handle(request, false).Result.result);
+            var rejected = Member(room, member).State;
+            As(member);
+
+            Assert.False(notOwner.result);
+            Assert.Equal(2, rejected);
+            Assert.Empty(rooms.GetRemoteMyJoin(0, "").Result.data);
+            Assert.True(roomMembers.Join(room.Id).Result.result);
+            Assert.Equal(0, Member(room, member).State);
+        }
+
+        [Fact]
+        public void RM8_TheOwnerPostsAndDeletesNoticesOthersCannotPost()
+        {
+            var room = NewRoom(out var owner);
+            var notices = new RoomNoticeService();
+            var first = new RoomNotice { Title = "Ride", Content = "Saturday 8:00", RoomId = room.Id, Created = DateTime.Now, MemberId = owner.Id, MemberNickName = owner.Nickname };
+            var second = new RoomNotice { Title = "Rest", Content = "No ride Sunday", RoomId = room.Id, Created = DateTime.Now, MemberId = owner.Id, MemberNickName = owner.Nickname };
+
+            Assert.True(notices.AddAndSync(first).Result.result);
+            Assert.True(notices.AddAndSync(second).Result.result);
+            var listed = rooms.GetRemoteDetail(room.Id).Result.data.Notices.Select(n => n.Id).ToList();
+            Assert.True(notices.DeleteAndSync(first.Id).Result.result);
+            var left = rooms.GetRemoteDetail(room.Id).Result.data.Notices.Single();
+            cloud.NewMember();
+            var refused = notices.AddAndSync(new RoomNotice { Title = "Spam", Content = "Spam", RoomId = room.Id, Created = DateTime.Now }).Result;
+
+            Assert.Equal(new[] { second.Id, first.Id }, listed);
+            Assert.Equal("No ride Sunday", left.Content);
+            Assert.False(refused.result);
+            Assert.Equal("无权发布公告", refused.errMsg);
+        }
+
+        [Fact]
+        public void RM9_AShowImageFillsItsSlotAndIsRemovedWithoutBytes()
+        {
+            var room = NewRoom(out _);
+
+            Assert.True(rooms.SaveShowImg(room.Id, 2, new byte[] { 7, 8 }).Result.result);
+            var filled = rooms.GetRemoteDetail(room.Id).Result.data.Imgs;
+            Assert.True(rooms.SaveShowImg(room.Id, 2).Result.result);
+            var cleared = rooms.GetRemoteDetail(room.Id).Result.data.Imgs;
+            cloud.NewMember();
+            var refused = rooms.SaveShowImg(room.Id, 3, new byte[] { 1 }).Result;
+
+            Assert.Equal(new byte[] { 7, 8 }, new WebClient().DownloadData(filled[2].Url));
+            Assert.Single(filled, i => i.Url != "");
+            Assert.All(cleared, i => Assert.Equal("", i.Url));
+            Assert.False(refused.result);
+        }
+
+        [Fact]
+        public void RM10_AMemberRidesTheOwnersRoomWorkoutAndTheRideShowsInTheRoom()
+        {
+            var room = NewRoom(out var owner);
+            var workout = new Workout { Name = "Room intervals", MemberId = owner.Id, IsActive = 1, IsRoom = true, TotalTicks = 600, Updated = DateTime.Now };
+            Assert.True(new WorkoutService().AddAndSync(workout).Result.result);
+            var member = Approved(room, owner);
+
+            // The member's own computer, after the login sync.
+            TestDatabase.Create();
+            As(member);
+            var workouts = new WorkoutService();
+            foreach (var w in workouts.GetRemoteWorkouts(workouts.GetNeedSync().Result.ToArray()).Result) workouts.AddOrUpdate(w);
+            var offered = workouts.GetIsRoomList(owner.Id, member).Single();
+            var inRoom = SyncTests.Ride(member, 200, 350);
+            inRoom.WorkoutId = offered.id;
+            inRoom.RoomId = room.Id;
+            var alone = SyncTests.Ride(member, 150, 300);
+            new WorkoutRecordService().Sync(inRoom).Wait();
+            new WorkoutRecordService().Sync(alone).Wait();
+
+            Assert.Equal(workout.Id, offered.id);
+            var ride = rooms.GetRemoteDetail(room.Id).Result.data.WorkoutRecords.Single();
+            Assert.Equal(inRoom.Id, ride.Id);
+            Assert.Equal(workout.Id, ride.WorkoutId);
+        }
+    }
+}
