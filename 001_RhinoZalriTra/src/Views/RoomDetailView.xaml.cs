@@ -33,6 +33,13 @@ namespace Rhino.ZalriTra.Views
             ViewModel.SearchMember(memberSearch.Text);
         }
 
+        private void Edit_Click(object sender, RoutedEventArgs e)
+        {
+            // Shown to the owner only. Saving publishes RoomUpdateEvent with this room's id, which
+            // reloads this detail.
+            OpenRight(new RoomEditView { DataContext = new RoomEditViewModel(ViewModel.Model) });
+        }
+
         private void Notices_Click(object sender, RoutedEventArgs e)
         {
             // Shown to the owner only, once the detail has loaded. The notices view starts from
@@ -43,6 +50,17 @@ namespace Rhino.ZalriTra.Views
                 notices.List.Add(notice);
             }
             OpenRight(new RoomNoticesView { DataContext = notices });
+        }
+
+        private void Plans_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // Clearing the selection below raises this again with no item. A plan started from
+            // here carries the room, so PlanView stores the room id on its plan record.
+            if (!(plans.SelectedItem is Model.Plan plan))
+                return;
+
+            OpenRight(new PlanView(plan) { Source = "room", SourceId = ViewModel.Id });
+            plans.SelectedItem = null;
         }
     }
 }

@@ -110,6 +110,9 @@ namespace Rhino.ZalriTra.Views
                 case "allRooms":
                     gdMain.Children.Add(new RoomListView(this, "all"));
                     break;
+                case "joinedRooms":
+                    gdMain.Children.Add(new RoomListView(this, "join"));
+                    break;
                 case "myRooms":
                     gdMain.Children.Add(new MyRoomsView(this));
                     break;
