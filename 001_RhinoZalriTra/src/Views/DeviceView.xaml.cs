@@ -34,8 +34,8 @@ namespace Rhino.ZalriTra.Views
                 {
                 }
             });
-            // The state name must match an x:Name in the "State" group: Disconnected, Connecting
-            // or Connected.
+            // The state name must match an x:Name in the "State" group: Disconnected, Connecting,
+            // Connected or Searching.
             _ = VisualStateManager.GoToState(this, $"{device.State}", false);
             this.DataContext = ViewModel;
 

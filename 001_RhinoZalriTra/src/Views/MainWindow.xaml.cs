@@ -374,6 +374,8 @@ namespace Rhino.ZalriTra.Views
         #region 历史记录/文件夹选项
         private void searchKeyword_TextChanged(object sender, TextChangedEventArgs e)
         {
+            PubCommData.SearchKeyword = searchKeyword.Text;
+            _ea.GetEvent<SearchEvent>().Publish(searchKeyword.Text);
         }
         #endregion
         /// <summary>

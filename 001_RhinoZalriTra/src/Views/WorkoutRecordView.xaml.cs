@@ -85,7 +85,7 @@ namespace Rhino.ZalriTra.Views
             var imgpath = System.IO.Path.Combine(GetDataDire("WorkoutRecords"), _workoutRecord.Id + ".png");
             // The image is set only when sync reports success. On failure the load carries on
             // without it.
-            if (await _workoutRecordService.SyncRecordDataFile(imgpath ))
+            if (await _workoutRecordService.SyncRecordDataFile(System.IO.Path.GetFileName(imgpath)))
             {
                 this.img.Source = View.BitmapFromUri(new Uri(imgpath ,UriKind.RelativeOrAbsolute));
             }
