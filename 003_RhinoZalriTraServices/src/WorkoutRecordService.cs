@@ -74,10 +74,11 @@ namespace Rhino.ZalriTra.Services
                 TableQuery<WorkoutRecord> query = db.Table<WorkoutRecord>().Where(w => w.MemberId == userId && w.WorkoutId > 0);
                 if (!string.IsNullOrWhiteSpace(name))
                 {
-                    // The search text is matched against the lower-cased workout name as given, so
-                    // it matches only if it is itself lower case; deleted workouts never match.
+                    // The search text and the workout name are both lower-cased, so the match
+                    // ignores case; deleted workouts never match.
+                    var keyword = name.ToLower();
                     var ids = db.Table<Workout>()
-                        .Where(w => w.Name.ToLower().Contains(name) && w.IsDeleted == false)
+                        .Where(w => w.Name.ToLower().Contains(keyword) && w.IsDeleted == false)
                         .Select(w => w.Id).ToList();
                     query = query.Where(w => ids.Contains(w.WorkoutId));
                 }

@@ -40,7 +40,7 @@ namespace Rhino.ZalriTra.Tests
             new PlanWorkoutRecordService().Async(user.Id).Wait();
         }
 
-        static WorkoutRecord Ride(t_user user, double kj, double maxPower)
+        internal static WorkoutRecord Ride(t_user user, double kj, double maxPower)
         {
             var ride = new WorkoutRecord { MemberId = user.Id, WorkoutId = 1, DateTime = DateTime.Now, Updated = DateTime.Now, Kj = kj, MaxPower = maxPower, Distance = 12.5, TotalTicks = 1800 };
             ride.DataLocal = ride.Id + ".txt";
