@@ -1,0 +1,310 @@
+using Prism.Events;
+using Prism.Regions;
+using Prism.Unity;
+using Rhino.ZalriTra.Model;
+using Rhino.ZalriTra.Services;
+using Rhino.ZalriTra.ViewModels;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Rhino.ZalriTra.Tests
+{
+    /// <summary>
+    /// Training plan jobs (PL-1..PL-11), below the plan screens, against the cloud stand-in. Its
+    /// library holds plan 1: week 0 has workout 3 on day 1 and workout 1 on day 3, week 1 has
+    /// workout 1 on day 1 and workout 2 on day 4.
+    /// </summary>
+    [Collection("cloud")]
+    public class PlanJobTests
+    {
+        readonly CloudServerFixture cloud;
+
+        public PlanJobTests(CloudServerFixture cloud)
+        {
+            this.cloud = cloud;
+        }
+
+        /// <summary>
+        /// A fresh computer where a new member has logged in and synced, as after LoginViewModel.
+        /// </summary>
+        t_user LoggedIn()
+        {
+            TestDatabase.Create();
+            var member = cloud.NewMember();
+            SyncTests.LoginSync(member);
+            return member;
+        }
+
+        /// <summary>
+        /// What PlanView.Border_MouseLeftButtonDown stores and sends when the member starts a plan.
+        /// </summary>
+        static PlanRecord StartPlan(Plan plan)
+        {
+            var records = new PlanRecordService();
+            var now = DateTime.Now;
+            var record = new PlanRecord { Id = Guid.NewGuid().ToString(), MemberId = PubCommData.CurrentUser.Id, Name = plan.Name, ShortName = plan.ShortName, PlanId = plan.Id, IsActive = 1, Started = now, Updated = now };
+            records.AddPlan(record);
+            var active = records.GetActiveByMemberId(PubCommData.CurrentUser.Id);
+            var weeks = new PlanWeekService().GetList(active.PlanId).OrderBy(w => w.SortOrder)
+                .Select(w => new PlanWeekRecord { PlanWeekId = w.Id, PlanRecordId = active.Id, Name = w.Name, SortOrder = w.SortOrder, Updated = now }).ToList();
+            weeks.ForEach(new PlanWeekRecordService().Add);
+            var days = new PlanWorkoutService().GetList(active.PlanId).OrderBy(w => w.Week)
+                .Select(w => new PlanWorkoutRecord { PlanRecordId = active.Id, PlanWeekRecordId = weeks[w.Week].Id, PlanWorkoutId = w.Id, WorkoutId = w.WorkoutId, WorkoutRecordId = "", Week = w.Week, DayOfWeek = w.DayOfWeek, Updated = now }).ToList();
+            days.ForEach(new PlanWorkoutRecordService().Add);
+            records.Add(record, weeks, days);
+            for (var i = 0; i < 50 && records.GetById(record.Id).SyncState == 0; i++) Thread.Sleep(100);
+            return record;
+        }
+
+        /// <summary>
+        /// The same member on another computer, after the login sync.
+        /// </summary>
+        static void OnAnotherComputer(t_user member)
+        {
+            TestDatabase.Create();
+            new UserService().Login(member.Phone, "secret").Wait();
+            SyncTests.LoginSync(member);
+        }
+
+        [Fact]
+        public void BrowsingListsOnlyPublishedPublicPlans()
+        {
+            LoggedIn();
+            var plans = new PlanService();
+            var draft = MyPlan("Draft");
+            var ftp = MyPlan("FTP block", PlanState.Complete);
+            ftp.IsPublic = true;
+            ftp.CategoryId = 2;
+            ftp.TrainNumber = 9;
+            plans.Update(ftp);
+
+            var published = plans.GetList(0, 20, sort: "热门", sortRule: "asc").Select(p => p.Id).ToList();
+            Assert.Contains(ftp.Id, published);
+            Assert.Equal(0, published.IndexOf(1));
+            Assert.Equal(new[] { 1 }, published.Intersect(new[] { 1, draft.Id }));
+            Assert.Equal(ftp.Id, plans.GetList(0, 20, "FTP block", new[] { "FTP提升" }).Single().Id);
+            Assert.Equal(1, plans.GetList(0, 20, "base").Single().Id);
+            Assert.Equal(1, plans.GetList(0, 20, isRecommend: true).TotalCount);
+        }
+
+        [Fact]
+        public void APlansWeeksHoldTheirDaysByPosition()
+        {
+            LoggedIn();
+            var weeks = new PlanWeekService().GetList(1);
+            var days = new PlanWorkoutService().GetList(1);
+            var secondWeek = days.Where(d => d.Week == 1).ToList();
+            var data = new WorkoutService().GetTrainingPlanDataS(secondWeek.Select(d => d.WorkoutId.ToString()).ToArray());
+
+            Assert.Equal(new[] { "第一周", "第二周" }, weeks.Select(w => w.Name));
+            Assert.Equal(new[] { 1, 4 }, secondWeek.Select(d => d.DayOfWeek));
+            Assert.Equal(4800, secondWeek.Sum(d => data.Single(w => w.id == d.WorkoutId).TotalTicks));
+        }
+
+        [Fact]
+        public void StartingAPlanReplacesTheActiveOneAndReachesTheCloud()
+        {
+            var member = LoggedIn();
+            var old = StartPlan(MyPlan("Old"));
+            var record = StartPlan(new PlanService().GetById(1));
+
+            Assert.Equal(0, new PlanRecordService().GetById(old.Id).IsActive);
+            // The old record's deactivation goes up with the next login sync.
+            SyncTests.LoginSync(member);
+            OnAnotherComputer(member);
+            Assert.Equal(record.Id, new PlanRecordService().GetActiveByMemberId(member.Id).Id);
+            Assert.NotNull(new PlanWeekRecordService().Get(2, record.Id));
+            Assert.Equal(new[] { 3, 1, 1, 2 }, new PlanWorkoutRecordService().GetList(record.Id).OrderBy(d => d.Week).ThenBy(d => d.DayOfWeek).Select(d => d.WorkoutId));
+        }
+
+        [Fact]
+        public void MyPlanCountsRiddenAndSkippedDaysOfEachWeek()
+        {
+            var member = LoggedIn();
+            var record = StartPlan(new PlanService().GetById(1));
+            var days = new PlanWorkoutRecordService();
+            var ridden = days.GetList(record.Id).Single(d => d.Week == 0 && d.DayOfWeek == 1);
+            ridden.WorkoutRecordId = "ride";
+            days.Update(ridden);
+            var skipped = days.GetList(record.Id).Single(d => d.Week == 1 && d.DayOfWeek == 4);
+            skipped.Skipped = true;
+            days.Update(skipped);
+
+            var active = new PlanRecordService().GetActiveByMemberId(member.Id);
+            var all = days.GetList(active.Id);
+            var secondWeek = new PlanWeekRecordService().Get(new PlanWeekService().GetList(active.PlanId)[1].Id, active.Id);
+            Assert.Equal(new[] { ridden.Id, skipped.Id }.OrderBy(id => id), all.Where(d => d.WorkoutRecordId != "" || d.Skipped).Select(d => d.Id).OrderBy(id => id));
+            Assert.Equal(4, all.Count);
+            Assert.Equal(new[] { 1, 2 }, all.Where(d => d.PlanWeekRecordId == secondWeek.Id).Select(d => d.WorkoutId).OrderBy(id => id));
+            Assert.Equal("Low", new PlanWorkoutService().GetIntensity(active.PlanId));
+        }
+
+        [Fact]
+        public void ARiddenPlanDayIsLinkedToItsRideOnEveryComputer()
+        {
+            var member = LoggedIn();
+            var record = StartPlan(new PlanService().GetById(1));
+            // The tile's week is its PlanWeek's SortOrder (ucWeekInfoTop); StartPlan looks the day up by it on save.
+            var week = new PlanWeekService().GetList(1)[1];
+            var days = new PlanWorkoutRecordService();
+            var day = days.Get(record.Id, 2, (int)week.SortOrder, 4);
+            day.WorkoutRecordId = "ride";
+            day.Completed = DateTime.Now;
+            day.SyncState = 0;
+            days.Update(day);
+            days.Sync(day).Wait();
+
+            OnAnotherComputer(member);
+            Assert.Equal("ride", days.GetById(day.Id).WorkoutRecordId);
+        }
+
+        [Fact]
+        public void ASkippedDayGoesUpWithTheNextSync()
+        {
+            var member = LoggedIn();
+            var record = StartPlan(new PlanService().GetById(1));
+            var days = new PlanWorkoutRecordService();
+            var day = days.Get(record.Id, 3, 0, 1);
+            day.Skipped = true;
+            day.SyncState = SyncState.WaitUpload;
+            days.Update(day);
+
+            SyncTests.LoginSync(member);
+            OnAnotherComputer(member);
+            Assert.True(days.GetById(day.Id).Skipped);
+        }
+
+        [Fact]
+        public void EndingThePlanLeavesNoActivePlanOnAnyComputer()
+        {
+            var member = LoggedIn();
+            var records = new PlanRecordService();
+            var record = StartPlan(new PlanService().GetById(1));
+
+            Assert.True(records.StopPlan(records.GetActiveByMemberId(member.Id)).Result);
+            Assert.Null(records.GetActiveByMemberId(member.Id));
+            OnAnotherComputer(member);
+            Assert.Null(records.GetActiveByMemberId(member.Id));
+            Assert.NotNull(records.GetById(record.Id).Completed);
+        }
+
+        [Fact]
+        public void CustomPlansListTheMembersOwnPlansOfTheTab()
+        {
+            var member = LoggedIn();
+            var mine = MyPlan("Mine");
+            var room = MyPlan("Room", isRoom: true);
+            var plans = new PlanService();
+
+            Assert.Equal(new[] { mine.Id }, plans.GetList(member.Id, 0, 20).Select(p => p.Id));
+            Assert.Equal(new[] { room.Id }, plans.GetList(member.Id, 0, 20, "", true).Select(p => p.Id));
+        }
+
+        [Fact]
+        public void PublishingAnEditedPlanTrimsEmptyWeeksAndLocksIt()
+        {
+            LoggedIn();
+            var draft = MyPlan("Draft");
+            var editor = Editor(draft);
+            Assert.Equal(1, editor.List.Single().Mon.id);
+            editor.CategoryId = 2;
+            editor.AddWeekCommand.Execute(null);
+            editor.List[0].Wed = new WorkoutService().GetTrainingPlanDataDetail(3);
+
+            Assert.Equal("", Save(editor, true));
+            Assert.Single(editor.List);
+            Assert.Equal(PlanState.Complete, new PlanService().GetById(draft.Id).State);
+            Assert.Equal(1, new PlanWeekService().Count(draft.Id));
+            Assert.Equal(new[] { 0, 2 }, new PlanWorkoutService().GetList(draft.Id).Select(d => d.DayOfWeek));
+        }
+
+        [Fact]
+        public void PublishingWithoutACategoryIsRefused()
+        {
+            LoggedIn();
+            var draft = MyPlan("Draft");
+
+            Assert.Equal("请选择分类", Save(Editor(draft), true));
+            Assert.Equal(PlanState.Edited, new PlanService().GetById(draft.Id).State);
+        }
+
+        [Fact]
+        public void DeletingRemovesADraftAndHidesAPublishedPlan()
+        {
+            var member = LoggedIn();
+            var plans = new PlanService();
+            var draft = MyPlan("Draft");
+            var published = MyPlan("Published", PlanState.Complete);
+
+            Assert.True(plans.DeleteAndSync(draft).Result.result);
+            Assert.True(plans.DeleteAndSync(published).Result.result);
+            Assert.Null(plans.GetById(draft.Id));
+            Assert.Empty(new PlanWeekService().GetList(draft.Id));
+            Assert.True(plans.GetById(published.Id).IsDeleted);
+            OnAnotherComputer(member);
+            Assert.Empty(plans.GetList(member.Id, 0, 20));
+        }
+
+        [Fact]
+        public void APlanMadePublicReachesOtherMembers()
+        {
+            LoggedIn();
+            var plans = new PlanService();
+            var plan = MyPlan("Shared", PlanState.Complete);
+            plan.IsPublic = true;
+            plan.Updated = DateTime.Now;
+            plans.Update(plan);
+            Assert.True(plans.PublicAsync(plan.Id, plan.Updated).Result);
+
+            LoggedIn();
+            Assert.Contains(plan.Id, plans.GetList(0, 20).Select(p => p.Id));
+        }
+
+        static PlanEditViewModel Editor(Plan plan)
+        {
+            var container = new UnityContainerExtension();
+            container.RegisterInstance(typeof(IEventAggregator), new EventAggregator());
+            container.RegisterInstance(typeof(IRegionManager), new NoRegions());
+            var editor = new PlanEditViewModel(container);
+            var parameters = new NavigationParameters();
+            parameters.Add("plan", plan);
+            parameters.Add("origin", "训练计划");
+            editor.OnNavigatedTo(new NavigationContext(null, new Uri("PlanEditView", UriKind.Relative), parameters));
+            return editor;
+        }
+
+        /// <summary>
+        /// SaveCommand after the save/publish prompt (a window) was answered.
+        /// </summary>
+        static string Save(PlanEditViewModel editor, bool publish)
+        {
+            typeof(PlanEditViewModel).GetField("IsPublish", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(editor, publish);
+            return ((Task<string>)typeof(PlanEditViewModel).GetMethod("Save", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, null)).Result;
+        }
+
+        /// <summary>
+        /// The editor resolves a region manager but uses none here.
+        /// </summary>
+        class NoRegions : IRegionManager
+        {
+            public IRegionCollection Regions => null;
+
+            public void RequestNavigate(string regionName, Uri target, Action<NavigationResult> navigationCallback, NavigationParameters navigationParameters) => throw new NotSupportedException();
+
+            public void RequestNavigate(string regionName, string target, Action<NavigationResult> navigationCallback, NavigationParameters navigationParameters) => throw new NotSupportedException();
+        }
+
+        static Plan MyPlan(string name, int state = PlanState.Edited, bool isRoom = false)
+        {
+            var plan = new Plan { Name = name, ShortName = name, Description = name, MemberId = PubCommData.CurrentUser.Id, State = state, IsRoom = isRoom, Updated = DateTime.Now };
+            var id = new PlanService().AddOrUpdate(plan, new List<PlanWeek> { new PlanWeek { Name = "第一周", SortOrder = 0 } },
+                new List<PlanWorkout> { new PlanWorkout { Week = 0, DayOfWeek = 0, WorkoutId = 1, Updated = DateTime.Now } }).Result.data;
+            return new PlanService().GetById(id);
+        }
+    }
+}
