@@ -46,6 +46,8 @@ namespace Rhino.ZalriTra.Views
 
         private void AddBtn_Click(object sender, RoutedEventArgs e)
         {
+            // No plan: the editor opens a new one.
+            ViewModel.EditCommand.Execute(null);
         }
 
         private void ListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
