@@ -7,14 +7,16 @@ namespace Rhino.ZalriTra.Views
     {
         public CustomWorkoutsView(string origin)
         {
-            // InitializeComponent must run first, because it creates the CustomWorkoutsViewModel
-            // declared as DataContext in XAML.
+            // InitializeComponent must run first, because it auto-wires the CustomWorkoutsViewModel
+            // as DataContext.
             InitializeComponent();
             (DataContext as ViewModels.CustomWorkoutsViewModel).Origin = origin;
         }
 
         private void addBtn_Click(object sender, RoutedEventArgs e)
         {
+            // A null workout opens the editor empty, for a new one.
+            (DataContext as ViewModels.CustomWorkoutsViewModel).EditCommand.Execute(null);
 
         }
     }

@@ -374,6 +374,7 @@ namespace Rhino.ZalriTra.Views
         #region 历史记录/文件夹选项
         private void searchKeyword_TextChanged(object sender, TextChangedEventArgs e)
         {
+            _ea.GetEvent<SearchEvent>().Publish(searchKeyword.Text);
         }
         #endregion
         /// <summary>
