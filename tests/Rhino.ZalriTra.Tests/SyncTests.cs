@@ -24,7 +24,7 @@ namespace Rhino.ZalriTra.Tests
         /// <summary>
         /// The sync LoginViewModel runs after a login, in its order.
         /// </summary>
-        static void LoginSync(t_user user)
+        internal static void LoginSync(t_user user)
         {
             var workouts = new WorkoutService();
             foreach (var workout in workouts.GetRemoteWorkouts(workouts.GetNeedSync().Result.ToArray()).Result)
