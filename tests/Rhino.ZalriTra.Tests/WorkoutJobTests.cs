@@ -333,7 +333,7 @@ namespace Rhino.ZalriTra.Tests
         public void WO10_PublicWorkoutReachesOtherMembersLibrary()
         {
             TestDatabase.Create();
-            cloud.NewMember();
+            var owner = cloud.NewMember();
             var workout = Save(new Workout { Name = "Shared threshold", IsActive = 1, TotalTicks = 600 }, "[COURSE DATA]\n0\t95\n10\t95\n[END COURSE DATA]");
 
             // CustomWorkoutsViewModel.PublicCommand.
@@ -347,6 +347,12 @@ namespace Rhino.ZalriTra.Tests
             var other = cloud.NewMember();
             SyncTests.LoginSync(other);
             Assert.Equal(workout.Id, List(other, "Shared threshold").Single().id);
+
+            // The owner takes it back, so the shared cloud's library stays as the other tests expect.
+            new UserService().Login(owner.Phone, "secret").Wait();
+            workout.IsDeleted = true;
+            workouts.Sync(workout);
+            Remote(workout.Id, w => w.IsDeleted);
         }
     }
 }

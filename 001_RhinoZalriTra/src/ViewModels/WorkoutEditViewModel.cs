@@ -257,6 +257,7 @@ namespace Rhino.ZalriTra.ViewModels
                     if (!result.result)
                     {
                         ShowErrMsg(result.errMsg);
+                        CanSave = true;
                         return;
                     }
                     No = GetLang("CustomWorkouts.Id") + ":" + WorkoutEditModel.Id;
