@@ -615,6 +615,13 @@ Post("Map/GetCyclingRecordsById", (me, b, c) => Ok(b.AsArray().Select(id => MapR
         record = RecordFile(r).Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries), WxHeadImg = Str(user, "WxHeadImg"), NickName = Str(user, "NickName")
     };
 })));
+// A line of a ride file (Ticks,Power,Speed,Distance,Cadence,HeartRate,Lat,Lon) as the client's TargetData.
+JsonObject Sample(string line)
+{
+    var fields = line.Split(',');
+    double? Field(int i) => i < fields.Length && double.TryParse(fields[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value) ? value : null;
+    return new JsonObject { ["Ticks"] = Field(0), ["_Power"] = Field(1), ["_Speed"] = Field(2), ["_Distance"] = Field(3), ["_Cadence"] = Field(4), ["_HeartRate"] = Field(5), ["_Lat"] = Field(6), ["_Lon"] = Field(7) };
+}
 // The ride with its samples; the client works out the speed ranges when they are missing.
 app.MapGet("MapRecord/v1/GetById", (HttpContext c) =>
 {
@@ -624,7 +631,7 @@ app.MapGet("MapRecord/v1/GetById", (HttpContext c) =>
         if (record == null) return Results.NotFound();
         var copy = record.DeepClone().AsObject();
         var text = RecordFile(record);
-        copy["RecordData"] = text.TrimStart().StartsWith("[") ? JsonNode.Parse(text) : text;
+        copy["RecordData"] = new JsonArray(text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries).Select(line => (JsonNode)Sample(line)).ToArray());
         return Results.Text(copy.ToJsonString(json), "application/json");
     }
 });
