@@ -154,7 +154,7 @@ namespace Rhino.ZalriTra.Views
             var settings = new CefSettings
             {
                 //By default CefSharp will use an in-memory cache, you need to specify a Cache Folder to persist data
-                CachePath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "CefSharp\\Cache",
+                CachePath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CefSharp\\Cache"),
             };
             settings.CefCommandLineArgs.Add("enable-media-stream", "1");
             Cef.Initialize(settings, true, (IBrowserProcessHandler)null);
