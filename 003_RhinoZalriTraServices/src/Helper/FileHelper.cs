@@ -10,10 +10,7 @@ namespace Rhino.ZalriTra.Services.Helper
     {
         public enum DataDir
         {
-            DataFile,
-            WorkoutRecords,
-            MapWorkoutRecords,
-            Logs
+            WorkoutRecords
         }
 
         /// <summary>
