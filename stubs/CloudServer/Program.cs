@@ -30,6 +30,7 @@ JsonObject Me(HttpContext c) => c.Request.Cookies.TryGetValue("sid", out var sid
 JsonObject Public(JsonObject user) => new(user.Where(p => !p.Key.StartsWith("_")).Select(p => KeyValuePair.Create(p.Key, p.Value?.DeepClone())), Options);
 JsonObject Obj(object value) => JsonSerializer.SerializeToNode(value, json)!.AsObject();
 string Save(byte[] bytes, string name) { store.Files[name] = bytes; return name; }
+string Keep(IFormFile file, string name) { using var memory = new MemoryStream(); file.CopyTo(memory); return Save(memory.ToArray(), name); }
 string FileUrl(HttpContext c, string name) => Url(c, "File/Get?name=" + Uri.EscapeDataString(name));
 IEnumerable<JsonObject> Page(IEnumerable<JsonObject> rows, string pageIndex) => rows.Skip((int.TryParse(pageIndex, out var p) ? p : 0) * PageSize).Take(PageSize);
 
@@ -53,7 +54,7 @@ void Get(string url, Func<JsonObject, HttpContext, IResult> handle) => app.MapGe
     if (me == null) return Fail("请先登录");
     lock (store) return handle(me, c);
 });
-// Multipart posts: flat fields plus files, each file kept under its own name.
+// Multipart posts: flat fields plus files; the handler keeps the files it accepts.
 void Upload(string url, Func<JsonObject, JsonObject, HttpContext, IResult> handle) => app.MapPost(url, async (HttpContext c) =>
 {
     var form = await c.Request.ReadFormAsync();
@@ -64,16 +65,7 @@ void Upload(string url, Func<JsonObject, JsonObject, HttpContext, IResult> handl
     {
         row[field.Key] = FormValue(field.Value.ToString());
     }
-    lock (store)
-    {
-        foreach (var file in form.Files)
-        {
-            using var memory = new MemoryStream();
-            file.CopyTo(memory);
-            Save(memory.ToArray(), file.FileName);
-        }
-        return handle(me, row, c);
-    }
+    lock (store) return handle(me, row, c);
 });
 void Anonymous(string url, Func<JsonNode, HttpContext, IResult> handle) => app.MapPost(url, async (HttpContext c) =>
 {
@@ -162,7 +154,7 @@ Upload("v1/User/UpdateUserSetting", (me, form, c) =>
     var file = c.Request.Form.Files.FirstOrDefault();
     if (file != null)
     {
-        me["WxHeadImg"] = FileUrl(c, file.FileName);
+        me["WxHeadImg"] = FileUrl(c, Keep(file, $"avatar-{Int(me, "Id")}-{Guid.NewGuid():N}{Path.GetExtension(file.FileName)}"));
     }
     return Ok(new { WxHeadImg = Str(me, "WxHeadImg") });
 });
@@ -205,7 +197,7 @@ Get("User/GetSummary", (me, c) =>
     return Ok(new
     {
         NickName = Str(me, "NickName"), Id = id, Phone = Str(me, "Phone"), WxHeadImg = Str(me, "WxHeadImg"), Ftp = Int(me, "FTP"),
-        Sex = Int(me, "Sex"), CountryCode = "86", CountryImg = Url(c, "User/GetCountryImg?userid=" + id),
+        Sex = Int(me, "Sex"), CountryImg = Url(c, "User/GetCountryImg?userid=" + id),
         Weight = Num(me, "Weight"), BicycleWeight = Num(me, "BicycleWeight"), WheelDiameter = Int(me, "WheelDiameter"),
         Count = rides.Count + maps.Count,
         TotalKj = rides.Sum(r => Num(r, "Kj")) + maps.Sum(r => Num(r, "Kj")),
@@ -220,8 +212,7 @@ Get("User/GetSummary", (me, c) =>
         FiveMinutesMaxAp = Max(rankings, "FiveMinutesMaxAp"),
         SingleMaxCyclingTime = Math.Max(Max(rides, "TotalTicks"), Max(maps, "Ticks")),
         SingleTripDistance = Math.Max(Max(rides, "Distance"), Max(maps, "TotalDistance")).ToString(),
-        TotalClimb = "0", SingleElevationIncrease = "0",
-        CompleteRoute = maps.Count(r => Bool(r, "IsCompleted")), Tips = ""
+        CompleteRoute = maps.Count(r => Bool(r, "IsCompleted"))
     });
 });
 
@@ -313,6 +304,7 @@ Upload("WorkoutRecord/Add", (me, row, c) =>
     if (Mine(store.Records, me, Str(row, "Id")) == null && Rows(store.Records).Any(r => Str(r, "Id") == Str(row, "Id"))) return Fail("无权修改该记录");
     row["MemberId"] = Int(me, "Id");
     Upsert(store.Records, row);
+    foreach (var file in c.Request.Form.Files) Keep(file, file.FileName);
     return Ok();
 });
 Get("WorkoutRecord/GetLigthWeightAll", (me, c) => Ok(Rides(me).Select(r => Obj(new { Id = Str(r, "Id"), Updated = r["Updated"] }))));
@@ -321,7 +313,14 @@ Get("WorkoutRecord/GetListByIds", (me, c) =>
     var ids = Q(c, "ids").Split(',');
     return Ok(Rides(me).Where(r => ids.Contains(Str(r, "Id"))));
 });
-Get("WorkoutRecord/GetRecordDataFile", (me, c) => store.Files.TryGetValue(Q(c, "fileName"), out var bytes) ? Results.Bytes(bytes) : Results.NotFound());
+// Files of the member's own rides, or of rides shown in a room the member has joined.
+Get("WorkoutRecord/GetRecordDataFile", (me, c) =>
+{
+    var ride = Rows(store.Records).SingleOrDefault(r => Str(r, "Id") == Path.GetFileNameWithoutExtension(Q(c, "fileName")));
+    var room = Int(ride, "RoomId");
+    var allowed = ride != null && (Int(ride, "MemberId") == Int(me, "Id") || Int(Membership(me, room), "State") == 1 && RoomRides(room).Contains(ride));
+    return allowed && store.Files.TryGetValue(Q(c, "fileName"), out var bytes) ? Results.Bytes(bytes) : Results.NotFound();
+});
 app.MapGet("WorkoutRecord/Download", (HttpContext c) =>
     store.Files.TryGetValue(Q(c, "id") + ".txt", out var bytes) ? Results.File(bytes, "text/plain", Q(c, "id") + ".txt") : Results.NotFound());
 Post("WorkoutRecord/Delete", (me, b, c) =>
@@ -597,6 +596,7 @@ Upload("MapRecord/AddMapInterruptRecord", (me, row, c) =>
     row["UserId"] = Int(me, "Id");
     row["RankingId"] = store.NewId();
     Upsert(store.MapRecords, row);
+    foreach (var file in c.Request.Form.Files) Keep(file, file.FileName);
     return Ok(new { RankingId = Int(row, "RankingId") });
 });
 Post("MapRecord/DeleteMapInterruptRecord", (me, b, c) =>
