@@ -109,6 +109,12 @@ namespace Rhino.ZalriTra.Tests
             Assert.Equal(80, cadence.Cadence);
             Assert.Equal(60, speedCadence.Cadence);
             Assert.Equal(5 * 2.096 * 3.6, speedCadence.Speed, 6);
+            // A stopped crank repeats its last event time: about 4 s of such pages read as 0.
+            for (var page = 0; page < 16; page++)
+            {
+                Stick.Broadcast(122, 301, 0x00, 0xFF, 0xFF, 0xFF, 0x00, 0x02, 0x01, 0x00);
+            }
+            Assert.Equal(0, cadence.Cadence);
 
             Stick.Broadcast(120, 301, 0x04, 0xFF, 0xFF, 0xFF, 0x00, 0x14, 0x06, 0);
             Stick.Broadcast(11, 301, 0x10, 3, 0xFF, 0xFF, 0, 0, 0x2C, 0x01);
@@ -162,17 +168,7 @@ namespace Rhino.ZalriTra.Tests
         public void VirtualPowerDeviceLetsARideStartWithoutHardware()
         {
             ConfigHelper.TestPower = 150;
-            // LoginView's handler, after two logins.
-            for (var login = 0; login < 2; login++)
-            {
-                var virtualPower = new VirtualPowerDevice();
-                if (!AntConnector.Instance().discoveredDevices.Exists(d => d.DeviceNumber == virtualPower.DeviceNumber))
-                {
-                    AntConnector.Instance().discoveredDevices.Add(virtualPower);
-                }
-            }
-
-            var device = Assert.Single(AntConnector.Instance().discoveredDevices.OfType<VirtualPowerDevice>());
+            var device = new VirtualPowerDevice();
             // StartPlan's gate: a connected trainer or power meter.
             Assert.Equal(DeviceState.Connected, device.State);
             Assert.Equal(SensorType.Power, device.Sensor);

@@ -150,10 +150,15 @@ namespace Rhino.ZalriTra.Devices
     {
         private int? _lastTime;
         private int _lastRevolutions;
+        private int _stalePages;
+        /// <summary>
+        /// About 4 s of pages, at 4 a second, with no new event: the sensor has stopped.
+        /// </summary>
+        private const int StopPages = 16;
 
         /// <summary>
         /// Revolutions per second since the previous event; false on the first page and while the
-        /// event time has not changed.
+        /// event time has not changed, until StopPages such pages report 0.
         /// </summary>
         public bool Update(int eventTime, int revolutions, out double perSecond)
         {
@@ -161,13 +166,14 @@ namespace Rhino.ZalriTra.Devices
             var elapsed = (eventTime - _lastTime.GetValueOrDefault()) & 0xFFFF;
             var counted = (revolutions - _lastRevolutions) & 0xFFFF;
             var isNew = _lastTime != null && elapsed != 0;
+            _stalePages = isNew || _lastTime == null ? 0 : _stalePages + 1;
             if (isNew)
             {
                 perSecond = counted * 1024.0 / elapsed;
             }
             _lastTime = eventTime;
             _lastRevolutions = revolutions;
-            return isNew;
+            return isNew || _stalePages >= StopPages;
         }
 
         public void Clear()

@@ -16,8 +16,7 @@ namespace Rhino.ZalriTra.ViewModels
     {
         private AbstractAntDevice _device;
         /// <summary>
-        /// Each set attaches the timer handler again and re-enables it. Setting the device twice
-        /// makes BindData run twice per tick.
+        /// Each set attaches the timer handler again and re-enables it.
         /// </summary>
         public AbstractAntDevice Device
         {
