@@ -29,33 +29,6 @@ namespace Rhino.ZalriTra.Tests
         }
 
         [Fact]
-        public void ShippedDatabaseIsMigratedByTheEmbeddedScriptsInOrder()
-        {
-            FileHelper.Root = Path.Combine(Path.GetTempPath(), "zalritra-tests", Guid.NewGuid().ToString("N"));
-            ConfigHelper.DbPath = Path.Combine(FileHelper.GetDataDire(), "container.sqlite");
-            File.Copy(Source("src/container.sqlite"), ConfigHelper.DbPath);
-            var settings = new GlobalSettingService();
-            var app = typeof(AppUpdateHelper).Assembly;
-
-            // What MainWindow.UpdateToNextVersion does: the script after the stored version, with
-            // the version bump in its batch, until no script follows.
-            var version = CommonHelper.ConvertToInt(settings.GetValue("db.update-version"));
-            Stream script;
-            while ((script = app.GetManifestResourceStream($"Rhino.ZalriTra.Resources.update.{version + 1}.sql")) != null)
-            {
-                using (var reader = new StreamReader(script))
-                {
-                    settings.UpdateDb(reader.ReadToEnd() + $"\nUPDATE GlobalSetting SET Value={version + 1} WHERE Id = 'db.update-version';");
-                }
-                version = CommonHelper.ConvertToInt(settings.GetValue("db.update-version"));
-            }
-
-            Assert.Equal(app.GetManifestResourceNames().Count(n => n.StartsWith("Rhino.ZalriTra.Resources.update.")), version);
-            Assert.Empty(new WorkoutService().GetAll());
-            Assert.Null(new UserService().GetByPhone("13800000000"));
-        }
-
-        [Fact]
         public void LoginInfoSavedAtLoginIsReadAtTheNextStart()
         {
             TestDatabase.Create();

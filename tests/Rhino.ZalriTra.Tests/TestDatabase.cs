@@ -1,3 +1,4 @@
+using Rhino.ZalriTra.Helper;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Helper;
 using System;
@@ -10,19 +11,27 @@ using Xunit;
 namespace Rhino.ZalriTra.Tests
 {
     /// <summary>
-    /// A fresh data folder with the shipped database, brought up to date by the app's update script
-    /// in the batch MainWindow.UpdateToNextVersion runs.
+    /// A fresh data folder with the shipped database, brought up to date as
+    /// MainWindow.UpdateToNextVersion does: each embedded script after the stored version, with
+    /// the version bump in its batch.
     /// </summary>
     static class TestDatabase
     {
         public static void Create()
         {
-            var baseDir = AppDomain.CurrentDomain.BaseDirectory;
             FileHelper.Root = Path.Combine(Path.GetTempPath(), "zalritra-tests", Guid.NewGuid().ToString("N"));
             ConfigHelper.DbPath = Path.Combine(FileHelper.GetDataDire(), "container.sqlite");
-            File.Copy(Path.Combine(baseDir, "container.sqlite"), ConfigHelper.DbPath);
-            var sql = File.ReadAllText(Path.Combine(baseDir, "Resources", "update.1.sql"));
-            new GlobalSettingService().UpdateDb(sql + "\nUPDATE GlobalSetting SET Value=1 WHERE Id = 'db.update-version';");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "container.sqlite"), ConfigHelper.DbPath);
+            var settings = new GlobalSettingService();
+            Stream script;
+            for (var version = CommonHelper.ConvertToInt(settings.GetValue("db.update-version")) + 1;
+                (script = typeof(Log).Assembly.GetManifestResourceStream($"Rhino.ZalriTra.Resources.update.{version}.sql")) != null; version++)
+            {
+                using (var reader = new StreamReader(script))
+                {
+                    settings.UpdateDb(reader.ReadToEnd() + $"\nUPDATE GlobalSetting SET Value={version} WHERE Id = 'db.update-version';");
+                }
+            }
         }
     }
 }
