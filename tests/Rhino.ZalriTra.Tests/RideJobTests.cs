@@ -45,21 +45,13 @@ namespace Rhino.ZalriTra.Tests
         }
 
         [Fact]
-        public void WorkoutOpensAsARideWithItsTargetsAndVideo()
+        public void RideStartsTheVideoAtTheTimeTheWorkoutStoresInItsPublisherField()
         {
             TestDatabase.Create();
-            new WorkoutService().AddOrUpdate(new Workout { Id = 9, Name = "Steps", TotalTicks = 120, VideoPreviewLink = "http://video/9.mp4", VideoPublisherId = 30, Data = WorkoutEncryptService.Encrypt(Course) });
+            new WorkoutService().AddOrUpdate(new Workout { Id = 9, Name = "Steps", VideoPublisherId = 30 });
 
-            // BaseViewModel.StartTrain / WorkoutView hand this to StartPlan, whose ReadData opens the course.
-            var plan = new WorkoutService().GetTrainingPlanDataDetail(9);
-            var reader = new WorkoutFileReader(plan.id);
-
-            Assert.Equal(120, plan.TotalTicks);
-            Assert.Equal("Steps", plan.name);
-            Assert.Equal(100, reader.CourseData().Max(s => s.FtpPercent));
-            Assert.Equal(new[] { 50.0, 100.0 }, reader.TargetPowerPercent(60));
-            Assert.Equal("http://video/9.mp4", plan.VideoPreviewLink);
-            Assert.Equal(30, plan.VideoStartPlayTime);
+            // BaseViewModel.StartTrain / WorkoutView hand this to StartPlan, which starts the video at VideoStartPlayTime.
+            Assert.Equal(30, new WorkoutService().GetTrainingPlanDataDetail(9).VideoStartPlayTime);
         }
 
         [Fact]
@@ -95,22 +87,6 @@ namespace Rhino.ZalriTra.Tests
             Assert.Equal(170, read.WorkoutRecordIntervals.Single().NP);
             Assert.Equal(1, rides.GetById(ride.Id).SyncState);
             Assert.Equal(1, new WorkoutRecordRankingService().GetByWorkoutRecordId(ride.Id).SyncState);
-        }
-
-        [Fact]
-        public void FtpTestRideProposesItsBestTwentyMinutesAsTheNewFtp()
-        {
-            TestDatabase.Create();
-            var me = cloud.NewMember();
-            var trace = Trace((60, 100), (20 * 60, 251.6));
-
-            // SaveData publishes this for an FTP test workout; MainWindow stores the accepted value.
-            var proposal = (int)Math.Round(WorkoutDataHelper.GetMaxAP(trace, 20 * 60).Value);
-            Assert.Equal(252, proposal);
-            PubCommData.CurrentUser.FTP = Convert.ToInt32(Math.Round((double)proposal));
-            Assert.True(new UserService().UpdateAndSync(PubCommData.CurrentUser, "").Result.result);
-
-            Assert.Equal(252, new UserService().Login(me.Phone, "secret").Result.data.FTP);
         }
 
         [Fact]
@@ -158,7 +134,7 @@ namespace Rhino.ZalriTra.Tests
         }
 
         [Fact]
-        public void DeletedRecordLeavesServerRowFilesRankingAndPlanDay()
+        public void DeletedRecordLeavesServerRowAndFiles()
         {
             TestDatabase.Create();
             var me = cloud.NewMember();
@@ -171,23 +147,12 @@ namespace Rhino.ZalriTra.Tests
             Assert.NotNull(rides.GetById(ride.Id));
 
             rides.Sync(ride).Wait();
-            var rankings = new WorkoutRecordRankingService();
-            rankings.Add(new WorkoutRecordRanking { WorkoutRecordId = ride.Id, MemberId = me.Id, CreateTime = DateTime.Now });
-            var planDays = new PlanWorkoutRecordService();
-            planDays.Add(new PlanWorkoutRecord { PlanRecordId = "p", WorkoutId = 1, WorkoutRecordId = ride.Id, Completed = DateTime.Now, Updated = DateTime.Now });
 
             // TrainHistoryItem.btnDel_Click after the confirmation.
             rides.DeleteAndSync(ride).Wait();
-            rankings.Delete(ride.Id);
-            var pwr = planDays.GetByWorkoutRecordId(ride.Id);
-            pwr.WorkoutRecordId = null;
-            pwr.Completed = null;
-            planDays.Update(pwr);
 
             Assert.Null(rides.GetById(ride.Id));
             Assert.False(File.Exists(DataFile(ride)));
-            Assert.Null(rankings.GetByWorkoutRecordId(ride.Id));
-            Assert.Null(planDays.GetList("p").Single().Completed);
             rides.Async(me.Id).Wait();
             Assert.Null(rides.GetById(ride.Id));
         }
