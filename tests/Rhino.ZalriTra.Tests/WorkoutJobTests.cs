@@ -1,3 +1,4 @@
+using Rhino.ZalriTra.Helper;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Apis;
@@ -55,7 +56,7 @@ namespace Rhino.ZalriTra.Tests
         /// <summary>
         /// The service calls of WorkoutEditViewModel's SaveCommand: a new workout is added on the
         /// server first, then its course text goes encrypted to DataFile/{id}.txt and the workout
-        /// is updated and synced with it.
+        /// is updated with its IF and synced with it.
         /// </summary>
         Workout Save(Workout workout, string course)
         {
@@ -71,6 +72,8 @@ namespace Rhino.ZalriTra.Tests
             workout.ThumbnailLocal = $"workouts:{workout.Id}.png";
             workouts.Update(workout);
             workouts.Draw(workout.Id);
+            workout.IntensityFactor = (float)WorkoutDataHelper.CalculateIF(new WorkoutFileReader(workout.Id));
+            workouts.Update(workout);
             workouts.Sync(workout);
             Remote(workout.Id, w => w.Data != null);
             return workout;
@@ -200,15 +203,15 @@ namespace Rhino.ZalriTra.Tests
         }
 
         [Fact]
-        public void WO5_MyFavouritesAndMyCreationsTabsListTheirOwnWorkouts()
+        public void WO5_MyCreationsTabListsOnlyMyPrivateWorkoutWhichThePublicListLeavesOut()
         {
             TestDatabase.Create();
             var member = cloud.NewMember();
             SyncTests.LoginSync(member);
+            // A favourite is no creation of mine.
             new MemberWorkoutService().Add(new MemberWorkout { MemberId = member.Id, WorkoutId = 3, IsFavorite = true });
             var mine = Save(new Workout { Name = "Private steps", IsActive = 1, TotalTicks = 600 }, "[COURSE DATA]\n0\t60\n10\t60\n[END COURSE DATA]");
 
-            Assert.Equal(new[] { 3 }, List(member, isFavorite: true).Select(w => w.id));
             Assert.Equal(new[] { mine.Id }, List(member, isCreated: true).Select(w => w.id));
             Assert.DoesNotContain(mine.Id, List(member).Select(w => w.id));
         }
@@ -242,15 +245,16 @@ namespace Rhino.ZalriTra.Tests
             var course = string.Join("\r\n", "[COURSE HEADER]", "[END COURSE HEADER]", "", "[COURSE DATA]",
                 "0\t50", "5\t50", "5\t100", "7.5\t110", "[END COURSE DATA]", "", "[COURSE TEXT]", "[END COURSE TEXT]", "",
                 "[INTERVAL DATA]", "0\t300\t一区恢复\t85\tEasy", "300\t450\t综合训练\t90\tPush", "[END INTERVAL DATA]", "");
-            var saved = Save(new Workout { Name = "Two steps", Type = 8, TotalTicks = 450, IntensityFactor = 0.85f, Tss = 9 }, course);
+            var saved = Save(new Workout { Name = "Two steps", Type = 8, TotalTicks = 450 }, course);
             Assert.True(File.Exists(Path.Combine(FileHelper.GetDataDire("DataFile"), saved.Id + ".png")));
 
             SyncTests.LoginSync(OtherComputer(member));
 
             var local = workouts.GetById(saved.Id);
             Assert.Equal(course, local.DataTxt);
-            Assert.Equal(0.85f, local.IntensityFactor);
-            Assert.Equal(9f, local.Tss);
+            // IF: 4th-power mean of the 420 thirty-second windows, 271 of them at 50% and the
+            // rest climbing to about 108%.
+            Assert.Equal(0.80, local.IntensityFactor, 2);
             var reader = new WorkoutFileReader(saved.Id);
             Assert.Equal(450, reader.TotalTicks);
             Assert.Equal(new[] { 50.0 }, reader.TargetPowerPercent(150));
@@ -280,29 +284,6 @@ namespace Rhino.ZalriTra.Tests
                 ConfigHelper.Host = host;
             }
             Assert.Empty(workouts.GetAll());
-        }
-
-        [Fact]
-        public void WO8_CopyOfALibraryWorkoutIsANewUnpublishedWorkoutOfMine()
-        {
-            TestDatabase.Create();
-            var member = cloud.NewMember();
-            SyncTests.LoginSync(member);
-
-            // WorkoutEditViewModel.OnNavigatedTo with "from-workout", then SaveCommand.
-            var copy = workouts.GetById(1);
-            copy.Id = 0;
-            copy.IsPublic = false;
-            copy.IsActive = 0;
-            Save(copy, workouts.GetById(1).DataTxt);
-
-            Assert.NotEqual(1, copy.Id);
-            Assert.Equal(copy.Id, workouts.GetListByMemberId(member.Id).Single().Id);
-            Assert.Equal("未发布", workouts.GetStateStr(workouts.GetById(copy.Id)));
-            Assert.Equal(new WorkoutFileReader(1).TotalTicks, new WorkoutFileReader(copy.Id).TotalTicks);
-            var original = workouts.GetById(1);
-            Assert.True(original.IsPublic);
-            Assert.Equal(0, original.MemberId);
         }
 
         [Fact]

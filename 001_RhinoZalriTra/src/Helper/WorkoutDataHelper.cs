@@ -1,4 +1,5 @@
 using Rhino.ZalriTra.Model;
+using Rhino.ZalriTra.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +7,8 @@ using System.Linq;
 namespace Rhino.ZalriTra.Helper
 {
     /// <summary>
-    /// NP and best powers of a ride's per-second samples, as StartPlan stores them with the record.
+    /// NP and best powers of a ride's per-second samples, as StartPlan stores them with the record,
+    /// and the IF of a course, as WorkoutEditViewModel stores it with the workout.
     /// </summary>
     public class WorkoutDataHelper
     {
@@ -67,6 +69,29 @@ namespace Rhino.ZalriTra.Helper
                 return 0;
             }
             return Math.Pow(no.Sum() / no.Count, zs);
+        }
+
+        public static double CalculateIF(WorkoutFileReader reader)
+        {
+            List<double> list = new List<double>();
+            var courseDataList = reader.GetCourseDataList();
+            // Each window is 30 consecutive entries of the course data list, with FtpPercent taken
+            // as a fraction. Each window average is raised to the 4th power, those values are
+            // averaged, and the 4th root is taken. A steady 80% gives 0.8. If TotalTicks is 30 or
+            // less, no window is built and IF is 0.
+            for (int i = 0; i < reader.TotalTicks - 30; i++)
+            {
+                var source = courseDataList.Skip(i).Take(30);
+                if (source.Count() >= 30)
+                {
+                    list.Add(Math.Pow(source.Average((f) => f.FtpPercent * 0.01), 4.0));
+                }
+            }
+            if (list.Any())
+            {
+                return Math.Pow(list.Average(), 0.25);
+            }
+            return 0.0;
         }
     }
 }

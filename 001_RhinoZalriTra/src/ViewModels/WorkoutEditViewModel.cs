@@ -14,6 +14,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Input;
 using System.Windows.Media;
+using static Rhino.ZalriTra.Helper.WorkoutDataHelper;
 
 namespace Rhino.ZalriTra.ViewModels
 {
@@ -601,29 +602,6 @@ namespace Rhino.ZalriTra.ViewModels
             }
 
         }
-        private double CalculateIF(WorkoutFileReader reader)
-        {
-            List<double> list = new List<double>();
-            var courseDataList = reader.GetCourseDataList();
-            // Each window is 30 consecutive entries of the course data list, with FtpPercent taken
-            // as a fraction. Each window average is raised to the 4th power, those values are
-            // averaged, and the 4th root is taken. A steady 80% gives 0.8. If TotalTicks is 30 or
-            // less, no window is built and IF is 0.
-            for (int i = 0; i < reader.TotalTicks - 30; i++)
-            {
-                var source = courseDataList.Skip(i).Take(30);
-                if (source.Count() >= 30)
-                {
-                    list.Add(Math.Pow(source.Average((f) => f.FtpPercent * 0.01), 4.0));
-                }
-            }
-            if (list.Any())
-            {
-                return Math.Pow(list.Average(), 0.25);
-            }
-            return 0.0;
-        }
-
         private float CalculateAverageFtpPercent(WorkoutFileReader reader)
         {
             // Sum of FtpPercent over the course data list divided by TotalTicks.
