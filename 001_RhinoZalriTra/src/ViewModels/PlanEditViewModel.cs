@@ -23,8 +23,8 @@ namespace Rhino.ZalriTra.ViewModels
     {
         /// <summary>
         /// This keeps one instance alive in the region, so PlanId and _plan carry over between
-        /// navigations. OnNavigatedTo always reloads, but PlanId is only overwritten when a plan is
-        /// passed.
+        /// navigations. OnNavigatedTo always reloads, and sets PlanId from the plan passed (0 for
+        /// none).
         /// </summary>
         public bool KeepAlive
         {
@@ -847,12 +847,9 @@ namespace Rhino.ZalriTra.ViewModels
             // origin sets IsRoom.
             var origin = navigationContext.Parameters["origin"].ToString();
 
-            // With no plan passed, PlanId keeps its previous value because the instance is kept
-            // alive.
-            if (id != null)
-            {
-                PlanId = (id as Plan).Id;
-            }
+            // With no plan passed (the add button), PlanId is 0 and a new plan opens, although
+            // the instance is kept alive.
+            PlanId = (id as Plan)?.Id ?? 0;
             IsRoom = origin == "功率房计划";
             LoadData();
         }
