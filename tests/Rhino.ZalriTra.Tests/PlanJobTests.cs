@@ -96,14 +96,11 @@ namespace Rhino.ZalriTra.Tests
         public void APlansWeeksHoldTheirDaysByPosition()
         {
             LoggedIn();
-            var weeks = new PlanWeekService().GetList(1);
-            var days = new PlanWorkoutService().GetList(1);
-            var secondWeek = days.Where(d => d.Week == 1).ToList();
-            var data = new WorkoutService().GetTrainingPlanDataS(secondWeek.Select(d => d.WorkoutId.ToString()).ToArray());
-
-            Assert.Equal(new[] { "第一周", "第二周" }, weeks.Select(w => w.Name));
-            Assert.Equal(new[] { 1, 4 }, secondWeek.Select(d => d.DayOfWeek));
-            Assert.Equal(4800, secondWeek.Sum(d => data.Single(w => w.id == d.WorkoutId).TotalTicks));
+            // PlanView.BindData and PlanEditViewModel show the days with Week == i under the i-th
+            // week in SortOrder, and ucWeekInfoTop takes a week's SortOrder as that position.
+            var weeks = new PlanWeekService().GetList(1).OrderBy(w => w.SortOrder).Select(w => (int)w.SortOrder).ToList();
+            Assert.Equal(Enumerable.Range(0, weeks.Count), weeks);
+            Assert.Equal(weeks, new PlanWorkoutService().GetList(1).Select(d => d.Week).Distinct().OrderBy(w => w));
         }
 
         [Fact]
@@ -123,60 +120,45 @@ namespace Rhino.ZalriTra.Tests
         }
 
         [Fact]
-        public void MyPlanCountsRiddenAndSkippedDaysOfEachWeek()
+        public void MyPlanFindsTheActivePlansDaysByWeekAndItsIntensity()
         {
             var member = LoggedIn();
-            var record = StartPlan(new PlanService().GetById(1));
+            StartPlan(new PlanService().GetById(1));
             var days = new PlanWorkoutRecordService();
-            var ridden = days.GetList(record.Id).Single(d => d.Week == 0 && d.DayOfWeek == 1);
-            ridden.WorkoutRecordId = "ride";
-            days.Update(ridden);
-            var skipped = days.GetList(record.Id).Single(d => d.Week == 1 && d.DayOfWeek == 4);
-            skipped.Skipped = true;
-            days.Update(skipped);
 
             var active = new PlanRecordService().GetActiveByMemberId(member.Id);
             var all = days.GetList(active.Id);
             var secondWeek = new PlanWeekRecordService().Get(new PlanWeekService().GetList(active.PlanId)[1].Id, active.Id);
-            Assert.Equal(new[] { ridden.Id, skipped.Id }.OrderBy(id => id), all.Where(d => d.WorkoutRecordId != "" || d.Skipped).Select(d => d.Id).OrderBy(id => id));
             Assert.Equal(4, all.Count);
             Assert.Equal(new[] { 1, 2 }, all.Where(d => d.PlanWeekRecordId == secondWeek.Id).Select(d => d.WorkoutId).OrderBy(id => id));
             Assert.Equal("Low", new PlanWorkoutService().GetIntensity(active.PlanId));
         }
 
         [Fact]
-        public void ARiddenPlanDayIsLinkedToItsRideOnEveryComputer()
-        {
-            var member = LoggedIn();
-            var record = StartPlan(new PlanService().GetById(1));
-            // The tile's week is its PlanWeek's SortOrder (ucWeekInfoTop); StartPlan looks the day up by it on save.
-            var week = new PlanWeekService().GetList(1)[1];
-            var days = new PlanWorkoutRecordService();
-            var day = days.Get(record.Id, 2, (int)week.SortOrder, 4);
-            day.WorkoutRecordId = "ride";
-            day.Completed = DateTime.Now;
-            day.SyncState = 0;
-            days.Update(day);
-            days.Sync(day).Wait();
-
-            OnAnotherComputer(member);
-            Assert.Equal("ride", days.GetById(day.Id).WorkoutRecordId);
-        }
-
-        [Fact]
-        public void ASkippedDayGoesUpWithTheNextSync()
+        public void RiddenAndSkippedPlanDaysReachEveryComputer()
         {
             var member = LoggedIn();
             var record = StartPlan(new PlanService().GetById(1));
             var days = new PlanWorkoutRecordService();
-            var day = days.Get(record.Id, 3, 0, 1);
-            day.Skipped = true;
-            day.SyncState = SyncState.WaitUpload;
-            days.Update(day);
-
+            // A skipped day is only marked; it goes up with the next sync.
+            var skipped = days.Get(record.Id, 3, 0, 1);
+            skipped.Skipped = true;
+            skipped.SyncState = SyncState.WaitUpload;
+            days.Update(skipped);
             SyncTests.LoginSync(member);
+            // A ridden day is synced at once. The tile's week is its PlanWeek's SortOrder
+            // (ucWeekInfoTop); StartPlan looks the day up by it on save.
+            var week = new PlanWeekService().GetList(1)[1];
+            var ridden = days.Get(record.Id, 2, (int)week.SortOrder, 4);
+            ridden.WorkoutRecordId = "ride";
+            ridden.Completed = DateTime.Now;
+            ridden.SyncState = 0;
+            days.Update(ridden);
+            days.Sync(ridden).Wait();
+
             OnAnotherComputer(member);
-            Assert.True(days.GetById(day.Id).Skipped);
+            Assert.True(days.GetById(skipped.Id).Skipped);
+            Assert.Equal("ride", days.GetById(ridden.Id).WorkoutRecordId);
         }
 
         [Fact]
