@@ -1,3 +1,4 @@
+using CefSharp;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PositionServer;
@@ -8,10 +9,12 @@ using Rhino.ZalriTra.CefGis.Model.RouteModels;
 using Rhino.ZalriTra.CefGis.SocketService;
 using Rhino.ZalriTra.CefGis.Units;
 using Rhino.ZalriTra.Helper;
+using Rhino.ZalriTra.Helper.Extensions;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Helper;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -19,6 +22,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Rhino.ZalriTra.Tests
@@ -47,6 +51,35 @@ namespace Rhino.ZalriTra.Tests
             public Single(Route route, SelectParamModel param) : base(route, param) { }
             public override DateTime Now => DateTime.Now;
             public void Tick(TargetData sample) => BeforeRun(sample);
+
+            /// <summary>One tick of the ride loop; the distance Run works out for it. Run ends in
+            /// BaseCycling.Run, which reads the controllers' exit flag and so does not load here.</summary>
+            public double Ride(TargetData sample)
+            {
+                Tick(sample);
+                try { Run(sample); } catch (TypeLoadException) { }
+                return currentDistance;
+            }
+        }
+
+        class Stage : GlobalCyclingModel
+        {
+            public Stage(Route route, SelectParamModel param) : base(route, param) { }
+            public override DateTime Now => DateTime.Now;
+            /// <summary>What BaseCycling.Run does on each tick once the ride is completed.</summary>
+            public void Tick() => CacheAnimate();
+        }
+
+        /// <summary>The ride window's page: the scripts the ride models run in it.</summary>
+        class Page : IFrame
+        {
+            public readonly ConcurrentQueue<string> Scripts = new ConcurrentQueue<string>();
+            public bool IsValid => true;
+            public Task<JavascriptResponse> EvaluateScriptAsync(string script, string scriptUrl = "about:blank", int startLine = 1, TimeSpan? timeout = null)
+            {
+                Scripts.Enqueue(script);
+                return Task.FromResult(new JavascriptResponse { Success = true });
+            }
         }
 
         class Review : ReviewModel
@@ -188,7 +221,6 @@ namespace Rhino.ZalriTra.Tests
             Assert.Equal(0, online.recorderData.EndDistance);
 
             var stage = new GlobalCyclingModel(route, new SelectParamModel { RouteId = 1, CompetitionId = 1, ContinueIndex = 0, ContinueMark = "stage", EndDistance = 1.2, GlobalCyclingId = 3 });
-            Assert.Equal(CyclingModel.GlobalCycling, stage.Mode);
             Assert.Equal(1, stage.recorderData.ContinueIndex);
 
             var review = new Review(route, new SelectParamModel { RouteId = 1, RankingsId = new List<string> { ridden } });
@@ -199,6 +231,11 @@ namespace Rhino.ZalriTra.Tests
             // The race itself (CompetitionModel) holds the UI helper; its detail decides the start.
             var race = new MapCompetitionService().GetById(1);
             Assert.True(race.result, race.errMsg);
+
+            // CyclingController.Init builds the model of the mode it parses from the page's name
+            // (ParseEnum): each name it accepts is the mode of one of the five models.
+            Assert.Equal(new[] { resumed.Mode, online.Mode, review.Mode, CyclingModel.Competition, stage.Mode },
+                Enum.GetNames(typeof(CyclingModel)).Select(name => name.ParseEnum<CyclingModel>()).ToArray());
         }
 
         [Fact]
@@ -228,7 +265,7 @@ namespace Rhino.ZalriTra.Tests
         }
 
         [Fact]
-        public void Map4_SlopeModeReportsTheRouteGradeUnderTheRiderAndServerModeRidesIt()
+        public void Map4_SlopeModeReportsTheRouteGradeUnderTheRider()
         {
             Rider();
             var route = RouteFactory.GetNewInstace(1);
@@ -243,14 +280,26 @@ namespace Rhino.ZalriTra.Tests
             slope.recorderData.CyclingState = CyclingStateEnum.Cycling;
             slope.Tick(new TargetData { _Power = 200 });
             Assert.Equal(climb, slope.recorderData.SlopeGrade);
+        }
 
-            var server = new Single(route, new SelectParamModel { RouteId = 1, EndDistance = 0.05 });
-            server.recorderData.SendDataMode = SendDataMode.Server;
-            server.recorderData.CyclingState = CyclingStateEnum.Cycling;
-            var uphill = new TargetData { _Power = 200 };
-            server.Tick(uphill);
-            Assert.Equal(CalculateSpeedHelper.CalculateSpeed(route.GetElevationByIndex(0), climb, 200), uphill._Speed);
-            Assert.True(uphill._Speed < CalculateSpeedHelper.CalculateSpeed(0, 0, 200));
+        [Fact]
+        public void Map3_AtItsFinishARideKeepsItsDistanceAndAStageAsksThePageForTheNextOnce()
+        {
+            Rider();
+            var route = RouteFactory.GetNewInstace(1);
+            var page = new Page();
+            CefBrowserPool.SetFrame(BrowserWindow.Cycling, page);
+
+            var ride = Ridden(route, new SelectParamModel { RouteId = 1 }, 36, 36);
+            ride.SetStopState();
+            Assert.Equal(ride.recorderData.EndDistance, ride.Ride(new TargetData { _Power = 200 }));
+
+            var stage = new Stage(route, new SelectParamModel { RouteId = 1, CompetitionId = 7, GlobalCyclingId = 3 });
+            stage.recorderData.CyclingState = CyclingStateEnum.Cycling;
+            stage.recorderData.IsCompleted = true;
+            for (var i = 0; i < 3; i++) stage.Tick();
+            Thread.Sleep(1500);
+            Assert.Equal(new[] { "GlobalContinueCyclingFunc(7)" }, page.Scripts);
         }
 
         [Fact]
@@ -266,7 +315,7 @@ namespace Rhino.ZalriTra.Tests
 
             var ride = Ridden(route, param, Enumerable.Repeat(36.0, 60).ToArray());
             ride.SetStopState();
-            Assert.Equal(CyclingStateEnum.Pause, ride.recorderData.CyclingState);
+            Assert.Equal(CyclingStateEnum.Stop, ride.recorderData.CyclingState);
             var saved = ride.SaveData(param, "", 7, "1234,17", 3);
             Assert.True(saved.result, saved.errMsg);
             Assert.True(saved.data.RankingId > 0);

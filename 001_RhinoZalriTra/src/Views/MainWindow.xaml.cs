@@ -252,6 +252,7 @@ namespace Rhino.ZalriTra.Views
                     rbxljh.IsChecked = false;
                     rbljsb.IsChecked = false;
                     rbSupport.IsChecked = false;
+                    mapWorkout.IsChecked = false;
                     Grid_Races.Child = new MyView();
                     break;
                 case "editInfo":

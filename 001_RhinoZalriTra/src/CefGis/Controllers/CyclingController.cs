@@ -224,7 +224,7 @@ namespace Rhino.ZalriTra.CefGis.Controllers
                 case Model.CyclingModel.Competition:
                     CyclingModel = new CompetitionModel(Route, param);
                     break;
-                case Model.CyclingModel.GlobalCompetition:
+                case Model.CyclingModel.GlobalCycling:
                     CyclingModel = new GlobalCyclingModel(Route, param);
                     break;
             }

@@ -12,6 +12,5 @@ namespace Rhino.ZalriTra.CefGis.Model
         Review = 2,
         Competition = 3,
         GlobalCycling = 4,
-        GlobalCompetition = 5,
     }
 }

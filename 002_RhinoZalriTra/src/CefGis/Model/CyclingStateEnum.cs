@@ -9,12 +9,6 @@ namespace Rhino.ZalriTra.CefGis.Model
 
         Cycling,
 
-        Stop,
-
-        //暂停
-        Pause,
-
-        //即将结束
-        Prestop
+        Stop
     }
 }

@@ -317,12 +317,12 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
         }
 
         /// <summary>
-        /// Pauses the ride, then after a second tells the page to show the play button. The delay
+        /// Stops the ride, then after a second tells the page to show the play button. The delay
         /// runs on a pool thread so the tick is not blocked.
         /// </summary>
         protected virtual void CacheAnimate()
         {
-            if (recorderData.CyclingState != CyclingStateEnum.Pause)
+            if (recorderData.CyclingState != CyclingStateEnum.Stop)
             {
                 SetStopState();
                 Task.Run(() =>
@@ -338,11 +338,11 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
         /// </summary>
         public void SetStopState()
         {
-            // EndTime is set only on the first move to Pause, so repeat calls keep the first stop
+            // EndTime is set only on the first move to Stop, so repeat calls keep the first stop
             // time.
-            if (recorderData.CyclingState != CyclingStateEnum.Pause)
+            if (recorderData.CyclingState != CyclingStateEnum.Stop)
             {
-                recorderData.CyclingState = CyclingStateEnum.Pause;
+                recorderData.CyclingState = CyclingStateEnum.Stop;
                 EndTime = Now;
             }
         }

@@ -116,9 +116,9 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
         }
         protected override void CacheAnimate()
         {
-            // The Prestop check makes this fire once: SetStopState moves the state on, so later
+            // The Stop check makes this fire once: SetStopState moves the state to Stop, so later
             // ticks that still see IsCompleted do not call the next stage again.
-            if (this.recorderData.IsCompleted && this.recorderData.CyclingState != CyclingStateEnum.Prestop)
+            if (this.recorderData.IsCompleted && this.recorderData.CyclingState != CyclingStateEnum.Stop)
             { //判断是否已经到达目的地
                 this.SetStopState();
                 // The call to the page is delayed one second on a worker thread so the animation

@@ -146,7 +146,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
         protected override void Run(TargetData targetData)
         {
             // The moved distance is worked out first and then replaced while in Prepare. Other
-            // states, including Prestop, keep advancing.
+            // states, including Stop, keep advancing.
             currentDistance = recorderData.EndDistance + SpeedToDistance(targetData._Speed);
             if (recorderData.CyclingState == CyclingStateEnum.Prepare)
             {  //准备状态 距离保持之前

@@ -69,7 +69,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
             currentDistance = recorderData.EndDistance + dis;
             //准备状态 距离保持之前
             if (recorderData.CyclingState == CyclingStateEnum.Prepare ||
-                recorderData.CyclingState == CyclingStateEnum.Prestop)
+                recorderData.CyclingState == CyclingStateEnum.Stop)
             {
                 currentDistance = recorderData.EndDistance;
             }
