@@ -92,6 +92,8 @@ namespace Rhino.ZalriTra.Tests
             var b = cloud.NewMember();
             LoginSync(b);
             Assert.Equal(new[] { 1, 2, 3 }, workouts.GetAll().Select(w => w.Id).OrderBy(id => id));
+            // The library's courses come encrypted and are decrypted into their points.
+            Assert.Equal(new[] { 55, 55, 105, 105, 50, 50 }, new WorkoutFileReader(2).CourseData().Select(c => c.FtpPercent));
             Assert.Null(new WorkoutRecordService().GetById(ride.Id));
             Assert.Empty(new MemberWorkoutService().GetList(b.Id));
             Assert.Equal(new[] { 1 }, new PlanService().GetAll().Select(p => p.Id));

@@ -114,8 +114,8 @@ namespace Rhino.ZalriTra.Tests
             var found = Assert.Single(List(member, "FTP测试"));
             Assert.Equal(2, found.id);
             Assert.Equal("00:40:00", found.Duration);
-            // 83% of 200 W for 2400 s.
-            Assert.Equal(476, found.Kcal);
+            // 78.75% of 200 W for 2400 s.
+            Assert.Equal(452, found.Kcal);
         }
 
         [Fact]
