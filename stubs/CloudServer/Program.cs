@@ -264,6 +264,8 @@ Post("Workout/Sync", (me, b, c) =>
     var workout = b["Workout"].AsObject();
     var old = Rows(store.Workouts).SingleOrDefault(w => Int(w, "Id") == Int(workout, "Id"));
     if (old != null && Int(old, "MemberId") != Int(me, "Id")) return Fail("无权修改该课程");
+    // Syncs sent one after another may arrive out of order: an older version of the row is not kept.
+    if (old != null && DateTime.Parse(Str(workout, "Updated")) < DateTime.Parse(Str(old, "Updated"))) return Ok(old);
     b.AsObject().Remove("Workout");
     workout["MemberId"] = Int(me, "Id");
     workout["Data"] = b["CSVBytes"]?.DeepClone() ?? old?["Data"]?.DeepClone();
