@@ -161,6 +161,7 @@ Upload("v1/User/UpdateUserSetting", (me, form, c) =>
 
 Post("User/GetBindQrCode", (me, b, c) =>
 {
+    if (Bool(me, "_WxBound")) return Fail("已绑定微信");
     var token = Guid.NewGuid().ToString("N");
     store.Captchas["wx:" + token] = Str(me, "Id");
     return Ok(Url(c, "User/BindQrCode?token=" + token));
