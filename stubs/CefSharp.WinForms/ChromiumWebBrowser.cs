@@ -1,6 +1,7 @@
 // Stand-in for CefSharp.WinForms.ChromiumWebBrowser: a Windows Forms control that loads and
 // renders nothing. It keeps the address it was given and every script the app ran in its frame,
-// so a test can see what the app sent to the page.
+// so a test can see what the app sent to the page. Load hands a navigation to the request
+// handler first, as a browser does, so a try can play a page's redirect to the app.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -18,7 +19,7 @@ namespace CefSharp.WinForms
             _browser = new Browser(this);
         }
 
-        public string Address { get; }
+        public string Address { get; private set; }
 
         /// <summary>The scripts run in the main frame, oldest first.</summary>
         public List<string> Scripts { get; } = new List<string>();
@@ -41,6 +42,30 @@ namespace CefSharp.WinForms
 #pragma warning restore CS0067
 
         public IBrowser GetBrowser() => _browser;
+
+        /// <summary>
+        /// Navigates the main frame: the request handler sees the request first and may cancel it,
+        /// otherwise the url becomes the address. Nothing is fetched.
+        /// </summary>
+        public void Load(string url)
+        {
+            if (RequestHandler?.OnBeforeBrowse(this, _browser, _browser.MainFrame, new Request(url), false, false) != true)
+            {
+                Address = url;
+            }
+        }
+
+        class Request : IRequest
+        {
+            public Request(string url)
+            {
+                Url = url;
+            }
+
+            public string Url { get; }
+
+            public void SetHeaderByName(string name, string value, bool overwrite) => throw new NotSupportedException("Nothing is fetched, so no header is sent.");
+        }
 
         class Browser : IBrowser
         {

@@ -1,5 +1,6 @@
 // Stand-in for CefSharp's request, resource and keyboard handler types the app derives from or
-// implements. The browser stand-in calls none of them; a test may call the interface members.
+// implements. The browser stand-in's Load calls OnBeforeBrowse and nothing else; a test may call
+// the other interface members.
 namespace CefSharp
 {
     public enum CefReturnValue
