@@ -33,7 +33,7 @@ namespace Rhino.ZalriTra.Tests
         Room NewRoom(out t_user owner, string name = "Room")
         {
             owner = cloud.NewMember();
-            var province = CityHelper.GetProvince().First();
+            var province = CityHelper.GetProvince().Single(p => p == "四川省");
             var city = CityHelper.GetCity(province).First();
             var room = new Room
             {
