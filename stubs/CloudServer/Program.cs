@@ -161,6 +161,7 @@ Upload("v1/User/UpdateUserSetting", (me, form, c) =>
 
 Post("User/GetBindQrCode", (me, b, c) =>
 {
+    if (Bool(me, "_WxBound")) return Fail("已绑定微信");
     var token = Guid.NewGuid().ToString("N");
     store.Captchas["wx:" + token] = Str(me, "Id");
     return Ok(Url(c, "User/BindQrCode?token=" + token));
@@ -264,6 +265,8 @@ Post("Workout/Sync", (me, b, c) =>
     var workout = b["Workout"].AsObject();
     var old = Rows(store.Workouts).SingleOrDefault(w => Int(w, "Id") == Int(workout, "Id"));
     if (old != null && Int(old, "MemberId") != Int(me, "Id")) return Fail("无权修改该课程");
+    // Syncs sent one after another may arrive out of order: an older version of the row is not kept.
+    if (old != null && DateTime.Parse(Str(workout, "Updated")) < DateTime.Parse(Str(old, "Updated"))) return Ok(old);
     b.AsObject().Remove("Workout");
     workout["MemberId"] = Int(me, "Id");
     workout["Data"] = b["CSVBytes"]?.DeepClone() ?? old?["Data"]?.DeepClone();
