@@ -120,34 +120,37 @@ namespace Rhino.ZalriTra.Views
             {
                 for (int j = 0; j < antConnector.discoveredDevices.Count; j++)
                 {
-                    var item = antConnector.discoveredDevices[j];
-                    // delete is true for a heart-rate sensor whose deviceNumber appears on
-                    // more than one discovered entry. For example, two heart-rate entries
-                    // numbered 12 are both hidden.
-                    bool delete = antConnector.discoveredDevices.Count(d => d.searchProfile.deviceNumber == item.searchProfile.deviceNumber) > 1 && item.Sensor == SensorType.HeartRate;
-
-                    bool createFlag = false;
-
-                    foreach (DeviceView mDev in gdDevices.Children)
+                    for (int i = 0; i < 10; i++)
                     {
-                        // Tiles are matched to devices by reference.
-                        if (mDev.device == item)
+                        var item = antConnector.discoveredDevices[j];
+                        // delete is true for a heart-rate sensor whose deviceNumber appears on
+                        // more than one discovered entry. For example, two heart-rate entries
+                        // numbered 12 are both hidden.
+                        bool delete = antConnector.discoveredDevices.Count(d => d.searchProfile.deviceNumber == item.searchProfile.deviceNumber) > 1 && item.Sensor == SensorType.HeartRate;
+
+                        bool createFlag = false;
+
+                        foreach (DeviceView mDev in gdDevices.Children)
                         {
-                            createFlag = true;
-                            if (delete)
+                            // Tiles are matched to devices by reference.
+                            if (mDev.device == item)
                             {
-                                // The break right after this removal stops the enumeration
-                                // before the changed Children collection is read again.
-                                gdDevices.Children.Remove(mDev);
+                                createFlag = true;
+                                if (delete)
+                                {
+                                    // The break right after this removal stops the enumeration
+                                    // before the changed Children collection is read again.
+                                    gdDevices.Children.Remove(mDev);
+                                }
+                                break;
                             }
-                            break;
                         }
-                    }
 
-                    if (!createFlag && !delete)
-                    {
-                        gdDevices.Children.Add(new DeviceView(antConnector,item));
-                    }    
+                        if (!createFlag && !delete)
+                        {
+                            gdDevices.Children.Add(new DeviceView(antConnector,item));
+                        }    
+                    }
                 }
                 
                 // Drops tiles whose device is no longer in discoveredDevices.
