@@ -1208,7 +1208,7 @@ namespace Rhino.ZalriTra.Views
                         {
                             // Uses the plain plan percentage of FTP, without the _Percent scaling
                             // applied on screen.
-                            ftp = _workoutFileReader.TargetPowerPercent(item.Start).First() / 100 * GetFtp();
+                            ftp = _workoutFileReader.TargetPowerPercent(item.Start).Last() / 100 * GetFtp();
                         }
 
                         // Averages over nullable values skip nulls, so ticks without a reading do
