@@ -510,6 +510,7 @@ namespace Rhino.ZalriTra.ViewModels
                 }
                 else
                 {
+                    CourseList = new ObservableCollection<CourseDataViewModel>();
                     CourseList.Add(new CourseDataViewModel(MinuteChange, 0, 0) { Start = 0, End = 0, TargetCad = 90 });
                 }
             }
