@@ -6,8 +6,10 @@ using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.ViewModels;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -185,6 +187,23 @@ namespace Rhino.ZalriTra.Tests
 
             Assert.Equal(new[] { mine.Id }, plans.GetList(member.Id, 0, 20).Select(p => p.Id));
             Assert.Equal(new[] { room.Id }, plans.GetList(member.Id, 0, 20, "", true).Select(p => p.Id));
+
+            // CustomPlanViewModel.Load with the search box's lower-case text; its constructor
+            // needs MainWindow, so the fields it sets are set here.
+            var tab = (CustomPlanViewModel)FormatterServices.GetUninitializedObject(typeof(CustomPlanViewModel));
+            typeof(CustomPlanViewModel).GetField("_planService", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(tab, plans);
+            typeof(CustomPlanViewModel).GetField("pageIndex", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(tab, -1);
+            tab.List = new ObservableCollection<Plan>();
+            PubCommData.SearchKeyword = "min";
+            try
+            {
+                tab.Load();
+            }
+            finally
+            {
+                PubCommData.SearchKeyword = "";
+            }
+            Assert.Equal(new[] { mine.Id }, tab.List.Select(p => p.Id));
         }
 
         [Fact]

@@ -118,7 +118,7 @@ namespace Rhino.ZalriTra.ViewModels
             }
             // The search keyword comes from shared state. The last argument filters to power-room
             // plans.
-            var data = _planService.GetList(PubCommData.CurrentUser.Id, pageIndex, pageSize, PubCommData.SearchKeyword, Origin == "功率房计划");
+            var data = _planService.GetList(PubCommData.CurrentUser.Id, pageIndex, pageSize, PubCommData.SearchKeyword.ToUpper(), Origin == "功率房计划");
             List.AddRange(data);
             IsEmpty = !List.Any();
             flag = false;
