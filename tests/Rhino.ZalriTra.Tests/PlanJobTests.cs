@@ -98,11 +98,16 @@ namespace Rhino.ZalriTra.Tests
         public void APlansWeeksHoldTheirDaysByPosition()
         {
             LoggedIn();
-            // PlanView.BindData and PlanEditViewModel show the days with Week == i under the i-th
-            // week in SortOrder, and ucWeekInfoTop takes a week's SortOrder as that position.
-            var weeks = new PlanWeekService().GetList(1).OrderBy(w => w.SortOrder).Select(w => (int)w.SortOrder).ToList();
-            Assert.Equal(Enumerable.Range(0, weeks.Count), weeks);
-            Assert.Equal(weeks, new PlanWorkoutService().GetList(1).Select(d => d.Week).Distinct().OrderBy(w => w));
+            var plans = new PlanService();
+            var id = plans.AddOrUpdate(new Plan { Name = "Two weeks", ShortName = "2w", Description = "2w", MemberId = PubCommData.CurrentUser.Id, Updated = DateTime.Now },
+                new List<PlanWeek> { new PlanWeek { Name = "第一周", SortOrder = 0 }, new PlanWeek { Name = "第二周", SortOrder = 1 } },
+                new List<PlanWorkout> { new PlanWorkout { Week = 1, DayOfWeek = 4, WorkoutId = 2, Updated = DateTime.Now }, new PlanWorkout { Week = 0, DayOfWeek = 1, WorkoutId = 3, Updated = DateTime.Now } }).Result.data;
+
+            // PlanEditViewModel (like PlanView.BindData, a window) shows the days with Week == i
+            // under the i-th week.
+            var editor = Editor(plans.GetById(id));
+            Assert.Equal(new int?[] { 3, null }, editor.List.Select(w => w.Tue?.id));
+            Assert.Equal(new int?[] { null, 2 }, editor.List.Select(w => w.Fri?.id));
         }
 
         [Fact]
