@@ -210,9 +210,12 @@ namespace Rhino.ZalriTra.Tests
             SyncTests.LoginSync(member);
             // A favourite is no creation of mine.
             new MemberWorkoutService().Add(new MemberWorkout { MemberId = member.Id, WorkoutId = 3, IsFavorite = true });
-            var mine = Save(new Workout { Name = "Private steps", IsActive = 1, TotalTicks = 600 }, "[COURSE DATA]\n0\t60\n10\t60\n[END COURSE DATA]");
+            var mine = Save(new Workout { Name = "Private steps", IsActive = 1, TotalTicks = 600 }, "[COURSE DATA]\r\n0\t60\r\n10\t60\r\n[END COURSE DATA]");
 
-            Assert.Equal(new[] { mine.Id }, List(member, isCreated: true).Select(w => w.id));
+            var card = Assert.Single(List(member, isCreated: true));
+            Assert.Equal(mine.Id, card.id);
+            // The card's IF comes from the course points: 60% throughout.
+            Assert.Equal(0.6, card.IF, 2);
             Assert.DoesNotContain(mine.Id, List(member).Select(w => w.id));
         }
 
@@ -221,7 +224,7 @@ namespace Rhino.ZalriTra.Tests
         {
             TestDatabase.Create();
             var member = cloud.NewMember();
-            const string course = "[COURSE DATA]\n0\t70\n20\t70\n[END COURSE DATA]";
+            const string course = "[COURSE DATA]\r\n0\t70\r\n20\t70\r\n[END COURSE DATA]";
             var normal = Save(new Workout { Name = "Tempo", IsActive = 1, TotalTicks = 1200 }, course);
             var room = Save(new Workout { Name = "Room tempo", IsRoom = true, TotalTicks = 1200 }, course);
 
@@ -291,7 +294,7 @@ namespace Rhino.ZalriTra.Tests
         {
             TestDatabase.Create();
             var owner = cloud.NewMember();
-            var workout = Save(new Workout { Name = "Soon gone", IsActive = 1, IsPublic = true, TotalTicks = 600 }, "[COURSE DATA]\n0\t80\n10\t80\n[END COURSE DATA]");
+            var workout = Save(new Workout { Name = "Soon gone", IsActive = 1, IsPublic = true, TotalTicks = 600 }, "[COURSE DATA]\r\n0\t80\r\n10\t80\r\n[END COURSE DATA]");
 
             // WorkoutEditViewModel.DelCommand.
             workout.IsDeleted = true;
@@ -315,7 +318,7 @@ namespace Rhino.ZalriTra.Tests
         {
             TestDatabase.Create();
             var owner = cloud.NewMember();
-            var workout = Save(new Workout { Name = "Shared threshold", IsActive = 1, TotalTicks = 600 }, "[COURSE DATA]\n0\t95\n10\t95\n[END COURSE DATA]");
+            var workout = Save(new Workout { Name = "Shared threshold", IsActive = 1, TotalTicks = 600 }, "[COURSE DATA]\r\n0\t95\r\n10\t95\r\n[END COURSE DATA]");
 
             // CustomWorkoutsViewModel.PublicCommand.
             workout.IsPublic = true;
@@ -328,6 +331,8 @@ namespace Rhino.ZalriTra.Tests
             var other = cloud.NewMember();
             SyncTests.LoginSync(other);
             Assert.Equal(workout.Id, List(other, "Shared threshold").Single().id);
+            // The course points the other member rides (StartPlan reads them from the synced text).
+            Assert.Equal(new[] { (0, 95), (600, 95) }, new WorkoutFileReader(workout.Id).CourseData().Select(c => (c.Seconds, c.FtpPercent)));
 
             // The owner takes it back, so the shared cloud's library stays as the other tests expect.
             new UserService().Login(owner.Phone, "secret").Wait();
