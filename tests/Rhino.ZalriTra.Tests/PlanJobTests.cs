@@ -6,8 +6,10 @@ using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.ViewModels;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -96,11 +98,16 @@ namespace Rhino.ZalriTra.Tests
         public void APlansWeeksHoldTheirDaysByPosition()
         {
             LoggedIn();
-            // PlanView.BindData and PlanEditViewModel show the days with Week == i under the i-th
-            // week in SortOrder, and ucWeekInfoTop takes a week's SortOrder as that position.
-            var weeks = new PlanWeekService().GetList(1).OrderBy(w => w.SortOrder).Select(w => (int)w.SortOrder).ToList();
-            Assert.Equal(Enumerable.Range(0, weeks.Count), weeks);
-            Assert.Equal(weeks, new PlanWorkoutService().GetList(1).Select(d => d.Week).Distinct().OrderBy(w => w));
+            var plans = new PlanService();
+            var id = plans.AddOrUpdate(new Plan { Name = "Two weeks", ShortName = "2w", Description = "2w", MemberId = PubCommData.CurrentUser.Id, Updated = DateTime.Now },
+                new List<PlanWeek> { new PlanWeek { Name = "第一周", SortOrder = 0 }, new PlanWeek { Name = "第二周", SortOrder = 1 } },
+                new List<PlanWorkout> { new PlanWorkout { Week = 1, DayOfWeek = 4, WorkoutId = 2, Updated = DateTime.Now }, new PlanWorkout { Week = 0, DayOfWeek = 1, WorkoutId = 3, Updated = DateTime.Now } }).Result.data;
+
+            // PlanEditViewModel (like PlanView.BindData, a window) shows the days with Week == i
+            // under the i-th week.
+            var editor = Editor(plans.GetById(id));
+            Assert.Equal(new int?[] { 3, null }, editor.List.Select(w => w.Tue?.id));
+            Assert.Equal(new int?[] { null, 2 }, editor.List.Select(w => w.Fri?.id));
         }
 
         [Fact]
@@ -185,6 +192,23 @@ namespace Rhino.ZalriTra.Tests
 
             Assert.Equal(new[] { mine.Id }, plans.GetList(member.Id, 0, 20).Select(p => p.Id));
             Assert.Equal(new[] { room.Id }, plans.GetList(member.Id, 0, 20, "", true).Select(p => p.Id));
+
+            // CustomPlanViewModel.Load with the search box's lower-case text; its constructor
+            // needs MainWindow, so the fields it sets are set here.
+            var tab = (CustomPlanViewModel)FormatterServices.GetUninitializedObject(typeof(CustomPlanViewModel));
+            typeof(CustomPlanViewModel).GetField("_planService", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(tab, plans);
+            typeof(CustomPlanViewModel).GetField("pageIndex", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(tab, -1);
+            tab.List = new ObservableCollection<Plan>();
+            PubCommData.SearchKeyword = "min";
+            try
+            {
+                tab.Load();
+            }
+            finally
+            {
+                PubCommData.SearchKeyword = "";
+            }
+            Assert.Equal(new[] { mine.Id }, tab.List.Select(p => p.Id));
         }
 
         [Fact]
