@@ -63,12 +63,16 @@ namespace Rhino.ZalriTra.Services
                 Add(newModel);
             }
             // Re-reads the row because a newly added model has no other handle here; only a server
-            // success flips SyncState to 1, otherwise it stays 0 for Async to push later.
+            // success flips SyncState to 1, otherwise it stays 0 for Async to push later. The row is
+            // gone if the favourite was cancelled while the request was pending.
             if (await _memberWorkoutApi.Add(workoutId, date))
             {
                 var model = Get(memberId, workoutId);
-                model.SyncState = 1;
-                Update(model);
+                if (model != null)
+                {
+                    model.SyncState = 1;
+                    Update(model);
+                }
             }
         }
         public async void CancelAttention(int memberId, int workoutId)
@@ -96,7 +100,8 @@ namespace Rhino.ZalriTra.Services
 
         /// <summary>
         /// Order matters: unsynced local favourites are pushed first, so the server list fetched
-        /// afterwards already contains them and they are not deleted as server-missing.
+        /// afterwards already contains them. Only synced favourites (SyncState 1) are deleted as
+        /// server-missing, so ones whose push failed stay for the next call.
         /// </summary>
         public async Task Async(int memberId)
         {
@@ -117,7 +122,7 @@ namespace Rhino.ZalriTra.Services
             }
             var serverJoinJourneys = await _memberWorkoutApi.AsyncAll();//从服务器拿到所有
             // Re-read after the push so the delete pass sees current rows; an empty server list
-            // deletes every local favourite.
+            // deletes every synced local favourite.
             var localJourneys = GetList(memberId);
 
             //删除：如果在网络上没有本地有，则删除
@@ -125,7 +130,7 @@ namespace Rhino.ZalriTra.Services
             {
                 foreach (var item in localJourneys)
                 {
-                    if (serverJoinJourneys.All(l => l.WorkoutId != item.WorkoutId))
+                    if (item.SyncState == 1 && serverJoinJourneys.All(l => l.WorkoutId != item.WorkoutId))
 
                         Delete(item);
                 }

@@ -98,6 +98,33 @@ namespace Rhino.ZalriTra.Tests
             return web.DownloadString(ConfigHelper.Host + "MemberWorkout/AsyncAll");
         }
 
+        /// <summary>
+        /// The UI thread's part in the async void handlers: what they post back is queued and run
+        /// in turn, as the dispatcher does, after the clicks already made.
+        /// </summary>
+        sealed class UiThread : SynchronizationContext
+        {
+            readonly System.Collections.Concurrent.BlockingCollection<Action> posted = new System.Collections.Concurrent.BlockingCollection<Action>();
+            int running;
+
+            public override void Post(SendOrPostCallback d, object state) => posted.Add(() => d(state));
+            public override void OperationStarted() => Interlocked.Increment(ref running);
+            public override void OperationCompleted() => Interlocked.Decrement(ref running);
+
+            /// <summary>
+            /// Runs the handlers to their end and returns what one of them threw.
+            /// </summary>
+            public Exception RunAll()
+            {
+                Exception thrown = null;
+                while ((running > 0 || posted.Count > 0) && posted.TryTake(out var next, 5000))
+                {
+                    try { next(); } catch (Exception e) { thrown = e; }
+                }
+                return thrown;
+            }
+        }
+
         [Fact]
         public void WO1_BrowseListsTheSyncedLibraryRecommendedFirstSortedAndSearched()
         {
@@ -200,6 +227,29 @@ namespace Rhino.ZalriTra.Tests
             var card = List(again, isFavorite: true).Single();
             Assert.Equal(2, card.id);
             Assert.Equal(1, card.IsFavorite);
+        }
+
+        [Fact]
+        public void WO4_AFavouriteCancelledBeforeTheCloudAnsweredStaysCancelled()
+        {
+            TestDatabase.Create();
+            var member = cloud.NewMember();
+            var favorites = new MemberWorkoutService();
+            var ui = new UiThread();
+            var before = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(ui);
+            try
+            {
+                // The collect button clicked twice: the second click lands while the add is still on its way.
+                favorites.AddAttention(member.Id, 2);
+                favorites.CancelAttention(member.Id, 2);
+                Assert.Null(ui.RunAll());
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(before);
+            }
+            Assert.Empty(favorites.GetList(member.Id));
         }
 
         [Fact]
