@@ -49,10 +49,16 @@ namespace Rhino.ZalriTra.Services
                 info.Updated = date;
                 info.Completed = date;
                 info.IsActive = 0;
+                info.SyncState = 0;
                 Update(info);
-                // The Sync result is ignored, so the record keeps its current SyncState even when
-                // the server rejects it; the method returns true regardless.
-                await _planRecordApi.Sync(info);
+                // The plan is stopped locally whatever the server answers, so the method returns
+                // true; the record stays unsynced (SyncState 0) for Async to push unless the server
+                // accepts it now.
+                if (await _planRecordApi.Sync(info))
+                {
+                    info.SyncState = 1;
+                    Update(info);
+                }
 
                 return true;
             }

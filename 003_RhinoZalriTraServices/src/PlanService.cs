@@ -286,8 +286,13 @@ namespace Rhino.ZalriTra.Services
             if (needUpdateList.Any())
             {
                 // All new or changed plans are fetched in one call. data is read back through its
-                // string form into PlanAsyncInfo entries.
+                // string form into PlanAsyncInfo entries; a failed call or one without data leaves
+                // them for the next sync.
                 var result = await _planApi.GetPlans(needUpdateList.ToArray());
+                if (!result.result || result.data == null)
+                {
+                    return;
+                }
                 var resultJsonStr = result.data.ToString();
                 var data = JsonConvert.DeserializeObject<List<PlanAsyncInfo>>(resultJsonStr);
                 foreach (var id in needUpdateList)

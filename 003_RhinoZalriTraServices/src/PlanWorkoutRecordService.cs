@@ -85,8 +85,9 @@ namespace Rhino.ZalriTra.Services
 
         public async Task Async(int userId)
         {
-            // Pull, then push. New server records are inserted as synced. Existing ones are
-            // overwritten on any difference in Updated, with no one-second tolerance.
+            // Pull, then push. New server records are inserted as synced. Existing synced ones are
+            // overwritten on any difference in Updated, with no one-second tolerance; unsynced
+            // local ones (SyncState 0) are kept and uploaded below.
             var records = await this._planWorkoutRecordApi.Async();
             foreach (var item in records)
             {
@@ -96,7 +97,7 @@ namespace Rhino.ZalriTra.Services
                     item.SyncState = 1;
                     this.Add(item);
                 }
-                else if(localWorkoutRecord.Updated != item.Updated)
+                else if(localWorkoutRecord.SyncState == 1 && localWorkoutRecord.Updated != item.Updated)
                 {
                     // The server copy replaces the local row as delivered, including its
                     // SyncState.

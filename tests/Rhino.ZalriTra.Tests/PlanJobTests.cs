@@ -152,6 +152,12 @@ namespace Rhino.ZalriTra.Tests
             skipped.Skipped = true;
             skipped.SyncState = SyncState.WaitUpload;
             days.Update(skipped);
+            // A day changed here later than its cloud copy keeps the change through the sync's pull.
+            var changed = days.Get(record.Id, 1, 0, 3);
+            changed.Skipped = true;
+            changed.Updated = DateTime.Now;
+            changed.SyncState = SyncState.WaitUpload;
+            days.Update(changed);
             SyncTests.LoginSync(member);
             // A ridden day is synced at once. The tile's week is its PlanWeek's SortOrder
             // (ucWeekInfoTop); StartPlan looks the day up by it on save.
@@ -165,6 +171,7 @@ namespace Rhino.ZalriTra.Tests
 
             OnAnotherComputer(member);
             Assert.True(days.GetById(skipped.Id).Skipped);
+            Assert.True(days.GetById(changed.Id).Skipped);
             Assert.Equal("ride", days.GetById(ridden.Id).WorkoutRecordId);
         }
 
@@ -180,6 +187,58 @@ namespace Rhino.ZalriTra.Tests
             OnAnotherComputer(member);
             Assert.Null(records.GetActiveByMemberId(member.Id));
             Assert.NotNull(records.GetById(record.Id).Completed);
+        }
+
+        [Fact]
+        public void APlanEndedWhileTheCloudFailsIsEndedEverywhereAfterTheNextSync()
+        {
+            var member = LoggedIn();
+            var records = new PlanRecordService();
+            var record = StartPlan(new PlanService().GetById(1));
+
+            WhileTheCloudFails(() => Assert.True(records.StopPlan(records.GetActiveByMemberId(member.Id)).Result));
+            Assert.Null(records.GetActiveByMemberId(member.Id));
+            SyncTests.LoginSync(member);
+            OnAnotherComputer(member);
+            Assert.Null(records.GetActiveByMemberId(member.Id));
+            Assert.NotNull(records.GetById(record.Id).Completed);
+        }
+
+        /// <summary>
+        /// The cloud answering every call with a failure while act runs.
+        /// </summary>
+        static void WhileTheCloudFails(Action act)
+        {
+            var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            port.Start();
+            var prefix = $"http://127.0.0.1:{((System.Net.IPEndPoint)port.LocalEndpoint).Port}/";
+            port.Stop();
+            var listener = new System.Net.HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            Task.Run(() =>
+            {
+                var failure = System.Text.Encoding.UTF8.GetBytes("{\"result\":false,\"errMsg\":\"服务器繁忙\",\"data\":null}");
+                while (true)
+                {
+                    System.Net.HttpListenerContext call;
+                    try { call = listener.GetContext(); } catch (Exception) { return; }
+                    call.Response.ContentType = "application/json";
+                    call.Response.OutputStream.Write(failure, 0, failure.Length);
+                    call.Response.Close();
+                }
+            });
+            var host = Services.Helper.ConfigHelper.Host;
+            Services.Helper.ConfigHelper.Host = prefix;
+            try
+            {
+                act();
+            }
+            finally
+            {
+                Services.Helper.ConfigHelper.Host = host;
+                listener.Close();
+            }
         }
 
         [Fact]
