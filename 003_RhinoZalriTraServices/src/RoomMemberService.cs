@@ -65,6 +65,10 @@ namespace Rhino.ZalriTra.Services
             {
                 return new JsonResult { result = false, errMsg = res.errMsg };
             }
+            using (var conn = GetSQLiteConnection())
+            {
+                conn.Delete<RoomMember>(id);
+            }
             return new JsonResult { result = true };
         }
 

@@ -21,7 +21,7 @@ namespace Rhino.ZalriTra.Services
         {
             using (var conn = GetSQLiteConnection())
             {
-                return conn.Table<RoomNotice>().OrderByDescending(d => d.Id).ToList();
+                return conn.Table<RoomNotice>().OrderByDescending(d => d.Id).Skip(pageIndex * pageSize).Take(pageSize).ToList();
             }
         }
 
@@ -46,6 +46,7 @@ namespace Rhino.ZalriTra.Services
             }
 
             info.Id = res.data.Id;
+            base.Add(info);
             return new JsonResult { result = true };
         }
 
@@ -57,6 +58,7 @@ namespace Rhino.ZalriTra.Services
                 return new JsonResult { result = false, errMsg = res.errMsg };
             }
 
+            Delete(id);
             return new JsonResult { result = true };
         }
         void Delete(int id)

@@ -47,6 +47,11 @@ namespace Rhino.ZalriTra.Services
                 return new JsonResult { result = false, errMsg = res.errMsg };
             }
             info.Id = res.data.Id;
+            // An edited room comes here with its Id too, so its row is replaced.
+            using (var conn = GetSQLiteConnection())
+            {
+                conn.InsertOrReplace(info);
+            }
             return new JsonResult() { result = true };
         }
 

@@ -95,6 +95,8 @@ namespace Rhino.ZalriTra.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, new WebClient().DownloadData(saved.LogoUrl));
             Assert.Equal(new[] { room.Province, room.City, room.Area }, new[] { saved.Province, saved.City, saved.Area });
 
+            Assert.Equal("Room", rooms.GetById(room.Id).Name);
+
             var edit = new Room { Id = room.Id, Name = "Renamed", MemberId = owner.Id, Num = 200, Province = room.Province, Created = DateTime.Now };
             Assert.True(rooms.AddAndSync(edit).Result.result);
             var edited = rooms.GetRemoteDetail(room.Id).Result.data.Room;
@@ -103,6 +105,7 @@ namespace Rhino.ZalriTra.Tests
             Assert.Equal("Renamed", edited.Name);
             Assert.Equal(200, edited.Num);
             Assert.Equal(saved.LogoUrl, edited.LogoUrl);
+            Assert.Equal("Renamed", rooms.GetList(owner.Id, 0).Single().Name);
         }
 
         [Fact]
@@ -192,11 +195,15 @@ namespace Rhino.ZalriTra.Tests
             Assert.True(notices.AddAndSync(first).Result.result);
             Assert.True(notices.AddAndSync(second).Result.result);
             var listed = rooms.GetRemoteDetail(room.Id).Result.data.Notices.Select(n => n.Id).ToList();
+            // Kept here too, newest first, a page at a time.
+            Assert.Equal(second.Id, notices.GetList(0, 1).Single().Id);
+            Assert.Equal(first.Id, notices.GetList(1, 1).Single().Id);
             Assert.True(notices.DeleteAndSync(first.Id).Result.result);
             var left = rooms.GetRemoteDetail(room.Id).Result.data.Notices.Single();
 
             Assert.Equal(new[] { second.Id, first.Id }, listed);
             Assert.Equal("No ride Sunday", left.Content);
+            Assert.Equal(second.Id, notices.GetList(0, 10).Single().Id);
         }
 
         [Fact]
