@@ -102,6 +102,24 @@ namespace Rhino.ZalriTra.Tests
         }
 
         [Fact]
+        public void AnUploadedRideLeavesItsFilesFreeToChange()
+        {
+            TestDatabase.Create();
+            var member = cloud.NewMember();
+            var ride = Ride(member, 300, 410);
+            var rides = new WorkoutRecordService();
+            rides.Add(ride);
+
+            rides.Sync(ride).Wait();
+
+            Assert.Equal(1, rides.GetById(ride.Id).SyncState);
+            foreach (var file in new[] { ride.DataLocal, ride.ImageLocal })
+            {
+                File.Open(Path.Combine(FileHelper.GetDataDire("WorkoutRecords"), file), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+            }
+        }
+
+        [Fact]
         public void SummaryIsCountedFromTheStoredRides()
         {
             TestDatabase.Create();

@@ -124,17 +124,27 @@ namespace Rhino.ZalriTra.Services.Apis
 
         /// <summary>
         /// Each file is keyed by its file name only. Two paths with the same file name make Add
-        /// throw ArgumentException.
+        /// throw ArgumentException. The opened files are closed when the upload ends or fails.
         /// </summary>
         protected string Upload(string url, Object data, IList<string> files)
         {
             var dic = new Dictionary<string, System.IO.Stream>();
-            foreach (var item in files)
+            try
             {
-                var st = System.IO.File.OpenRead(item);
-                dic.Add(System.IO.Path.GetFileName(item), st);
+                foreach (var item in files)
+                {
+                    var st = System.IO.File.OpenRead(item);
+                    dic.Add(System.IO.Path.GetFileName(item), st);
+                }
+                return Upload(url, data, dic);
             }
-            return Upload(url, data, dic);
+            finally
+            {
+                foreach (var st in dic.Values)
+                {
+                    st.Dispose();
+                }
+            }
         }
 
         /// <summary>
