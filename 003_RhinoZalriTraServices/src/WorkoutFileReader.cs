@@ -236,8 +236,8 @@ namespace Rhino.ZalriTra.Services
             {
                 return TimeSpan.FromSeconds((_actualIntervalDataList.Where(i => i.Start > ticks).Min(i => i.Start) - ticks));
             }
-            //最后在区间内（最后一个interval）
-            return TimeSpan.FromSeconds(_actualIntervalDataList.Where(id => id.Start <= ticks && id.End >= ticks).Min(i => i.End) - ticks);
+            //最后在区间内（最后一个interval）; past every interval nothing is left
+            return TimeSpan.FromSeconds((_actualIntervalDataList.Where(id => id.Start <= ticks && id.End >= ticks).Min(i => (int?)i.End) ?? ticks) - ticks);
         }
     }
 }

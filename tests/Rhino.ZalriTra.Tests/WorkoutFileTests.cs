@@ -30,6 +30,8 @@ namespace Rhino.ZalriTra.Tests
             Assert.Equal(90, intervals[1].TargetCad);
             Assert.Equal("Keep it smooth", intervals[1].Hint);
             Assert.Equal(TimeSpan.FromSeconds(200), reader.TimeToNextInterval(100));
+            // Past the last point and every interval nothing is left to count down.
+            Assert.Equal(TimeSpan.Zero, reader.TimeToNextInterval(900));
             Assert.Equal("", WorkoutEncryptService.Decrypt(new byte[0]));
         }
 
