@@ -21,11 +21,11 @@ namespace Rhino.ZalriTra.Services
         /// </summary>
         /// <param name="id"></param>
         /// <returns></returns>
-        public PlanRecord GetById(string id)
+        public PlanWeekRecord GetById(string id)
         {
             using (var conn = base.GetSQLiteConnection())
             {
-                return conn.Query<PlanRecord>("select * from PlanWeekRecord where id = ?", id).SingleOrDefault();
+                return conn.Query<PlanWeekRecord>("select * from PlanWeekRecord where id = ?", id).SingleOrDefault();
             }
         }
 

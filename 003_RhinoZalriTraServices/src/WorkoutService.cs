@@ -556,7 +556,7 @@ namespace Rhino.ZalriTra.Services
                     var t = $"{ts.Hours:00}:{ts.Minutes:00}:{ts.Seconds:00}";
 
                     model.Duration = t;
-                    model.IsFavorite = 1;
+                    model.IsFavorite = db.ExecuteScalar<int>("select count(*) from MemberWorkout where MemberId = ? and WorkoutId = ? and IsFavorite = 1", currentUser.Id, workout.Id) > 0 ? 1 : 0;
                     model.MemberName = workout.MemberName;
                     model.ShortDesc = workout.ShortDesc;
                     model.Kcal = Math.Round(workout.AverageFtpPercent * currentUser.FTP * 0.01 * workout.TotalTicks * 0.005 / 4.184);
@@ -758,8 +758,10 @@ namespace Rhino.ZalriTra.Services
                         double[] target = workout.TargetPowerPercent(t);
                         int tx = (int)Math.Floor(t * xscale);
                         int ty = (int)Math.Floor(target[0] * yscale);
-                        g.DrawLine(new Pen(ColorTranslator.FromHtml("#5097ff"), 0.1f),
-                            new Point(tx, 0), new Point(tx, ty));
+                        using (var pen = new Pen(ColorTranslator.FromHtml("#5097ff"), 0.1f))
+                        {
+                            g.DrawLine(pen, new Point(tx, 0), new Point(tx, ty));
+                        }
                     }
                     string newFileName = Path.Combine(FileHelper.GetDataDire("DataFile"), $"{id}.png");
                     bmp.Save(newFileName, System.Drawing.Imaging.ImageFormat.Png);

@@ -118,7 +118,10 @@ namespace Rhino.ZalriTra.Services.Helper
             // The ring has to be drawn after the fill so that it covers the anti-aliased edge of
             // the ellipse instead of being painted over by it.
             srcBmp = AddBorder(srcBmp);
-            return ImageToBase64(srcBmp);
+            using (srcBmp)
+            {
+                return ImageToBase64(srcBmp);
+            }
         }
 
         /// <summary>
