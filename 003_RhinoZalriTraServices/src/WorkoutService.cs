@@ -537,6 +537,7 @@ namespace Rhino.ZalriTra.Services
             using (var db = GetSQLiteConnection())
             {
                 var workouts = db.Table<Workout>().Where(d => d.IsDeleted == false && d.IsRoom == true && d.IsActive == 1 && d.MemberId == memberId).ToList();
+                var memberWorkouts = _memberWorkoutService.GetList(currentUser.Id);
                 var result = new List<TrainingPlanData>();
                 foreach (var workout in workouts)
                 {
@@ -556,7 +557,7 @@ namespace Rhino.ZalriTra.Services
                     var t = $"{ts.Hours:00}:{ts.Minutes:00}:{ts.Seconds:00}";
 
                     model.Duration = t;
-                    model.IsFavorite = db.ExecuteScalar<int>("select count(*) from MemberWorkout where MemberId = ? and WorkoutId = ? and IsFavorite = 1", currentUser.Id, workout.Id) > 0 ? 1 : 0;
+                    model.IsFavorite = memberWorkouts.Any(d => d.WorkoutId == workout.Id && d.IsFavorite) ? 1 : 0;
                     model.MemberName = workout.MemberName;
                     model.ShortDesc = workout.ShortDesc;
                     model.Kcal = Math.Round(workout.AverageFtpPercent * currentUser.FTP * 0.01 * workout.TotalTicks * 0.005 / 4.184);
