@@ -89,8 +89,8 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
             if (!re.result)
             {
                 Rhino.ZalriTra.CefGis.Units.UIHelper.ShowError(re.errMsg);
-                // If the competition fails to load, mapCompetition stays null and CanStart always
-                // returns false.
+                // If the competition fails to load, mapCompetition stays null, CanStart always
+                // returns false and the start countdown is 0.
                 return;
             }
             mapCompetition = re.data;
@@ -165,7 +165,8 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
                     }
                     index++;
 
-                    var distance = Math.Round(TurfHelper.GetDistances(me, u.Point), 2);
+                    // Points are lat,lon; GetDistances takes lon,lat.
+                    var distance = Math.Round(TurfHelper.GetDistances(new double[] { me[1], me[0] }, new double[] { u.Point[1], u.Point[0] }), 2);
                     // Riders listed after self are behind, so their gap is negative. Riders ahead
                     // have a positive straight-line gap.
                     if (ddd)
@@ -194,7 +195,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
             List<CompetitionResultModel> results = new List<CompetitionResultModel>();
             // Final results are fetched only after self has finished or saved, or when the race
             // already has a record.
-            if (recorderData.IsCompleted || recorderData.Saved || this.mapCompetition.HasRecord)
+            if (recorderData.IsCompleted || recorderData.Saved || this.mapCompetition?.HasRecord == true)
             {
                 var rankings = users.Where(d => d.IsCompleted || d.Saved);
 
@@ -280,7 +281,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
 
         public int StartCountdown()
         {
-            if (this.CanStart())
+            if (this.CanStart() || this.mapCompetition == null)
                 return 0;
             else
                 return (int)Math.Floor((this.mapCompetition.StartTime - Now).TotalSeconds);
