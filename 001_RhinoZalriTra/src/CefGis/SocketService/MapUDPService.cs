@@ -253,16 +253,23 @@ namespace Rhino.ZalriTra.CefGis.SocketService
                 {
                     // A copy is returned so that callers can enumerate it while SetOnlineUser
                     // changes the list.
-                    return onlineUsers.ToList();
+                    lock (locker)
+                    {
+                        return onlineUsers.ToList();
+                    }
                 }
             }
 
             private readonly MapWorkoutService apiService = new MapWorkoutService();
             private readonly List<OnlineUser> onlineUsers = new List<OnlineUser>();
             private static readonly object locker = new object();
+            private static readonly object batchLocker = new object();
 
             public void SetOnlineUser(List<ReceiveMsgModel> mes)
             {
+                // The heartbeat timer and the socket thread both apply batches: one batch is applied
+                // at a time, and the list is changed under locker, which the copy above takes too.
+                lock (batchLocker)
                 try
                 {
                     List<ReceiveMsgModel> received = RemoveExceptionData(mes);
@@ -273,7 +280,7 @@ namespace Rhino.ZalriTra.CefGis.SocketService
                     if (needAddtUsers.Any())
                     {
                         List<OnlineUser> userInfos = apiService.GetOnlineUserInfo(needAddtUsers);
-                        onlineUsers.AddRange(userInfos);
+                        lock (locker) onlineUsers.AddRange(userInfos);
                     }
 
                     foreach (OnlineUser user in onlineUsers)
@@ -303,7 +310,7 @@ namespace Rhino.ZalriTra.CefGis.SocketService
 
                     // Riders for which IsLost holds are removed only after the update, so riders
                     // refreshed in this batch are evaluated with their new data.
-                    onlineUsers.RemoveAll(u => u.IsLost);
+                    lock (locker) onlineUsers.RemoveAll(u => u.IsLost);
                 }
                 catch (Exception) { }
             }
@@ -359,6 +366,7 @@ namespace Rhino.ZalriTra.CefGis.SocketService
         class PfTcpClient : NetCoreServer.TcpClient
         {
             private bool _stop;
+            private string _partial = "";
             private Action<List<ReceiveMsgModel>> _action;
             public PfTcpClient(string address, int port, Action<List<ReceiveMsgModel>> action) : base(address, port)
             {
@@ -379,6 +387,7 @@ namespace Rhino.ZalriTra.CefGis.SocketService
 
             protected override void OnConnected()
             {
+                _partial = "";
                 base.OnConnected();
             }
 
@@ -396,10 +405,13 @@ namespace Rhino.ZalriTra.CefGis.SocketService
 
             protected override void OnReceived(byte[] buffer, long offset, long size)
             {
-                string s = Encoding.UTF8.GetString(buffer, (int)offset, (int)size);
+                string s = _partial + Encoding.UTF8.GetString(buffer, (int)offset, (int)size);
                 List<ReceiveMsgModel> msgs = new List<ReceiveMsgModel>();
                 // A single read may hold several messages separated by '|'. Parts that fail to
-                // parse are skipped, and the whole read is delivered as one batch.
+                // parse are skipped, and the whole read is delivered as one batch. A last part
+                // that does not parse is a message cut by the read: it is kept for the next read.
+                string last = s.Substring(s.LastIndexOf('|') + 1);
+                _partial = ReceiveMsgModel.Parse(last) == null ? last : "";
                 foreach (string m in s.Split('|'))
                 {
                     ReceiveMsgModel msg = ReceiveMsgModel.Parse(m);
