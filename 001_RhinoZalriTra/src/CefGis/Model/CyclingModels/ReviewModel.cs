@@ -67,11 +67,13 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
             if (Ticks == 0) { return; }
 
             List<RankingSortData> RankingSortDataList = new List<RankingSortData>();
+            RankingSortData mydata = null;
             foreach (var r in riders)
             {
-                if (r.IsSelf)
+                // A replayed record of the current user is also IsSelf; it is ranked as a replay.
+                if (r.IsSelf && r.riderType != RiderType.Review)
                 {
-                    RankingSortDataList.Add(new RankingSortData
+                    RankingSortDataList.Add(mydata = new RankingSortData
                     {
                         UserId = recorderData.BelongUserId,
                         WxHeadImg = r.CircHeadImg,
@@ -120,9 +122,8 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
             // Riders are sorted by distance, largest first. On equal distance, the one who took
             // fewer ticks ranks higher.
             RankingSortDataList = RankingSortDataList.OrderByDescending(h => h.TotalTime).ThenBy(n => n.Ticks).ToList();
-            // Single requires exactly one entry for the current user. Only the self rider adds an
-            // entry with BelongUserId, so this throws if there is no self rider.
-            var mydata = RankingSortDataList.Single(r => r.UserId == recorderData.BelongUserId);
+            // mydata is the live rider's entry; a replayed record of the same user shares its
+            // UserId, so the entry itself is looked up rather than the id.
             foreach (var item in RankingSortDataList)
             {
                 // The gap to the user is the distance difference times 1000 and rounded. For
@@ -133,7 +134,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
             outData.Ranking = new CyclingFrameRankingModel
             {
                 sort = RankingSortDataList,
-                myranking = RankingSortDataList.FindIndex(n => n.UserId == recorderData.BelongUserId) + 1,
+                myranking = RankingSortDataList.IndexOf(mydata) + 1,
             };
             if (recorderData.CyclingState != CyclingStateEnum.Cycling)
             {
