@@ -73,8 +73,9 @@ namespace Rhino.ZalriTra.CefGis.Units
                 if (!part.Any())
                     break;
                 // Keyed by the Ticks of the window's first sample; two samples with equal Ticks
-                // make Add throw.
-                rankingList.Add(list[outerIndex].Ticks, Math.Round(part.Average(s => s._Power)));
+                // make Add throw. Missing readings are left out of the average; a window with none
+                // valid averages 0.
+                rankingList.Add(list[outerIndex].Ticks, Math.Round(part.Where(s => s._Power > -1).Select(s => s._Power).DefaultIfEmpty().Average()));
             }
 
             // Returns the earliest window holding the best rounded average, as (Ticks, power); it
