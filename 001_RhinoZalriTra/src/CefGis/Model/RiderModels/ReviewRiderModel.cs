@@ -31,7 +31,7 @@ namespace Rhino.ZalriTra.CefGis.Model.RiderModels
             }
 
             // Ticks 0 and 1 both start from distance 0.
-            double preDistance = ticks == 1 || ticks == 0 ? 0 : ticks >= record.Length ? TargetData.Read(record[record.Length - 1])._Distance : TargetData.Read(record[ticks - 2])._Distance;
+            double preDistance = ticks == 1 || ticks == 0 ? 0 : ticks > record.Length ? TargetData.Read(record[record.Length - 1])._Distance : TargetData.Read(record[ticks - 2])._Distance;
 
             OutUser outUser = new OutUser
                 {
