@@ -36,6 +36,7 @@ namespace Rhino.ZalriTra.CefGis.Model.RiderModels
                 if(cyclingState != CyclingStateEnum.Cycling)
                 {
                     result.NextDistance = preDistance;
+                    result.Point = turfHelper.Along(preDistance);
                 }
 
                 return result;
