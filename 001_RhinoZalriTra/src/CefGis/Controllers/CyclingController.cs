@@ -459,29 +459,23 @@ namespace Rhino.ZalriTra.CefGis.Controllers
 
         private double UpDateSpeed()
         {
-            if (null != SpeedDevice)
-                return SpeedDevice.Speed;
-            return 0;
+            return SpeedDevice?.Speed ?? 0;
         }
 
         private int? UpDataHeart()
         {
-            if (null != HeartDevice)
-                return HeartDevice.HeartRate;
-            return null;
+            return HeartDevice?.HeartRate;
         }
 
         private double UpdatePower()
         {
-            return PowerDevice == null ? 0 : PowerDevice.Power;
+            return PowerDevice?.Power ?? 0;
 
         }
 
         private int UpdateCadence()
         {
-            if (null != CadenceDevice)
-                return CadenceDevice.Cadence;
-            return 0;
+            return CadenceDevice?.Cadence ?? 0;
         }
         private double UpdateDistance(double speed)
         {
