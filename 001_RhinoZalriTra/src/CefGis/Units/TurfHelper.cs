@@ -12,7 +12,8 @@ using static Rhino.ZalriTra.CefGis.Units.TurfHelper;
 namespace Rhino.ZalriTra.CefGis.Units
 {
     /// <summary>
-    /// Route geometry over TurfCS; positions arrive as [x, y] pairs in GeoJSON order.
+    /// Route geometry over TurfCS; route points arrive as [latitude, longitude] pairs, as the route
+    /// data holds them, while Bearing, GetDistances and Inside take [x, y] (longitude, latitude).
     /// </summary>
     public class TurfHelper
     {
