@@ -20,6 +20,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -204,6 +206,37 @@ namespace Rhino.ZalriTra.Tests
         }
 
         [Fact]
+        public void Map1_AMessageSplitAcrossTwoReadsStillPlacesTheRider()
+        {
+            var other = cloud.NewMember();
+            Rider();
+            ConfigHelper.TcpAddress = new IPEndPoint(IPAddress.Loopback, 11001);
+            var server = new TcpListener(ConfigHelper.TcpAddress);
+            server.Start();
+            try
+            {
+                MapUDPService.Init();
+                using (var channel = server.AcceptTcpClient())
+                {
+                    var stream = channel.GetStream();
+                    var message = Encoding.ASCII.GetBytes($"1,{other.Id},30.251:120.102,0,31.5,0.29,0.3,2.5,0,0|");
+                    stream.Write(message, 0, 20);
+                    Thread.Sleep(500);
+                    stream.Write(message, 20, message.Length - 20);
+                    var seen = Eventually(() => MapUDPService.GetOnlineUsers(1).FirstOrDefault(u => u.Id == other.Id));
+                    Assert.NotNull(seen);
+                    Assert.Equal(0.3, seen.EndDistance);
+                    Assert.Equal(31.5, seen.Speed);
+                }
+            }
+            finally
+            {
+                MapUDPService.Dispose();
+                server.Stop();
+            }
+        }
+
+        [Fact]
         public void Map2_ARideStartsInEachModeOnTheCloudRoute()
         {
             Rider();
@@ -367,6 +400,27 @@ namespace Rhino.ZalriTra.Tests
         }
 
         [Fact]
+        public void Map6_AReviewOfTheRidersOwnRecordRanksTheLiveRiderApartFromIt()
+        {
+            var route = RouteFactory.GetNewInstace(1);
+            var me = Rider();
+            var param = new SelectParamModel { RouteId = 1 };
+            var mine = Ridden(route, param, Enumerable.Repeat(36.0, 10).ToArray()).SaveData(param, "", 0, null, null).data.RankingId.ToString();
+            var review = new Review(route, new SelectParamModel { RouteId = 1, RankingsId = new List<string> { mine } });
+
+            review.recorderData.CyclingState = CyclingStateEnum.Cycling;
+            review.Ticks = 5;
+            review.recorderData.EndDistance = 0.04;
+            var ranking = review.Frame().Ranking;
+            Assert.Equal(new[] { me.Id, me.Id }, ranking.sort.Select(r => r.UserId));
+            Assert.Equal(2, ranking.myranking);
+            Assert.Equal(0.06, ranking.sort[0].TotalTime);
+            Assert.Equal(20, ranking.sort[0].Near);
+            Assert.Equal(0.04, ranking.sort[1].TotalTime);
+            Assert.Equal(0, ranking.sort[1].Near);
+        }
+
+        [Fact]
         public void Map7_ARecordIsShownWithItsSpeedColoursAndCanBeDeleted()
         {
             Rider();
@@ -385,6 +439,33 @@ namespace Rhino.ZalriTra.Tests
             Assert.True(service.DeleteServerRecordCyclingData(Guid.Parse((string)record["Id"])));
             Assert.Throws<WebException>(() => service.GetResponseFromServer($"/MapRecord/v1/GetById?rankingId={rankingId}", null, "get"));
             Assert.False(service.DeleteServerRecordCyclingData(Guid.Parse((string)record["Id"])));
+        }
+
+        [Fact]
+        public void Map7_BestPowerLeavesMissingReadingsOut()
+        {
+            var powers = new double[] { 200, -1, 200, 200, 200, 200 };
+            var samples = powers.Select((power, i) => new TargetData { Ticks = i + 1, _Power = power }).ToList();
+            Assert.Equal(new KeyValuePair<int, double>(1, 200), TargetHelper.GetMaxAP(samples, 5));
+        }
+
+        [Fact]
+        public void Map9_ARaceWhoseDetailFailsToLoadTicksWithoutAStart()
+        {
+            var route = RouteFactory.GetNewInstace(1);
+            var me = Rider();
+            // What CompetitionModel's constructor leaves when the race's detail fails to load;
+            // the constructor itself shows that error through the UI helper, which needs MainWindow.
+            var race = (CompetitionModel)FormatterServices.GetUninitializedObject(typeof(CompetitionModel));
+            typeof(BaseCycling).GetProperty("recorderData").SetValue(race, new RecorderDataModel { CurrentUser = me, Competitionid = 99, CyclingState = CyclingStateEnum.Prepare, CurrentRoute = route });
+            typeof(BaseCycling).GetProperty("riders").SetValue(race, new List<BaseRider> { new OnlineRiderModel { UserId = me.Id } });
+            typeof(BaseCycling).GetField("realRiders", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(race, new List<OutUser>());
+
+            var frame = new OutModel();
+            typeof(CompetitionModel).GetMethod("BeforeRunAfterPakcData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(race, new object[] { frame });
+            Assert.False(frame.CanStart);
+            Assert.Equal(0, frame.StartCountDown);
+            Assert.Empty(frame.CompetitionRanking.Results);
         }
 
         [Fact]
