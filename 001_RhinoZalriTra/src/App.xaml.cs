@@ -62,6 +62,7 @@ namespace Rhino.ZalriTra
             // The box texts are read from resource keys, so they appear in whichever language
             // dictionary is currently merged last.
             MyMessageBox.Show(FindResource("Common.Error").ToString(), FindResource("Common.Error").ToString(), FindResource("Common.SubmitBtn").ToString());
+            e.Handled = true;
         }
 
         #endregion
