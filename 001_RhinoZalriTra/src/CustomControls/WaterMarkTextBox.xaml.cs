@@ -67,8 +67,8 @@ namespace Rhino.ZalriTra.CustomControls
             {
 
                 Keyboard.Focus(TextBox);
-                // Throws if Text is null; the registered default is null until a value is set.
-                TextBox.Select(0, Text.Length);
+                // The inner box's text, which is empty rather than null while Text was never set.
+                TextBox.Select(0, TextBox.Text.Length);
             }));
         }
 
