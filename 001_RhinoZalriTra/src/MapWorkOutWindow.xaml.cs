@@ -127,11 +127,19 @@ namespace Rhino.ZalriTra
         }
         private void OnCloseWindow(object sender, ExecutedRoutedEventArgs e)
         {
-            // Closing goes through page script rather than closing the window directly, and the
-            // returned task is not awaited. If the browser was never created, MapContainer is null
-            // here.
+            // Closing goes through page script rather than closing the window directly. With no
+            // browser, or when the script fails (page not loaded or without closeCycling), the
+            // window is closed here.
+            if (MapContainer == null || !MapContainer.IsBrowserInitialized)
+            {
+                CefGis.Units.UIHelper.CloseMapWindow();
+                return;
+            }
             MapContainer.GetBrowser().MainFrame.EvaluateScriptAsync("window.closeCycling();", "about:blank")
-                .ConfigureAwait(false);
+                .ContinueWith(t =>
+                {
+                    if (t.IsFaulted || t.IsCanceled || !t.Result.Success) CefGis.Units.UIHelper.CloseMapWindow();
+                });
         }
 
         private void OnMaximizeWindow(object sender, ExecutedRoutedEventArgs e)
