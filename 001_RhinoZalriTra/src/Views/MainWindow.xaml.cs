@@ -93,6 +93,8 @@ namespace Rhino.ZalriTra.Views
             // Clearing the cached views makes the next login build fresh ones.
             workoutMainView = null;
             mapWorkoutView = null;
+            // Unchecked so that LoginSuccess checking it again raises Checked and shows a fresh view.
+            rbxlkc.IsChecked = false;
             MapUDPService.Dispose();
             var loginView = new LoginView();
             gdlogin.Children.Add(loginView);
