@@ -157,17 +157,23 @@ namespace Rhino.ZalriTra.Views
             }
             currUser.Nickname = this.txtNickName.Text;
 
-            // Weight, max heart rate and bicycle weight throw on non-numeric text, while FTP and
-            // wheel diameter fall back to 0.
-            currUser.Weight = Convert.ToDouble(this.txtWeight.Text);
+            // Non-numeric weight, max heart rate or bicycle weight stops the save with a message,
+            // while FTP and wheel diameter fall back to 0.
+            double weight, bicycleWeight; int maxHeartRate;
+            if (!double.TryParse(this.txtWeight.Text, out weight) || !int.TryParse(this.txtMaxHeartRate.Text, out maxHeartRate) || !double.TryParse(this.txtBicycleWeight.Text, out bicycleWeight))
+            {
+                this.ShowErrMsg(GetLang("Common.PFillInAllFields"));
+                return;
+            }
+            currUser.Weight = weight;
 
 
             int ftpint = 0; int.TryParse(this.txtFTP.Text, out ftpint);
             currUser.FTP = ftpint;
-            currUser.MaxHeartRate = Convert.ToInt32(this.txtMaxHeartRate.Text);
+            currUser.MaxHeartRate = maxHeartRate;
             int lj = 0; int.TryParse(this.txtLJ.Text, out lj);
             currUser.WheelDiameter = lj;
-            currUser.BicycleWeight = double.Parse(this.txtBicycleWeight.Text);
+            currUser.BicycleWeight = bicycleWeight;
 
             // With no country selected, the stored country is kept.
             if (cboCountrys.SelectedValue != null)
