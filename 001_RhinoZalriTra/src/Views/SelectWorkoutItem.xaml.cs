@@ -84,10 +84,10 @@ namespace Rhino.ZalriTra.Views
                 TimeSpan t1 = new TimeSpan(0, 0, ticks);
                 // Before the first point, every earlier second takes that point's percent. For
                 // example, ticks 5 gives std 4 and entries for seconds 1, 2, 3 and 4.
-                std = t1.Seconds - 1;
+                std = (int)t1.TotalSeconds - 1;
                 for (int i = std; i > 0; i--)
                 {
-                    var newTicksPer = t1.Seconds - i;
+                    var newTicksPer = (int)t1.TotalSeconds - i;
                     var newcrs = new CourseDataVerbose();
                     newcrs.FtpPercent = (float)icd.FtpPercent;
                     newcrs.Seconds = newTicksPer;
@@ -102,16 +102,16 @@ namespace Rhino.ZalriTra.Views
                 CourseData lastCd = lastCds.ToList()[lastCds.ToList().Count - 1];
                 TimeSpan t1 = new TimeSpan(0, 0, icd.Seconds);
                 TimeSpan t2 = new TimeSpan(0, 0, lastCd.Seconds);
-                std = t1.Seconds - t2.Seconds - 1;
+                std = (int)(t1.TotalSeconds - t2.TotalSeconds) - 1;
 
                 // This is the change per step between the two points. For example, 50% at 10s and
                 // 70% at 15s give std 4 and percentPer 5. Points one second apart give std 0, and
                 // the double division yields infinity or NaN instead of throwing.
-                double percentPer = (icd.FtpPercent - lastCd.FtpPercent) / (std);
-                for (int i = std; i > t2.Seconds; i--)
+                double percentPer = (double)(icd.FtpPercent - lastCd.FtpPercent) / (std);
+                for (int i = std; i > 0; i--)
                 {
-                    var newTicksPer = t1.Seconds - i;
-                    var newPer = lastCd.FtpPercent + percentPer * newTicksPer;
+                    var newTicksPer = (int)t1.TotalSeconds - i;
+                    var newPer = lastCd.FtpPercent + percentPer * (newTicksPer - lastCd.Seconds);
                     var newcrs = new CourseDataVerbose();
                     newcrs.FtpPercent = (float)newPer;
                     newcrs.Seconds = newTicksPer;

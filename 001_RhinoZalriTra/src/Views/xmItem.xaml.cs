@@ -119,13 +119,12 @@ namespace Rhino.ZalriTra.Views
                 {
                     return lstCdv;
                 }
-                // TimeSpan.Seconds is only the 0–59 component, so ticks 75 gives 15. With a point
-                // at 5 of 60%, seconds 1 to 4 each get 60%.
+                // With a point at 5 of 60%, seconds 1 to 4 each get 60%.
                 TimeSpan ts = new TimeSpan(0, 0, ticks);
-                biancha = ts.Seconds - 1;
+                biancha = (int)ts.TotalSeconds - 1;
                 for (int i = biancha; i > 0; i--)
                 {
-                    int fisrtTicks = ts.Seconds - i;
+                    int fisrtTicks = (int)ts.TotalSeconds - i;
                     var cdv = new CourseDataVerbose();
                     cdv.FtpPercent = dNext.FtpPercent;
                     cdv.Seconds = fisrtTicks;
@@ -140,16 +139,15 @@ namespace Rhino.ZalriTra.Views
                 TimeSpan nextTs = new TimeSpan(0, 0, dNext.Seconds);
                 TimeSpan preTs = new TimeSpan(0, 0, preCd.Seconds);
 
-                biancha = nextTs.Seconds - preTs.Seconds - 1;
+                biancha = (int)(nextTs.TotalSeconds - preTs.TotalSeconds) - 1;
                 // Example: previous point at 0 with 50%, next at 10 with 100%. biancha is 9 and
                 // the slope 50/9, so seconds 1 to 9 get 55.6 up to 100. The slope multiplies the
-                // absolute second, not the offset from preCd, and rows come only while i exceeds
-                // preCd's second.
+                // offset from preCd.
                 double xielu = (dNext.FtpPercent - preCd.FtpPercent) / biancha;
-                for (int i = biancha; i > preTs.Seconds; i--)
+                for (int i = biancha; i > 0; i--)
                 {
-                    int fisrtTicks = nextTs.Seconds - i;
-                    double baifenbi = preCd.FtpPercent + xielu * fisrtTicks;
+                    int fisrtTicks = (int)nextTs.TotalSeconds - i;
+                    double baifenbi = preCd.FtpPercent + xielu * (fisrtTicks - preCd.Seconds);
                     var cdv = new CourseDataVerbose();
                     cdv.FtpPercent = (float)baifenbi;
                     cdv.Seconds = fisrtTicks;
