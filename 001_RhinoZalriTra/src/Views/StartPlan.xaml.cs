@@ -295,8 +295,9 @@ namespace Rhino.ZalriTra.Views
 
         /// <summary>
         /// Dispatcher.Invoke blocks the loop thread until UpdateData returns, so ticks never
-        /// overlap. A TaskCanceledException from Invoke is ignored. Any other exception is rethrown
-        /// and ends the loop task.
+        /// overlap. The token drops a pending call once the view unloads, as Unloaded waits for
+        /// this thread on the UI thread. A TaskCanceledException from Invoke is ignored. Any other
+        /// exception is rethrown and ends the loop task.
         /// </summary>
         private void test(object source, ElapsedEventArgs e) //主函数
         {
@@ -305,7 +306,7 @@ namespace Rhino.ZalriTra.Views
                 this.Dispatcher.Invoke(new Action(() =>
                 {
                     UpdateData();
-                }));
+                }), System.Windows.Threading.DispatcherPriority.Normal, this.source.Token);
             }
             catch (TaskCanceledException)
             {
@@ -706,7 +707,8 @@ namespace Rhino.ZalriTra.Views
 
             if (!string.IsNullOrWhiteSpace(_currDataModel.VideoPreviewLink))
             {
-                if (_currDataModel.VideoStartPlayTime == 0 || _currDataModel.VideoStartPlayTime == _TimeCount)
+                // A start time of 0 opens the preview on the first tick.
+                if (_currDataModel.VideoStartPlayTime == 0 && _TimeCount == 1 || _currDataModel.VideoStartPlayTime == _TimeCount)
                 {
                     //播放视频水印
                     _playVideoWindow = new PlayVideoWindow(_currDataModel.VideoPreviewLink);
