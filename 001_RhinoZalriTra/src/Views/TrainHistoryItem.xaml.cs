@@ -41,7 +41,7 @@ namespace Rhino.ZalriTra.Views
             {
                 // Runs on the UI thread, so it may touch controls. Updates for other records are
                 // ignored; a matching one replaces the shown record and refills the card.
-                if (workoutRecord.Id == currDataModel.Id)
+                if (workoutRecord.Id == currDataModel?.Id)
                 {
                     currDataModel = workoutRecord;
                     KCitem_Loaded();
@@ -118,10 +118,7 @@ namespace Rhino.ZalriTra.Views
             txtKj.Text = currDataModel.Kj.GetValueOrDefault().ToString("0");
 
             // Only the owner of the record may delete it.
-            if (currDataModel.MemberId == PubCommData.CurrentUser.Id)
-            {
-                btnDel.Visibility = Visibility.Visible;
-            }
+            btnDel.Visibility = currDataModel.MemberId == PubCommData.CurrentUser.Id ? Visibility.Visible : Visibility.Collapsed;
 
             if (!string.IsNullOrWhiteSpace(currDataModel.RoomComment))
             {
@@ -129,15 +126,20 @@ namespace Rhino.ZalriTra.Views
                 txtComment.Text = currDataModel.RoomComment;
                 txtComment.ToolTip = currDataModel.RoomComment;
             }
+            else
+            {
+                commentWarp.Visibility = Visibility.Collapsed;
+            }
 
 
-            if (!string.IsNullOrEmpty(currDataModel.ImageLocal))
+            var record = currDataModel;
+            if (!string.IsNullOrEmpty(record.ImageLocal))
             {
                 // The image file is synced first and read from the WorkoutRecords folder only if
-                // the sync reports success.
-                if (await _workoutRecordService.SyncRecordDataFile(currDataModel.ImageLocal))
+                // the sync reports success and the card still shows that record.
+                if (await _workoutRecordService.SyncRecordDataFile(record.ImageLocal) && record == currDataModel)
                 {
-                    var localFilePath = GetDataDire(@"WorkoutRecords") + "\\" + currDataModel.ImageLocal;
+                    var localFilePath = GetDataDire(@"WorkoutRecords") + "\\" + record.ImageLocal;
                     img.Source = BitmapFromUri(new Uri(localFilePath, UriKind.RelativeOrAbsolute));
                 }
             }
