@@ -62,9 +62,13 @@ namespace Rhino.ZalriTra.Helper
         {
             var fileName = DateTime.Now.ToString("yy-MM-dd") + ".txt";
             var path = Path.Combine(FileHelper.GetDataDire("Logs"), fileName);
-            if (File.Exists(path))
+            // Under the writers' lock, so a read never meets a write in progress.
+            lock (_lock)
             {
-                return File.ReadAllText(path);
+                if (File.Exists(path))
+                {
+                    return File.ReadAllText(path);
+                }
             }
 
             return "";

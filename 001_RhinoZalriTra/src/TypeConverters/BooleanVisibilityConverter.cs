@@ -45,8 +45,8 @@ namespace Rhino.ZalriTra.TypeConverters
             }
             else
             {
-                // 将值和TrueValue进行比较，如果相等则返回1，否则返回0
-                return object.Equals(this.TrueValue, value) ? 1 : 0;
+                // 将值和TrueValue进行比较，如果相等则返回true，否则返回false
+                return object.Equals(this.TrueValue, value);
             }
         }
     }

@@ -154,7 +154,7 @@ namespace Rhino.ZalriTra.Views
                 }
                 
                 // Drops tiles whose device is no longer in discoveredDevices.
-                for (int i = 0; i < gdDevices.Children.Count; i++)
+                for (int i = gdDevices.Children.Count - 1; i >= 0; i--)
                 {
                     var mDev = gdDevices.Children[i] as DeviceView;
                     if (!antConnector.discoveredDevices.Any(d => d == mDev.device))

@@ -77,6 +77,7 @@ namespace Rhino.ZalriTra.Views
         {
             if (this.Model.State == 0)
             {
+                this.Visibility = Visibility.Visible;
                 this.txtArea.Visibility = Visibility.Collapsed;
                 this.txtCreated.Visibility = Visibility.Visible;
                 this.btnPass.Visibility = Visibility.Visible;
@@ -84,6 +85,7 @@ namespace Rhino.ZalriTra.Views
             }
             else if (this.Model.State == 1)
             {
+                this.Visibility = Visibility.Visible;
                 this.txtArea.Visibility = Visibility.Visible;
                 this.txtCreated.Visibility = Visibility.Collapsed;
                 this.btnPass.Visibility = Visibility.Collapsed;

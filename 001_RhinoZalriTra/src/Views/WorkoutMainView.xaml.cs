@@ -28,13 +28,14 @@ namespace Rhino.ZalriTra.Views
             this.Unloaded += XLKC_Unloaded;
 
             // UIThread delivery lets the handler touch rbMyWorkout. The value must be set before
-            // IsChecked, because checking raises rbwdxl_Checked, which reads it. If the tab is
-            // already checked, no Checked event follows and the list is not rebuilt.
+            // IsChecked, because checking raises rbwdxl_Checked, which reads it. The tab is
+            // unchecked first, so an already checked tab raises Checked too and is rebuilt.
             sub = EventAggregator.GetEvent<FirstNavEvent>().Subscribe((url) =>
             {
                 if (url == "/xlkc/wdkc")
                 {
                     myWorkoutType = "我的创建";
+                    rbMyWorkout.IsChecked = false;
                     rbMyWorkout.IsChecked = true;
                 }
             }, Prism.Events.ThreadOption.UIThread);

@@ -141,17 +141,16 @@ namespace Rhino.ZalriTra.Views
 
         public void BindData()
         {
-            // Assumes at least one record, because the record count is the divisor. The count
-            // includes rows without a heart value.
+            // The averages count only rows with a value; with none they are 0.
             var hearts = _workoutRecordFileReader.WorkoutRecords.Sum(w => w.HeartRate);
-            var hearCount = _workoutRecordFileReader.WorkoutRecords.Count;
+            var hearCount = _workoutRecordFileReader.WorkoutRecords.Count(w => w.HeartRate != null);
             // Integer division truncates. For example, a sum of 1425 over 10 rows gives 142.
-            var averageHeart = hearts == null ? (int?)null : hearts / hearCount;
+            var averageHeart = hearCount == 0 ? 0 : hearts / hearCount;
             var maxHeart = _workoutRecordFileReader.WorkoutRecords.Max(w => w.HeartRate);
             var cadenceSum = _workoutRecordFileReader.WorkoutRecords.Sum(w => w.Cadence);
-            var cadencCount = _workoutRecordFileReader.WorkoutRecords.Count;
+            var cadencCount = _workoutRecordFileReader.WorkoutRecords.Count(w => w.Cadence != null);
             // Cadence stays double, so the fraction survives until the "0" format rounds it.
-            var averageCadence = cadenceSum == null ? (double?)null : cadenceSum / cadencCount;
+            var averageCadence = cadencCount == 0 ? 0 : cadenceSum / cadencCount;
             var maxCadence = _workoutRecordFileReader.WorkoutRecords.Max(w => w.Cadence);
             var source = new TimeSpan(0, 0, _workoutRecord.TotalTicks);
 
