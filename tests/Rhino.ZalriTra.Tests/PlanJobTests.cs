@@ -7,6 +7,7 @@ using Rhino.ZalriTra.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
@@ -209,6 +210,29 @@ namespace Rhino.ZalriTra.Tests
                 PubCommData.SearchKeyword = "";
             }
             Assert.Equal(new[] { mine.Id }, tab.List.Select(p => p.Id));
+        }
+
+        [Fact]
+        public void PlanListsLoadAgainAfterALoadThatFailed()
+        {
+            LoggedIn();
+            var mine = MyPlan("Mine");
+            var plans = new PlanService();
+            // PlanOfficialViewModel with an untouched filter panel, and CustomPlanViewModel.
+            var filter = WorkoutJobTests.Built<PlanFilterViewModel>(("_SelectedTypes", new ObservableCollection<string>()));
+            var official = WorkoutJobTests.Built<PlanOfficialViewModel>(("_planService", plans), ("<FilterViewModel>k__BackingField", filter), ("pageIndex", -1), ("sort", "热门"), ("sortRule", "desc"), ("_SearchWord", ""));
+            official.List = new ObservableCollection<Plan>();
+            var custom = WorkoutJobTests.Built<CustomPlanViewModel>(("_planService", plans), ("pageIndex", -1));
+            custom.List = new ObservableCollection<Plan>();
+
+            WorkoutJobTests.FailingLoad(official.Load);
+            official.SearchWord = "base";
+            Assert.Equal(1, Assert.Single(official.List).Id);
+            WorkoutJobTests.FailingLoad(custom.Load);
+            // The plan editor beside the list is closed.
+            typeof(CustomPlanViewModel).GetMethod("Views_CollectionChanged", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(custom, new object[] { null, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, new object(), 0) });
+            Assert.Equal(mine.Id, Assert.Single(custom.List).Id);
         }
 
         [Fact]

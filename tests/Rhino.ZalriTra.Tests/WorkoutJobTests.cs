@@ -3,11 +3,15 @@ using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Apis;
 using Rhino.ZalriTra.Services.Helper;
+using Rhino.ZalriTra.ViewModels;
 using System;
+using System.Collections.ObjectModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using Xunit;
 
@@ -96,6 +100,37 @@ namespace Rhino.ZalriTra.Tests
             var web = new WebClient();
             web.Headers[HttpRequestHeader.Cookie] = string.Join("; ", ApiBase.cookies.Cast<Cookie>().Select(c => c.Name + "=" + c.Value));
             return web.DownloadString(ConfigHelper.Host + "MemberWorkout/AsyncAll");
+        }
+
+        /// <summary>
+        /// One load while the database can't be opened, as on a disk error.
+        /// </summary>
+        internal static void FailingLoad(Action load)
+        {
+            var db = ConfigHelper.DbPath;
+            ConfigHelper.DbPath = Path.Combine(db, "gone", "container.sqlite");
+            try
+            {
+                Assert.ThrowsAny<Exception>(load);
+            }
+            finally
+            {
+                ConfigHelper.DbPath = db;
+            }
+        }
+
+        /// <summary>
+        /// Sets the fields a view model's constructor would set; the constructors need MainWindow
+        /// or a view.
+        /// </summary>
+        internal static T Built<T>(params (string field, object value)[] fields)
+        {
+            var viewModel = (T)FormatterServices.GetUninitializedObject(typeof(T));
+            foreach (var (field, value) in fields)
+            {
+                (typeof(T).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance) ?? typeof(BaseViewModel).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)).SetValue(viewModel, value);
+            }
+            return viewModel;
         }
 
         [Fact]
@@ -200,6 +235,27 @@ namespace Rhino.ZalriTra.Tests
             var card = List(again, isFavorite: true).Single();
             Assert.Equal(2, card.id);
             Assert.Equal(1, card.IsFavorite);
+        }
+
+        [Fact]
+        public void WO4_TheFavouritesTabLoadsAgainAfterALoadThatFailed()
+        {
+            TestDatabase.Create();
+            var member = cloud.NewMember();
+            SyncTests.LoginSync(member);
+            new MemberWorkoutService().Add(new MemberWorkout { MemberId = member.Id, WorkoutId = 2, IsFavorite = true });
+            new MemberWorkoutService().Add(new MemberWorkout { MemberId = member.Id, WorkoutId = 3, IsFavorite = true });
+            // FavoriteWorkoutsViewModel with an untouched filter panel and the favourites tab picked.
+            var filter = Built<FilterViewModel>(("_SelectedTimes", new ObservableCollection<string>()), ("_SelectedTargets", new ObservableCollection<string>()),
+                ("_SelectedTSS", new ObservableCollection<string>()), ("_SelectedIFs", new ObservableCollection<string>()), ("_SelectedIntervals", new ObservableCollection<string>()));
+            var tab = Built<FavoriteWorkoutsViewModel>(("_workoutService", workouts), ("<FilterViewModel>k__BackingField", filter), ("pageIndex", -1), ("sort", "热门"), ("sortRule", "desc"), ("_SearchWord", ""));
+            tab.List = new ObservableCollection<TrainingPlanData>();
+            tab.MyFavorite = new AllWorkoutsViewModel.TabModel { Value = "我的收藏", Selected = true };
+            tab.MyCreation = new AllWorkoutsViewModel.TabModel { Value = "我的创建" };
+
+            FailingLoad(tab.Load);
+            tab.SearchWord = "FTP测试";
+            Assert.Equal(2, Assert.Single(tab.List).id);
         }
 
         [Fact]

@@ -141,45 +141,50 @@ namespace Rhino.ZalriTra.ViewModels
             if (flag)
                 return;
             flag = true;
-            // Incrementing before the fetch means a value of -1 becomes page 0, and every later
-            // call moves on to the following page.
-            pageIndex++;
-            int pageSize = 20;
-            // Old rows are dropped only for a fresh query. Later pages are added after the ones
-            // already shown.
-            if (pageIndex == 0)
-                List.Clear();
-            var list = _workoutService.GerAllTrainingPlanDataAndGZ(
-                PubCommData.CurrentUser,
-                pageIndex,
-                pageSize,
-                SearchWord,
-                sort,
-                sortRule,
-                FilterViewModel.SelectedTimes.ToArray(),
-                FilterViewModel.SelectedTargets.ToArray(),
-                FilterViewModel.SelectedTSS.ToArray(),
-               FilterViewModel.SelectedIFs.ToArray(),
-            FilterViewModel.SelectedIntervals.ToArray(), isFavorite: null,
-                isRecommend: FilterViewModel.IsRecommend,
-                hasVideo: FilterViewModel.HasVideo,
-                    isCreated: null
-
-                );
-
-            // The same total goes to both this view and the filter panel, so their counts stay the
-            // same. It is refreshed on every page, not only the first.
-            WorkoutCount = FilterViewModel.WorkoutCount = list.TotalCount;
-            foreach (var workout in list)
+            try
             {
-                // Rows with an empty or whitespace author get the default name before they are
-                // shown.
-                if (string.IsNullOrWhiteSpace(workout.MemberName))
-                    workout.MemberName = "功率房";
-                List.Add(workout);
-            }
-            flag = false;
+                // Incrementing before the fetch means a value of -1 becomes page 0, and every later
+                // call moves on to the following page.
+                pageIndex++;
+                int pageSize = 20;
+                // Old rows are dropped only for a fresh query. Later pages are added after the ones
+                // already shown.
+                if (pageIndex == 0)
+                    List.Clear();
+                var list = _workoutService.GerAllTrainingPlanDataAndGZ(
+                    PubCommData.CurrentUser,
+                    pageIndex,
+                    pageSize,
+                    SearchWord,
+                    sort,
+                    sortRule,
+                    FilterViewModel.SelectedTimes.ToArray(),
+                    FilterViewModel.SelectedTargets.ToArray(),
+                    FilterViewModel.SelectedTSS.ToArray(),
+                   FilterViewModel.SelectedIFs.ToArray(),
+                FilterViewModel.SelectedIntervals.ToArray(), isFavorite: null,
+                    isRecommend: FilterViewModel.IsRecommend,
+                    hasVideo: FilterViewModel.HasVideo,
+                        isCreated: null
 
+                    );
+
+                // The same total goes to both this view and the filter panel, so their counts stay the
+                // same. It is refreshed on every page, not only the first.
+                WorkoutCount = FilterViewModel.WorkoutCount = list.TotalCount;
+                foreach (var workout in list)
+                {
+                    // Rows with an empty or whitespace author get the default name before they are
+                    // shown.
+                    if (string.IsNullOrWhiteSpace(workout.MemberName))
+                        workout.MemberName = "功率房";
+                    List.Add(workout);
+                }
+            }
+            finally
+            {
+                flag = false;
+            }
         }
 
         #endregion

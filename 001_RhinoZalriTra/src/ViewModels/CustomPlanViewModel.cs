@@ -110,18 +110,24 @@ namespace Rhino.ZalriTra.ViewModels
                 return;
             }
             flag = true;
-            pageIndex += 1;
-            var pageSize = 20;
-            if (pageIndex == 0)
+            try
             {
-                List.Clear();
+                pageIndex += 1;
+                var pageSize = 20;
+                if (pageIndex == 0)
+                {
+                    List.Clear();
+                }
+                // The search keyword comes from shared state. The last argument filters to power-room
+                // plans.
+                var data = _planService.GetList(PubCommData.CurrentUser.Id, pageIndex, pageSize, PubCommData.SearchKeyword.ToUpper(), Origin == "功率房计划");
+                List.AddRange(data);
+                IsEmpty = !List.Any();
             }
-            // The search keyword comes from shared state. The last argument filters to power-room
-            // plans.
-            var data = _planService.GetList(PubCommData.CurrentUser.Id, pageIndex, pageSize, PubCommData.SearchKeyword.ToUpper(), Origin == "功率房计划");
-            List.AddRange(data);
-            IsEmpty = !List.Any();
-            flag = false;
+            finally
+            {
+                flag = false;
+            }
         }
         object _view;
         public override void OnLoaded(object view)

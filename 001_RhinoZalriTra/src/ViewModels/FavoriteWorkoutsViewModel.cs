@@ -167,8 +167,8 @@ namespace Rhino.ZalriTra.ViewModels
         }
 
         /// <summary>
-        /// flag blocks a reentrant Load while one is running; it is not reset if the service call
-        /// throws, which would stop all later loads.
+        /// flag blocks a reentrant Load while one is running; it is reset even if the service call
+        /// throws, so later loads still run.
         /// </summary>
         bool flag = false;
         int pageIndex = -1;
@@ -182,41 +182,46 @@ namespace Rhino.ZalriTra.ViewModels
             }
 
             flag = true;
-            pageIndex++;
-            var pageSize = 20;
-
-            if (pageIndex == 0)
+            try
             {
-                List.Clear();
-            }
+                pageIndex++;
+                var pageSize = 20;
 
-            // Unselected tabs pass null instead of false so the service omits that filter rather
-            // than excluding matching workouts.
-            var data = _workoutService.GerAllTrainingPlanDataAndGZ(PubCommData.CurrentUser, pageIndex, pageSize, SearchWord, sort, sortRule,
-                FilterViewModel.SelectedTimes.ToArray(),
-                FilterViewModel.SelectedTargets.ToArray(),
-                FilterViewModel.SelectedTSS.ToArray(),
-                FilterViewModel.SelectedIFs.ToArray(),
-                FilterViewModel.SelectedIntervals.ToArray(),
-                MyFavorite.Selected ? (bool?)true : null,
-                this.FilterViewModel.IsRecommend,
-                this.FilterViewModel.HasVideo,
-                MyCreation.Selected ? (bool?)true : null);
-            // The total count is shared with the filter panel so both show the same figure.
-            WorkoutCount = FilterViewModel.WorkoutCount = data.TotalCount;
-
-            foreach (var item in data)
-            {
-                if (string.IsNullOrWhiteSpace(item.MemberName))
+                if (pageIndex == 0)
                 {
-                    // Workouts without a member name get a fixed display name.
-                    item.MemberName = "功率房";
+                    List.Clear();
                 }
 
-                List.Add(item);
-            }
+                // Unselected tabs pass null instead of false so the service omits that filter rather
+                // than excluding matching workouts.
+                var data = _workoutService.GerAllTrainingPlanDataAndGZ(PubCommData.CurrentUser, pageIndex, pageSize, SearchWord, sort, sortRule,
+                    FilterViewModel.SelectedTimes.ToArray(),
+                    FilterViewModel.SelectedTargets.ToArray(),
+                    FilterViewModel.SelectedTSS.ToArray(),
+                    FilterViewModel.SelectedIFs.ToArray(),
+                    FilterViewModel.SelectedIntervals.ToArray(),
+                    MyFavorite.Selected ? (bool?)true : null,
+                    this.FilterViewModel.IsRecommend,
+                    this.FilterViewModel.HasVideo,
+                    MyCreation.Selected ? (bool?)true : null);
+                // The total count is shared with the filter panel so both show the same figure.
+                WorkoutCount = FilterViewModel.WorkoutCount = data.TotalCount;
 
-            flag = false;
+                foreach (var item in data)
+                {
+                    if (string.IsNullOrWhiteSpace(item.MemberName))
+                    {
+                        // Workouts without a member name get a fixed display name.
+                        item.MemberName = "功率房";
+                    }
+
+                    List.Add(item);
+                }
+            }
+            finally
+            {
+                flag = false;
+            }
         }
 
     }

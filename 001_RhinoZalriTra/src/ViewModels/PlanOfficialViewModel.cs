@@ -103,17 +103,22 @@ namespace Rhino.ZalriTra.ViewModels
         {
             if (flag) return;
             flag = true;
-            pageIndex++;
-            int pageSize = 20;
-            if (pageIndex == 0 && List.Any())
-                List.Clear();
-            var rt = _planService.GetList(pageIndex, pageSize, SearchWord, FilterViewModel.SelectedTypes.ToArray(), sort, sortRule,
-                FilterViewModel.IsRecommend);
+            try
+            {
+                pageIndex++;
+                int pageSize = 20;
+                if (pageIndex == 0 && List.Any())
+                    List.Clear();
+                var rt = _planService.GetList(pageIndex, pageSize, SearchWord, FilterViewModel.SelectedTypes.ToArray(), sort, sortRule,
+                    FilterViewModel.IsRecommend);
 
-            WorkoutCount = FilterViewModel.WorkoutCount = rt.TotalCount;
-            List.AddRange(rt);
-
-            flag = false;
+                WorkoutCount = FilterViewModel.WorkoutCount = rt.TotalCount;
+                List.AddRange(rt);
+            }
+            finally
+            {
+                flag = false;
+            }
         }
     }
 }
