@@ -54,10 +54,11 @@ namespace Rhino.ZalriTra.ViewModels
         public string Origin
         {
             get { return _origin; }
-            // Setting Origin triggers a load immediately, continuing from the current pageIndex.
+            // Setting Origin reloads the list at once from the first page.
             set
             {
                 _origin = value;
+                pageIndex = -1;
                 Load();
             }
         }
