@@ -236,6 +236,19 @@ namespace Rhino.ZalriTra.Tests
         }
 
         [Fact]
+        public void AnEditablePlanOpenedAfterAReadOnlyOneCanBeSaved()
+        {
+            LoggedIn();
+            var editor = Editor(MyPlan("Draft"));
+            // As a published plan leaves the kept-alive editor (opening one here would need the
+            // WPF state labels).
+            editor.CanEdit = false;
+
+            Open(editor, MyPlan("Second draft"));
+            Assert.True(editor.SaveCommand.CanExecute(null));
+        }
+
+        [Fact]
         public void PublishingAnEditedPlanTrimsEmptyWeeksAndLocksIt()
         {
             LoggedIn();
@@ -301,11 +314,19 @@ namespace Rhino.ZalriTra.Tests
             container.RegisterInstance(typeof(IEventAggregator), new EventAggregator());
             container.RegisterInstance(typeof(IRegionManager), new NoRegions());
             var editor = new PlanEditViewModel(container);
+            Open(editor, plan);
+            return editor;
+        }
+
+        /// <summary>
+        /// A plan opened from the plans list in the kept-alive editor.
+        /// </summary>
+        static void Open(PlanEditViewModel editor, Plan plan)
+        {
             var parameters = new NavigationParameters();
             parameters.Add("plan", plan);
             parameters.Add("origin", "训练计划");
             editor.OnNavigatedTo(new NavigationContext(null, new Uri("PlanEditView", UriKind.Relative), parameters));
-            return editor;
         }
 
         /// <summary>

@@ -562,6 +562,7 @@ namespace Rhino.ZalriTra.ViewModels
         private void LoadData()
         {
             List.Clear();
+            CanEdit = true;
             if (PlanId == 0)
             {
                 _plan = new Plan { IsPublic = false, State = 0 };
