@@ -552,7 +552,7 @@ namespace Rhino.ZalriTra.ViewModels
                     ticks += Sun.TotalTicks;
                 }
                 var ts = TimeSpan.FromSeconds(ticks);
-                TotalTime = ts.ToString(@"hh\:mm\:ss");
+                TotalTime = $"{(int)ts.TotalHours:00}:{ts:mm\\:ss}";
             }
         }
 
