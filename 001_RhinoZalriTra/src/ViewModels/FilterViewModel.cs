@@ -118,7 +118,6 @@ namespace Rhino.ZalriTra.ViewModels
             get { return _SelectedTimes; }
             set
             {
-                _SelectedTimes = value;
                 SetProperty(ref _SelectedTimes, value);
             }
         }
@@ -128,7 +127,6 @@ namespace Rhino.ZalriTra.ViewModels
             get { return _SelectedTargets; }
             set
             {
-                _SelectedTargets = value;
                 SetProperty(ref _SelectedTargets, value);
             }
         }
@@ -139,7 +137,6 @@ namespace Rhino.ZalriTra.ViewModels
             get { return _SelectedTSS; }
             set
             {
-                _SelectedTSS = value;
                 SetProperty(ref _SelectedTSS, value);
             }
         }
@@ -149,7 +146,6 @@ namespace Rhino.ZalriTra.ViewModels
             get { return _SelectedIFs; }
             set
             {
-                _SelectedIFs = value;
                 SetProperty(ref _SelectedIFs, value);
             }
         }
@@ -159,7 +155,6 @@ namespace Rhino.ZalriTra.ViewModels
             get { return _SelectedIntervals; }
             set
             {
-                _SelectedIntervals = value;
                 SetProperty(ref _SelectedIntervals, value);
             }
         }
