@@ -393,6 +393,7 @@ namespace Rhino.ZalriTra.ViewModels
                 // 200% FTP fills the full height, so the middle line drawn above marks 100% (130
                 // px).
                 var y = maxHeight / 200d;
+                using (var pen = new System.Drawing.Pen(ColorTranslator.FromHtml("#5097ff"), (float)Math.Ceiling(x)))
                 for (int i = 0; i < reader.TotalTicks; i += 1)
                 {
                     var p = reader.TargetPowerPercent(i);
@@ -400,7 +401,7 @@ namespace Rhino.ZalriTra.ViewModels
                     int graphY = (int)Math.Floor(p[0] * y);
                     // Each tick is drawn as a bar whose pen width is rounded up to a whole pixel,
                     // so neighbouring bars leave no gaps.
-                    g.DrawLine(new System.Drawing.Pen(ColorTranslator.FromHtml("#5097ff"), (float)Math.Ceiling(x)), new Point(zeroX, 0), new Point(zeroX, graphY));
+                    g.DrawLine(pen, new Point(zeroX, 0), new Point(zeroX, graphY));
                 }
                 var path = Path.Combine(Services.Helper.FileHelper.GetDataDire("DataFile"), $"{id}.png");
                 bmp.Save(path, ImageFormat.Png);
