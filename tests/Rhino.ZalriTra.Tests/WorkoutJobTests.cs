@@ -1,5 +1,7 @@
+using Prism.Events;
 using Rhino.ZalriTra.Helper;
 using Rhino.ZalriTra.Model;
+using Rhino.ZalriTra.Models;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Apis;
 using Rhino.ZalriTra.Services.Helper;
@@ -292,6 +294,28 @@ namespace Rhino.ZalriTra.Tests
             var roomList = workouts.GetListByMemberId(member.Id, true);
             Assert.Equal(room.Id, roomList.Single().Id);
             Assert.Equal("未发布", workouts.GetStateStr(roomList[0]));
+        }
+
+        [Fact]
+        public void WO6_ASearchStillFiltersMyWorkoutsAfterTheTabIsShownAgain()
+        {
+            TestDatabase.Create();
+            var member = cloud.NewMember();
+            workouts.Add(new Workout { Name = "Tempo", MemberId = member.Id, IsActive = 1, Updated = DateTime.Now });
+            // MainWindow's search box publishes SearchEvent; here it is delivered at once, as on
+            // the UI thread.
+            var aggregator = new EventAggregator();
+            var search = (EventBase)typeof(EventAggregator).GetMethod("GetEvent").MakeGenericMethod(typeof(BaseViewModel).Assembly.GetType("Rhino.ZalriTra.SearchEvent")).Invoke(aggregator, null);
+            search.SynchronizationContext = null;
+            // CustomWorkoutsViewModel showing my workout, as LoadData fills it.
+            var tab = Built<CustomWorkoutsViewModel>(("<EventAggregator>k__BackingField", aggregator), ("_workoutService", workouts),
+                ("_CourseList", new ObservableCollection<WorkoutModel> { new WorkoutModel { Id = workouts.GetListByMemberId(member.Id).Single().Id, Name = "Tempo" } }));
+
+            // Another tab is shown, then this one again.
+            tab.OnUnloaded(null);
+            tab.OnLoaded(null);
+            search.GetType().GetMethod("Publish").Invoke(search, new object[] { "Sprint" });
+            Assert.Empty(tab.CourseList);
         }
 
         [Fact]

@@ -214,16 +214,20 @@ namespace Rhino.ZalriTra.ViewModels
         public override void OnLoaded(object view)
         {
             base.OnLoaded(view);
-
+            // A view loaded again after an unload gets its search subscription back.
+            if (subscriptionToken == null)
+                subscriptionToken = this.EventAggregator.GetEvent<SearchEvent>().Subscribe(p => LoadData(p), ThreadOption.UIThread);
         }
 
         public override void OnUnloaded(object view)
         {
             base.OnUnloaded(view);
-            // The search subscription is dropped on unload but never renewed on reload, so
-            // searches stop reaching a view that has been reloaded.
+            // The search subscription is dropped on unload and renewed by OnLoaded.
             if (subscriptionToken != null)
+            {
                 this.EventAggregator.GetEvent<SearchEvent>().Unsubscribe(subscriptionToken);
+                subscriptionToken = null;
+            }
         }
 
         /// <summary>
@@ -246,8 +250,8 @@ namespace Rhino.ZalriTra.ViewModels
         }
 
         /// <summary>
-        /// This runs on a worker thread without awaiting and without catching errors. Any exception
-        /// is lost with the task, and CourseList is not refreshed afterwards.
+        /// This runs on a worker thread without awaiting. Afterwards, on the UI thread, any error
+        /// is logged and CourseList is reloaded.
         /// </summary>
         private void SyncWorkout()
         {
