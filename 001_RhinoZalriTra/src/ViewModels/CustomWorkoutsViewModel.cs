@@ -11,6 +11,7 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
+using Rhino.ZalriTra.Helper;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Models;
 using Rhino.ZalriTra.Services;
@@ -264,11 +265,18 @@ namespace Rhino.ZalriTra.ViewModels
 
                 foreach (var id in needUpdateList)
                 {
-                    // Single throws if the remote result lacks any requested id, which stops the
-                    // remaining updates.
-                    _workoutService.AddOrUpdate(workouts.Single(s => s.Id == id));
+                    // An id missing from the remote result (deleted meanwhile) is skipped, so the
+                    // remaining updates still run.
+                    var workout = workouts.SingleOrDefault(s => s.Id == id);
+                    if (workout != null)
+                        _workoutService.AddOrUpdate(workout);
                 }
-            });
+            }).ContinueWith(t =>
+            {
+                if (t.IsFaulted)
+                    Log.ErrorLog(t.Exception);
+                LoadData();
+            }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
     }
