@@ -7,6 +7,7 @@ using Rhino.ZalriTra.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
@@ -271,6 +272,42 @@ namespace Rhino.ZalriTra.Tests
         }
 
         [Fact]
+        public void PlanListsLoadAgainAfterALoadThatFailed()
+        {
+            LoggedIn();
+            var mine = MyPlan("Mine");
+            var plans = new PlanService();
+            // PlanOfficialViewModel with an untouched filter panel, and CustomPlanViewModel.
+            var filter = WorkoutJobTests.Built<PlanFilterViewModel>(("_SelectedTypes", new ObservableCollection<string>()));
+            var official = WorkoutJobTests.Built<PlanOfficialViewModel>(("_planService", plans), ("<FilterViewModel>k__BackingField", filter), ("pageIndex", -1), ("sort", "热门"), ("sortRule", "desc"), ("_SearchWord", ""));
+            official.List = new ObservableCollection<Plan>();
+            var custom = WorkoutJobTests.Built<CustomPlanViewModel>(("_planService", plans), ("pageIndex", -1));
+            custom.List = new ObservableCollection<Plan>();
+
+            WorkoutJobTests.FailingLoad(official.Load);
+            official.SearchWord = "base";
+            Assert.Equal(1, Assert.Single(official.List).Id);
+            WorkoutJobTests.FailingLoad(custom.Load);
+            // The plan editor beside the list is closed.
+            typeof(CustomPlanViewModel).GetMethod("Views_CollectionChanged", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(custom, new object[] { null, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, new object(), 0) });
+            Assert.Equal(mine.Id, Assert.Single(custom.List).Id);
+        }
+
+        [Fact]
+        public void AnEditablePlanOpenedAfterAReadOnlyOneCanBeSaved()
+        {
+            LoggedIn();
+            var editor = Editor(MyPlan("Draft"));
+            // As a published plan leaves the kept-alive editor (opening one here would need the
+            // WPF state labels).
+            editor.CanEdit = false;
+
+            Open(editor, MyPlan("Second draft"));
+            Assert.True(editor.SaveCommand.CanExecute(null));
+        }
+
+        [Fact]
         public void PublishingAnEditedPlanTrimsEmptyWeeksAndLocksIt()
         {
             LoggedIn();
@@ -336,11 +373,19 @@ namespace Rhino.ZalriTra.Tests
             container.RegisterInstance(typeof(IEventAggregator), new EventAggregator());
             container.RegisterInstance(typeof(IRegionManager), new NoRegions());
             var editor = new PlanEditViewModel(container);
+            Open(editor, plan);
+            return editor;
+        }
+
+        /// <summary>
+        /// A plan opened from the plans list in the kept-alive editor.
+        /// </summary>
+        static void Open(PlanEditViewModel editor, Plan plan)
+        {
             var parameters = new NavigationParameters();
             parameters.Add("plan", plan);
             parameters.Add("origin", "训练计划");
             editor.OnNavigatedTo(new NavigationContext(null, new Uri("PlanEditView", UriKind.Relative), parameters));
-            return editor;
         }
 
         /// <summary>

@@ -1,13 +1,19 @@
+using Prism.Events;
 using Rhino.ZalriTra.Helper;
 using Rhino.ZalriTra.Model;
+using Rhino.ZalriTra.Models;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Apis;
 using Rhino.ZalriTra.Services.Helper;
+using Rhino.ZalriTra.ViewModels;
 using System;
+using System.Collections.ObjectModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using Xunit;
 
@@ -123,6 +129,37 @@ namespace Rhino.ZalriTra.Tests
                 }
                 return thrown;
             }
+        }
+
+        /// <summary>
+        /// One load while the database can't be opened, as on a disk error.
+        /// </summary>
+        internal static void FailingLoad(Action load)
+        {
+            var db = ConfigHelper.DbPath;
+            ConfigHelper.DbPath = Path.Combine(db, "gone", "container.sqlite");
+            try
+            {
+                Assert.ThrowsAny<Exception>(load);
+            }
+            finally
+            {
+                ConfigHelper.DbPath = db;
+            }
+        }
+
+        /// <summary>
+        /// Sets the fields a view model's constructor would set; the constructors need MainWindow
+        /// or a view.
+        /// </summary>
+        internal static T Built<T>(params (string field, object value)[] fields)
+        {
+            var viewModel = (T)FormatterServices.GetUninitializedObject(typeof(T));
+            foreach (var (field, value) in fields)
+            {
+                (typeof(T).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance) ?? typeof(BaseViewModel).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)).SetValue(viewModel, value);
+            }
+            return viewModel;
         }
 
         [Fact]
@@ -253,6 +290,27 @@ namespace Rhino.ZalriTra.Tests
         }
 
         [Fact]
+        public void WO4_TheFavouritesTabLoadsAgainAfterALoadThatFailed()
+        {
+            TestDatabase.Create();
+            var member = cloud.NewMember();
+            SyncTests.LoginSync(member);
+            new MemberWorkoutService().Add(new MemberWorkout { MemberId = member.Id, WorkoutId = 2, IsFavorite = true });
+            new MemberWorkoutService().Add(new MemberWorkout { MemberId = member.Id, WorkoutId = 3, IsFavorite = true });
+            // FavoriteWorkoutsViewModel with an untouched filter panel and the favourites tab picked.
+            var filter = Built<FilterViewModel>(("_SelectedTimes", new ObservableCollection<string>()), ("_SelectedTargets", new ObservableCollection<string>()),
+                ("_SelectedTSS", new ObservableCollection<string>()), ("_SelectedIFs", new ObservableCollection<string>()), ("_SelectedIntervals", new ObservableCollection<string>()));
+            var tab = Built<FavoriteWorkoutsViewModel>(("_workoutService", workouts), ("<FilterViewModel>k__BackingField", filter), ("pageIndex", -1), ("sort", "热门"), ("sortRule", "desc"), ("_SearchWord", ""));
+            tab.List = new ObservableCollection<TrainingPlanData>();
+            tab.MyFavorite = new AllWorkoutsViewModel.TabModel { Value = "我的收藏", Selected = true };
+            tab.MyCreation = new AllWorkoutsViewModel.TabModel { Value = "我的创建" };
+
+            FailingLoad(tab.Load);
+            tab.SearchWord = "FTP测试";
+            Assert.Equal(2, Assert.Single(tab.List).id);
+        }
+
+        [Fact]
         public void WO5_MyCreationsTabListsOnlyMyPrivateWorkoutWhichThePublicListLeavesOut()
         {
             TestDatabase.Create();
@@ -286,6 +344,28 @@ namespace Rhino.ZalriTra.Tests
             var roomList = workouts.GetListByMemberId(member.Id, true);
             Assert.Equal(room.Id, roomList.Single().Id);
             Assert.Equal("未发布", workouts.GetStateStr(roomList[0]));
+        }
+
+        [Fact]
+        public void WO6_ASearchStillFiltersMyWorkoutsAfterTheTabIsShownAgain()
+        {
+            TestDatabase.Create();
+            var member = cloud.NewMember();
+            workouts.Add(new Workout { Name = "Tempo", MemberId = member.Id, IsActive = 1, Updated = DateTime.Now });
+            // MainWindow's search box publishes SearchEvent; here it is delivered at once, as on
+            // the UI thread.
+            var aggregator = new EventAggregator();
+            var search = (EventBase)typeof(EventAggregator).GetMethod("GetEvent").MakeGenericMethod(typeof(BaseViewModel).Assembly.GetType("Rhino.ZalriTra.SearchEvent")).Invoke(aggregator, null);
+            search.SynchronizationContext = null;
+            // CustomWorkoutsViewModel showing my workout, as LoadData fills it.
+            var tab = Built<CustomWorkoutsViewModel>(("<EventAggregator>k__BackingField", aggregator), ("_workoutService", workouts),
+                ("_CourseList", new ObservableCollection<WorkoutModel> { new WorkoutModel { Id = workouts.GetListByMemberId(member.Id).Single().Id, Name = "Tempo" } }));
+
+            // Another tab is shown, then this one again.
+            tab.OnUnloaded(null);
+            tab.OnLoaded(null);
+            search.GetType().GetMethod("Publish").Invoke(search, new object[] { "Sprint" });
+            Assert.Empty(tab.CourseList);
         }
 
         [Fact]
