@@ -140,7 +140,17 @@ namespace Rhino.ZalriTra.ViewModels
             LoginCommand = new DelegateCommand(async () =>
             {
                 IsEnabled = false;
-                await Login();
+                try
+                {
+                    await Login();
+                }
+                catch (Exception ex)
+                {
+                    // A failed login or sync call is shown, not left to crash the app.
+                    Log.ErrorLog(ex);
+                    Status = "";
+                    ShowErrMsg(ex.Message);
+                }
                 IsEnabled = true;
             }).ObservesCanExecute(() => IsEnabled);
 
@@ -160,9 +170,9 @@ namespace Rhino.ZalriTra.ViewModels
                 var loginInfo = UnprotectLoginInfo(_globalSettingService.GetValue<string>("LoginInfo"));
                 if (!string.IsNullOrWhiteSpace(loginInfo))
                 {
-                    // Stored login info has the form "name,password".
-                    this.UserName = loginInfo.Split(',')[0];
-                    this.Pwd = loginInfo.Split(',')[1];
+                    // Stored login info has the form "name,password"; the password may hold commas.
+                    this.UserName = loginInfo.Split(new[] { ',' }, 2)[0];
+                    this.Pwd = loginInfo.Split(new[] { ',' }, 2)[1];
 
                     var user = this._userService.GetByPhone(UserName);
                     if (user != null && !string.IsNullOrWhiteSpace(user.WxHeadImg))
@@ -226,7 +236,10 @@ namespace Rhino.ZalriTra.ViewModels
             if (rst.result)
             {
                 PubCommData.CurrentUser = rst.data;
-                this.HeadImgSrc = PubCommData.CurrentUser.WxHeadImg;
+                if (!string.IsNullOrWhiteSpace(PubCommData.CurrentUser.WxHeadImg))
+                {
+                    this.HeadImgSrc = PubCommData.CurrentUser.WxHeadImg;
+                }
                 // Booleans are saved as "True"/"False" strings and read back with GetValue<bool>.
                 _globalSettingService.Update("RememberPwd", RememberPwd + "");
                 _globalSettingService.Update("AutoLogin", AutoLogin + "");
