@@ -31,7 +31,8 @@ namespace Rhino.ZalriTra.ViewModels
                 {
                     try
                     {
-                        byte[] buffer = new WebClient().DownloadData(_Model.LogoUrl);
+                        byte[] buffer;
+                        using (var client = new WebClient()) buffer = client.DownloadData(_Model.LogoUrl);
                         BitmapImage ii = new BitmapImage();
                         ii.BeginInit();
                         ii.StreamSource = new MemoryStream(buffer);
@@ -207,6 +208,11 @@ namespace Rhino.ZalriTra.ViewModels
         private async void LoadDetail(int id)
         {
             var rt = await _roomService.GetRemoteDetail(id);
+            if (!rt.result || rt.data == null)
+            {
+                ShowErrMsg(rt.errMsg);
+                return;
+            }
 
             roomDetailModel = rt.data;
             Model = roomDetailModel.Room;
