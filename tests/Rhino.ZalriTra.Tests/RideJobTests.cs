@@ -2,10 +2,14 @@ using Rhino.ZalriTra.Helper;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.Services.Helper;
+using Rhino.ZalriTra.ViewModels;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using Xunit;
 
 namespace Rhino.ZalriTra.Tests
@@ -109,6 +113,24 @@ namespace Rhino.ZalriTra.Tests
             var found = rides.GetList(me.Id, 0, 20, "sweet".ToUpper());
             Assert.Equal(2, found.Count);
             Assert.True(found[0].DateTime > found[1].DateTime);
+        }
+
+        [Fact]
+        public void HistoryShowsItsEmptyStateForTheListItIsGiven()
+        {
+            // TrainHistorysViewModel's constructor needs MainWindow, so its list field is set as
+            // its initializer sets it.
+            var history = (TrainHistorysViewModel)FormatterServices.GetUninitializedObject(typeof(TrainHistorysViewModel));
+            typeof(TrainHistorysViewModel).GetField("_List", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(history, new ObservableCollection<WorkoutRecord>());
+            var ride = new WorkoutRecord { Id = Guid.NewGuid().ToString(), DateTime = DateTime.Now };
+
+            history.List = new ObservableCollection<WorkoutRecord>();
+            Assert.True(history.IsEmpty);
+            history.List = new ObservableCollection<WorkoutRecord> { ride };
+            Assert.False(history.IsEmpty);
+            // The view's DeleteWorkoutRecordEvent handler removes the deleted ride.
+            history.List.Remove(ride);
+            Assert.True(history.IsEmpty);
         }
 
         [Fact]

@@ -10,24 +10,29 @@ namespace Rhino.ZalriTra.ViewModels
     /// </summary>
     public class TrainHistorysViewModel : BaseViewModel
     {
-        private bool _IsEmpty;
+        private bool _IsEmpty = true;
         public bool IsEmpty { get => _IsEmpty; set => SetProperty(ref _IsEmpty, value); }
         private ObservableCollection<WorkoutRecord> _List = new ObservableCollection<WorkoutRecord>();
         public ObservableCollection<WorkoutRecord> List
         {
             get => _List;
-            set => SetProperty(ref _List, value);
+            set
+            {
+                // IsEmpty follows the list now assigned, not the one it replaces.
+                _List.CollectionChanged -= List_CollectionChanged;
+                SetProperty(ref _List, value);
+                _List.CollectionChanged += List_CollectionChanged;
+                IsEmpty = !_List.Any();
+            }
         }
         public TrainHistorysViewModel()
         {
-            // Tracks changes to the current collection only; assigning a new List leaves IsEmpty
-            // unmonitored.
             List.CollectionChanged += List_CollectionChanged;
         }
 
         private void List_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Starts false, so an empty list reads as empty only after its first change.
+            // IsEmpty starts true, as the list starts empty.
             IsEmpty = !List.Any();
         }
     }
