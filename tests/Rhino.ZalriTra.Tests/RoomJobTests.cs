@@ -1,16 +1,23 @@
 using Rhino.ZalriTra.Helper;
 using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;
+using Rhino.ZalriTra.ViewModels;
 using System;
+using System.Collections.Concurrent;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Net;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading;
 using Xunit;
 
 namespace Rhino.ZalriTra.Tests
 {
     /// <summary>
     /// The room jobs (RM-1..RM-10) through the services their view models call, with what those
-    /// pass. The view models take MainWindow's container, so they can't be built here.
+    /// pass. The view models take MainWindow's container, so only RoomListViewModel is built
+    /// here, without its constructor.
     /// </summary>
     [Collection("cloud")]
     public class RoomJobTests
@@ -72,6 +79,52 @@ namespace Rhino.ZalriTra.Tests
             Assert.True(found.result);
             Assert.Equal(room.Id, found.data.Single().Id);
             Assert.Empty(rooms.GetRemoteList(1, $"山 & 海 {tag}").Result.data);
+        }
+
+        /// <summary>
+        /// Holds what awaits post back until the test runs it, as the UI thread would.
+        /// </summary>
+        class UiQueue : SynchronizationContext
+        {
+            readonly BlockingCollection<(SendOrPostCallback run, object state)> posted = new BlockingCollection<(SendOrPostCallback, object)>();
+            public override void Post(SendOrPostCallback d, object state) => posted.Add((d, state));
+            public void RunOne()
+            {
+                Assert.True(posted.TryTake(out var next, 10000));
+                next.run(next.state);
+            }
+        }
+
+        [Fact]
+        public void RM1_AWordTypedWhileAPageLoadsIsStillSearched()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            NewRoom(out _, "First " + tag);
+            var second = NewRoom(out _, "Second " + tag);
+            // RoomListViewModel's constructor needs MainWindow, so the fields it sets are set here.
+            var list = (RoomListViewModel)FormatterServices.GetUninitializedObject(typeof(RoomListViewModel));
+            var fields = new (string, object)[] { ("_roomService", rooms), ("_type", "all"), ("pageIndex", -1), ("_SearchWord", "First " + tag), ("_List", new ObservableCollection<Room>()) };
+            foreach (var (name, value) in fields)
+            {
+                typeof(RoomListViewModel).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(list, value);
+            }
+            var loading = typeof(RoomListViewModel).GetField("flag", BindingFlags.NonPublic | BindingFlags.Instance);
+            var ui = new UiQueue();
+            var before = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(ui);
+            try
+            {
+                list.Load();
+                // The search box changes before the first page has come back.
+                list.SearchWord = "Second " + tag;
+                do ui.RunOne(); while ((bool)loading.GetValue(list));
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(before);
+            }
+
+            Assert.Equal(second.Id, list.List.Single().Id);
         }
 
         [Fact]

@@ -58,8 +58,17 @@ namespace Rhino.ZalriTra.ViewModels
             var res = _type == "all" ? await _roomService.GetRemoteList(pageIndex, SearchWord) : await _roomService.GetRemoteMyJoin(pageIndex, SearchWord);
             // Reset before the result check so a failed page does not block later loads.
             flag = false;
+            // The search word changed while this page loaded: drop it and load the new word's
+            // first page.
+            if (pageIndex == -1)
+            {
+                Load();
+                return;
+            }
             if (!res.result)
             {
+                // The failed page is asked for again by the next load.
+                pageIndex--;
                 ShowErrMsg(res.errMsg);
                 return;
             }
