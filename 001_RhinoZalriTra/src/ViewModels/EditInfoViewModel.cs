@@ -187,7 +187,7 @@ private string _Contact;
                 }
                 // The shared user is replaced and the update event raised only after the service
                 // reports success, so listeners never see unsaved data.
-                PubCommData.CurrentUser = currUser;
+                PubCommData.CurrentUser = JsonConvert.DeserializeObject<t_user>(JsonConvert.SerializeObject(currUser));
                 EventAggregator.GetEvent<UpdateUserInfoEvent>().Publish();
                 ShowMsg(GetLang("Common.UpdateSuccessful"),"",true);
             });

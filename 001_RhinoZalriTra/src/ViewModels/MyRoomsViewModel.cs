@@ -81,6 +81,11 @@ namespace Rhino.ZalriTra.ViewModels
             {
                 List.AddRange(rs.data);
             }
+            else
+            {
+                // The failed page is asked for again by the next load.
+                pageIndex--;
+            }
             // IsEmpty is null until the first load completes, letting the view tell "loading" from
             // "no rooms".
             IsEmpty = !List.Any();

@@ -69,6 +69,7 @@ namespace Rhino.ZalriTra.ViewModels
             if (!res.result)
             {
                 ShowErrMsg(res.errMsg);
+                return;
             }
             _url = "";
             HasImg = false;
