@@ -8,8 +8,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.Serialization;
 using Xunit;
 
 namespace Rhino.ZalriTra.Tests
@@ -120,8 +118,7 @@ namespace Rhino.ZalriTra.Tests
         {
             // TrainHistorysViewModel's constructor needs MainWindow, so its list field is set as
             // its initializer sets it.
-            var history = (TrainHistorysViewModel)FormatterServices.GetUninitializedObject(typeof(TrainHistorysViewModel));
-            typeof(TrainHistorysViewModel).GetField("_List", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(history, new ObservableCollection<WorkoutRecord>());
+            var history = WorkoutJobTests.Built<TrainHistorysViewModel>(("_List", new ObservableCollection<WorkoutRecord>()));
             var ride = new WorkoutRecord { Id = Guid.NewGuid().ToString(), DateTime = DateTime.Now };
 
             history.List = new ObservableCollection<WorkoutRecord>();

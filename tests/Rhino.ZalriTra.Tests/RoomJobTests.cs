@@ -3,12 +3,9 @@ using Rhino.ZalriTra.Model;
 using Rhino.ZalriTra.Services;
 using Rhino.ZalriTra.ViewModels;
 using System;
-using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Net;
-using System.Reflection;
-using System.Runtime.Serialization;
 using System.Threading;
 using Xunit;
 
@@ -81,20 +78,6 @@ namespace Rhino.ZalriTra.Tests
             Assert.Empty(rooms.GetRemoteList(1, $"山 & 海 {tag}").Result.data);
         }
 
-        /// <summary>
-        /// Holds what awaits post back until the test runs it, as the UI thread would.
-        /// </summary>
-        class UiQueue : SynchronizationContext
-        {
-            readonly BlockingCollection<(SendOrPostCallback run, object state)> posted = new BlockingCollection<(SendOrPostCallback, object)>();
-            public override void Post(SendOrPostCallback d, object state) => posted.Add((d, state));
-            public void RunOne()
-            {
-                Assert.True(posted.TryTake(out var next, 10000));
-                next.run(next.state);
-            }
-        }
-
         [Fact]
         public void RM1_AWordTypedWhileAPageLoadsIsStillSearched()
         {
@@ -102,14 +85,8 @@ namespace Rhino.ZalriTra.Tests
             NewRoom(out _, "First " + tag);
             var second = NewRoom(out _, "Second " + tag);
             // RoomListViewModel's constructor needs MainWindow, so the fields it sets are set here.
-            var list = (RoomListViewModel)FormatterServices.GetUninitializedObject(typeof(RoomListViewModel));
-            var fields = new (string, object)[] { ("_roomService", rooms), ("_type", "all"), ("pageIndex", -1), ("_SearchWord", "First " + tag), ("_List", new ObservableCollection<Room>()) };
-            foreach (var (name, value) in fields)
-            {
-                typeof(RoomListViewModel).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(list, value);
-            }
-            var loading = typeof(RoomListViewModel).GetField("flag", BindingFlags.NonPublic | BindingFlags.Instance);
-            var ui = new UiQueue();
+            var list = WorkoutJobTests.Built<RoomListViewModel>(("_roomService", rooms), ("_type", "all"), ("pageIndex", -1), ("_SearchWord", "First " + tag), ("_List", new ObservableCollection<Room>()));
+            var ui = new WorkoutJobTests.UiThread();
             var before = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(ui);
             try
@@ -117,7 +94,7 @@ namespace Rhino.ZalriTra.Tests
                 list.Load();
                 // The search box changes before the first page has come back.
                 list.SearchWord = "Second " + tag;
-                do ui.RunOne(); while ((bool)loading.GetValue(list));
+                Assert.Null(ui.RunAll());
             }
             finally
             {

@@ -108,7 +108,7 @@ namespace Rhino.ZalriTra.Tests
         /// The UI thread's part in the async void handlers: what they post back is queued and run
         /// in turn, as the dispatcher does, after the clicks already made.
         /// </summary>
-        sealed class UiThread : SynchronizationContext
+        internal sealed class UiThread : SynchronizationContext
         {
             readonly System.Collections.Concurrent.BlockingCollection<Action> posted = new System.Collections.Concurrent.BlockingCollection<Action>();
             int running;
