@@ -1,5 +1,5 @@
 // Stand-in for the maker's cloud API (the server at ConfigHelper.Host), which can't be had here.
-// Written from the client's calls in 003_RhinoZalriTraServices/src/Apis: it keeps in memory what
+// Written from the client's calls in Rhino.ZalriTra.Services/src/Apis: it keeps in memory what
 // clients send and answers from it. There is no SMS gateway, WeChat or Strava here: captchas are
 // written to the console, and the WeChat and Strava states are only recorded.
 // Start: dotnet run --project stubs/CloudServer -- --urls http://127.0.0.1:5080

@@ -21,11 +21,11 @@ namespace Rhino.ZalriTra.Tests
         static string Source(string path)
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(dir.FullName, "001_RhinoZalriTra")))
+            while (!Directory.Exists(Path.Combine(dir.FullName, "Rhino.ZalriTra")))
             {
                 dir = dir.Parent;
             }
-            return Path.Combine(dir.FullName, "001_RhinoZalriTra", path);
+            return Path.Combine(dir.FullName, "Rhino.ZalriTra", path);
         }
 
         [Fact]
