@@ -172,7 +172,7 @@ namespace Rhino.ZalriTra.Services
             List<OnlineUser> ls = new List<OnlineUser>();
             // Copies each record into a new OnlineUser, with icon becoming HeadImage and nickname
             // becoming Name. The other OnlineUser fields keep their defaults.
-            foreach (VirutalUser item in users)
+            foreach (VirtualUser item in users)
             {
                 OnlineUser oU = new OnlineUser();
                 oU.Id = item.Id;

@@ -14,7 +14,7 @@ namespace Rhino.ZalriTra.Model
     /// <summary>
     /// Single virtual rider with a display name and an icon.
     /// </summary>
-    public class VirutalUser
+    public class VirtualUser
     {
         public int Id { get; set; }
         public string nickname { get; set; }

@@ -134,11 +134,11 @@ namespace Rhino.ZalriTra.Services.Apis
             }
             return null;
         }
-        public List<VirutalUser> GetVirtualUserList(int[] ids)
+        public List<VirtualUser> GetVirtualUserList(int[] ids)
         {
             // ids are joined with commas. For example, {3, 7, 12} becomes "ids=3,7,12", and an
             // empty array sends "ids=".
-            var jsonResult = Get<JsonResult<List<VirutalUser>>>("Map/GetVirtualUserList?ids=" + string.Join(",",ids));
+            var jsonResult = Get<JsonResult<List<VirtualUser>>>("Map/GetVirtualUserList?ids=" + string.Join(",",ids));
             return jsonResult.data;
         }
         #endregion
