@@ -39,7 +39,7 @@ namespace Rhino.ZalriTra.Model
         public double[] Point { get; set; }
 
         //优先标签
-        public List<KeyPaire> Hide { get; set; }
+        public List<KeyPair> Hide { get; set; }
 
         public bool IsCompleted { get; set; }
 
@@ -75,13 +75,13 @@ namespace Rhino.ZalriTra.Model
     /// Simple object key-value pair with no equality override, so two pairs with the same contents
     /// are still different objects.
     /// </summary>
-    public class KeyPaire
+    public class KeyPair
     {
         public object Key { get; set; }
 
         public object Value { get; set; }
 
-        public KeyPaire(object key, object value)
+        public KeyPair(object key, object value)
         {
             Key = key;
             Value = value;
