@@ -102,21 +102,21 @@ namespace Rhino.ZalriTra.Helper
             // then "0.05".
             if (value != 0)
             {
-                double num2 = Math.Round(value * 100);
+                double hundredths = Math.Round(value * 100);
 
-                int num3;
-                if (num2 < 100)
+                int wholePart;
+                if (hundredths < 100)
                 {
-                    num3 = 0;
+                    wholePart = 0;
                 }
                 else
                 {
-                    num3 = Convert.ToInt32((Math.Floor(num2 / 100)), CultureInfo.InvariantCulture);
+                    wholePart = Convert.ToInt32((Math.Floor(hundredths / 100)), CultureInfo.InvariantCulture);
                 }
 
-                double num4 = num2 % 100;
-                string str6 = (num4 < 10) ? "0" : "";
-                return (num3.ToString() + "." + str6 + num4.ToString());
+                double fraction = hundredths % 100;
+                string padding = (fraction < 10) ? "0" : "";
+                return (wholePart.ToString() + "." + padding + fraction.ToString());
             }
 
             // Zero gives "0".
