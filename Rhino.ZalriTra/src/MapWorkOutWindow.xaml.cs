@@ -75,13 +75,13 @@ namespace Rhino.ZalriTra
             // default keyboard handling.
             if (new int[] { 6, 19, 10688, 9901 }.Contains(  PubCommData.CurrentUser.Id))
             {
-                MapContainer.KeyboardHandler = new CustomeKeyboardHander();
+                MapContainer.KeyboardHandler = new CustomKeyboardHandler();
             }
 
             return MapContainer;
         }
 
-        public class CustomeKeyboardHander : IKeyboardHandler
+        public class CustomKeyboardHandler : IKeyboardHandler
         {
             public bool OnKeyEvent(IWebBrowser chromiumWebBrowser, IBrowser browser, KeyType type, int windowsKeyCode, int nativeKeyCode, CefEventFlags modifiers, bool isSystemKey)
             {
