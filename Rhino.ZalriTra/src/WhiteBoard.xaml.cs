@@ -8,14 +8,11 @@ namespace Rhino.ZalriTra
     /// </summary>
     public partial class WhiteBoard : Window
     {
-        /// <summary>
-        /// The ResizeMode argument is applied as given, whatever its name suggests.
-        /// </summary>
-        public WhiteBoard(int width, int height, ResizeMode NoResize)
+        public WhiteBoard(int width, int height, ResizeMode resizeMode)
         {
             Width = width;
             Height = height;
-            ResizeMode = NoResize;
+            ResizeMode = resizeMode;
             ShowInTaskbar = false;
             WindowStyle = WindowStyle.None;
             WindowStartupLocation = WindowStartupLocation.CenterScreen;

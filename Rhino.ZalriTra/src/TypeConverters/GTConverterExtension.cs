@@ -16,9 +16,9 @@ namespace Rhino.ZalriTra.TypeConverters
         public GTConverterExtension()
         {
         }
-        public GTConverterExtension(int v1, int end)
+        public GTConverterExtension(int start, int end)
         {
-            Start = v1;
+            Start = start;
             End = end;
         }
         public override object ProvideValue(IServiceProvider serviceProvider)
