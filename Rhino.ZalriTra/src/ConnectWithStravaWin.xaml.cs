@@ -17,7 +17,7 @@ namespace Rhino.ZalriTra {
         public ConnectWithStravaWin() {
             // The service is taken from the main window's container, so the main window must
             // already exist before this window is built.
-            _cloudService = (CloudService)Views.MainWindow.getInstance().Container.Resolve<CloudService>();
+            _cloudService = Views.MainWindow.getInstance().Container.Resolve<CloudService>();
             InitializeComponent();
             Loaded += new RoutedEventHandler(ConnectWithStravaWin_Loaded);
         }

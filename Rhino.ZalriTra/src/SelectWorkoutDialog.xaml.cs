@@ -60,19 +60,19 @@ namespace Rhino.ZalriTra
         /// This guards against re-entry while a page is loading, since adding items changes the
         /// extent and raises ScrollChanged again.
         /// </summary>
-        bool flag = false;
+        bool loadingPage = false;
         private void ScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            if (flag) return;
+            if (loadingPage) return;
             // The next page loads once the bottom of the view is within 150 pixels of the end of
             // the content. For example, extent 2000, offset 1400 and viewport 460 leaves 140,
             // which triggers a load.
             if ((e.ExtentHeight - (e.VerticalOffset + e.ViewportHeight)) < 150)
             {
-                flag = true;
+                loadingPage = true;
                 pageIndex++;
                 Load(pageIndex);
-                flag = false;
+                loadingPage = false;
             }
         }
 
