@@ -70,7 +70,7 @@ namespace Rhino.ZalriTra.Services
         /// </summary>
         public string GetWeekName(string name)
         {
-            if (PubCommData.Lauguage == "en")
+            if (PubCommData.Language == "en")
             {
                 switch (name)
                 {

@@ -816,7 +816,7 @@ namespace Rhino.ZalriTra.Services
         /// </summary>
         public string GetStateStr(Workout workout)
         {
-            if (PubCommData.Lauguage == "en")
+            if (PubCommData.Language == "en")
             {
                 if (workout.IsActive != 1)
                 {

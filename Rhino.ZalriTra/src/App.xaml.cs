@@ -157,7 +157,7 @@ namespace Rhino.ZalriTra
             }
 
             // Stores the normalized value ("zh-CN" or "en") even when no dictionary was found.
-            PubCommData.Lauguage = lang;
+            PubCommData.Language = lang;
         }
         #endregion
 

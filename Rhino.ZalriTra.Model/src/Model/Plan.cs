@@ -72,13 +72,13 @@ namespace Rhino.ZalriTra.Model
                     case 1:
                         // Only the exact value "en" selects English; an empty or any other
                         // language string falls back to Chinese.
-                        return PubCommData.Lauguage == "en" ? "In review" : "提交审核";
+                        return PubCommData.Language == "en" ? "In review" : "提交审核";
                     case 2:
-                        return PubCommData.Lauguage == "en" ? "Refused" : "已拒绝";
+                        return PubCommData.Language == "en" ? "Refused" : "已拒绝";
                     case 3:
-                        return PubCommData.Lauguage == "en" ? "Published" : "已发布";
+                        return PubCommData.Language == "en" ? "Published" : "已发布";
                     default:
-                        return PubCommData.Lauguage == "en" ? "Unpublished" : "未发布";
+                        return PubCommData.Language == "en" ? "Unpublished" : "未发布";
                 }
             }
         }

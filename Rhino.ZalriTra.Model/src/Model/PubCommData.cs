@@ -22,6 +22,6 @@ namespace Rhino.ZalriTra.Model
         /// <summary>
         /// Plan.StateStr compares this to "en"; the empty default means Chinese text.
         /// </summary>
-        public static string Lauguage = "";//应用程序的切换语言
+        public static string Language = "";//应用程序的切换语言
     }
 }

@@ -156,7 +156,7 @@ namespace Rhino.ZalriTra.Services.Apis
         {
             var request = (HttpWebRequest)WebRequest.Create(ConfigHelper.Host + url);
             request.UserAgent = httpClient.DefaultRequestHeaders.UserAgent.ToString();
-            request.Headers.Add("Language", PubCommData.Lauguage);
+            request.Headers.Add("Language", PubCommData.Language);
             request.CookieContainer = new CookieContainer();
             foreach (Cookie item in cookies)
             {
@@ -280,12 +280,12 @@ namespace Rhino.ZalriTra.Services.Apis
 
         /// <summary>
         /// Language is a default header on the shared static client. It is replaced before each
-        /// request so that the current PubCommData.Lauguage is sent.
+        /// request so that the current PubCommData.Language is sent.
         /// </summary>
         private void AddLanguage()
         {
             httpClient.DefaultRequestHeaders.Remove("Language");
-            httpClient.DefaultRequestHeaders.Add("Language", PubCommData.Lauguage);
+            httpClient.DefaultRequestHeaders.Add("Language", PubCommData.Language);
         }
 
         /// <summary>
@@ -303,7 +303,7 @@ namespace Rhino.ZalriTra.Services.Apis
             request.Method = "GET";
             request.UserAgent = httpClient.DefaultRequestHeaders.UserAgent.ToString();
             request.Accept = "application/json";
-            request.Headers.Add("Language", PubCommData.Lauguage);
+            request.Headers.Add("Language", PubCommData.Language);
             request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
             request.CookieContainer = new CookieContainer();
             foreach (Cookie item in cookies)
@@ -330,7 +330,7 @@ namespace Rhino.ZalriTra.Services.Apis
             request.Method = "POST";
             request.UserAgent = httpClient.DefaultRequestHeaders.UserAgent.ToString();
             request.Accept = "application/json";
-            request.Headers.Add("Language", PubCommData.Lauguage);
+            request.Headers.Add("Language", PubCommData.Language);
             request.CookieContainer = new CookieContainer();
             foreach (Cookie item in cookies)
             {

@@ -166,7 +166,7 @@ namespace Rhino.ZalriTra.ViewModels
                 {
                     // Only the exact key "en" picks the English name. Any other language uses
                     // Name.
-                    this.Desc = Model.PubCommData.Lauguage == "en" ? workType.EnglishName : workType.Name;
+                    this.Desc = Model.PubCommData.Language == "en" ? workType.EnglishName : workType.Name;
                 }
             }
         }

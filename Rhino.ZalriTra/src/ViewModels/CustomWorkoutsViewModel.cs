@@ -189,7 +189,7 @@ namespace Rhino.ZalriTra.ViewModels
                 var type = _workoutService.GetTypes().SingleOrDefault(r => r.Id == item.Type);
                 if (type != null)
                 {
-                    typeName = PubCommData.Lauguage == "en" ? type.EnglishName : type.Name;
+                    typeName = PubCommData.Language == "en" ? type.EnglishName : type.Name;
                 }
                 var publicStr = item.IsPublic ? this.GetLang("Common.Yes") : this.GetLang("Common.No");
                 CourseList.Add(new WorkoutModel()

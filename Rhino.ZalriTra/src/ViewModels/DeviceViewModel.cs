@@ -314,7 +314,7 @@ namespace Rhino.ZalriTra.ViewModels
         /// </summary>
         private string HandlerName(string name)
         {
-            if (PubCommData.Lauguage != "en")
+            if (PubCommData.Language != "en")
             {
 
                 if (name.Contains("Trainer"))

@@ -224,7 +224,7 @@ namespace Rhino.ZalriTra.ViewModels
         /// </summary>
         public FilterItemModel(int id, string value,string englishValue)
         {
-            var isEn = PubCommData.Lauguage == "en";
+            var isEn = PubCommData.Language == "en";
             Id = id;
             Value = value;
             EnglishValue = englishValue;

@@ -96,7 +96,7 @@ namespace Rhino.ZalriTra.ViewModels
                 SetProperty(ref _Language, value);
                 // Switching resources and saving the setting happen only for a real change. Load
                 // assigns the current language, so startup triggers neither.
-                if (value.Key != PubCommData.Lauguage)
+                if (value.Key != PubCommData.Language)
                 {
                     (System.Windows.Application.Current as App).ChangeLang(value.Key);
                     _globalSettingService.Update("Language", value.Key);
@@ -164,7 +164,7 @@ namespace Rhino.ZalriTra.ViewModels
             // whatever was saved for it.
             AutoLogin = _globalSettingService.GetValue<bool>("AutoLogin");
             // Single throws unless the current language is one of the two listed keys.
-            Language = this.LanguageList.Single(d => d.Key == PubCommData.Lauguage);
+            Language = this.LanguageList.Single(d => d.Key == PubCommData.Language);
             if (RememberPwd)
             {
                 var loginInfo = UnprotectLoginInfo(_globalSettingService.GetValue<string>("LoginInfo"));

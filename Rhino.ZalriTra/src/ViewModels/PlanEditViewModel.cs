@@ -206,7 +206,7 @@ namespace Rhino.ZalriTra.ViewModels
             Types.AddRange(_planService.GetTypes().Select(d =>
             {
                 var o = new PlanService.PlanType() { Id = d.Id, Name = d.Name };
-                if (PubCommData.Lauguage == "en")
+                if (PubCommData.Language == "en")
                 {
                     o.Name = d.EnglishName;
                 }
@@ -340,7 +340,7 @@ namespace Rhino.ZalriTra.ViewModels
                 set
                 {
                     SetProperty(ref _Week, value);
-                    if (PubCommData.Lauguage == "en")
+                    if (PubCommData.Language == "en")
                     {
                         Name = $"{Week + 1}";
                     }
@@ -805,7 +805,7 @@ namespace Rhino.ZalriTra.ViewModels
             {
                 var name = item.Name;
                 // Stored week names always use the Chinese label, whatever the UI language is.
-                if (PubCommData.Lauguage == "en")
+                if (PubCommData.Language == "en")
                 {
                     name = "第" + CommonHelper.GetChineseNumber(item.Week + 1) + "周";
                 }

@@ -123,7 +123,7 @@ namespace Rhino.ZalriTra.ViewModels
             _workoutService = Container.Resolve<WorkoutService>();
             _workoutTypeService = Container.Resolve<WorkoutTypeService>();
             var list = _workoutService.GetTypes();
-            if (PubCommData.Lauguage == "en")
+            if (PubCommData.Language == "en")
             {
                 Types.AddRange(list.Select(d => new WorkoutType
                 {
@@ -238,7 +238,7 @@ namespace Rhino.ZalriTra.ViewModels
                         // In the English UI, Desc holds a type's EnglishName, and the stored Name
                         // is the matching non-English Name. Single throws unless exactly one type
                         // matches. OnNavigatedTo does the reverse lookup.
-                        if (PubCommData.Lauguage == "en")
+                        if (PubCommData.Language == "en")
                         {
                             var reuslt = _workoutService.GetTypes().Single(s => s.EnglishName == courseIntervalData.Name);
                             courseIntervalData.Name = reuslt.Name;
@@ -488,7 +488,7 @@ namespace Rhino.ZalriTra.ViewModels
                             var interval = datas.SingleOrDefault(s => s.Start == start && s.End == end);
                             if (interval != null)
                             {
-                                if (PubCommData.Lauguage == "en")
+                                if (PubCommData.Language == "en")
                                 {
                                     var reuslt = _workoutService.GetTypes().Single(d => d.Name == interval.Name);
                                     item.Desc = reuslt.EnglishName;
@@ -537,7 +537,7 @@ namespace Rhino.ZalriTra.ViewModels
                         var interval = datas.SingleOrDefault(s => s.Start == start && s.End == end);
                         if (interval != null)
                         {
-                            if (PubCommData.Lauguage == "en")
+                            if (PubCommData.Language == "en")
                             {
                                 var reuslt = _workoutService.GetTypes().Single(d => d.Name == interval.Name);
                                 item.Desc = reuslt.EnglishName;

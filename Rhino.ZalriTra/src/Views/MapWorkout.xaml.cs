@@ -88,7 +88,7 @@ namespace Rhino.ZalriTra.Views
             map.IsChecked = true;
             // For example MapHtmlPath + "#/route/index?lang=en". The page gets the language
             // normalized by ChangeLang.
-            var htmlUrlAddress = ConfigHelper.MapHtmlPath + $"#/route/index?lang={PubCommData.Lauguage}";
+            var htmlUrlAddress = ConfigHelper.MapHtmlPath + $"#/route/index?lang={PubCommData.Language}";
             ChromiumWebBrowser mapContainer = this.InitCefSharp(htmlUrlAddress);
             winformHost.Child = mapContainer;
             //开启本地数据接收博客线程

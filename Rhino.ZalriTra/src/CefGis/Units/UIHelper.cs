@@ -75,7 +75,7 @@ namespace Rhino.ZalriTra.CefGis.Units
                 Views.MainWindow.MapWorkOutWindow = new MapWorkOutWindow();
                 // url is static and is set after construction but before Show. param is appended
                 // unencoded, so it must already be a valid query fragment starting with '&'.
-                MapWorkOutWindow.url = ConfigHelper.MapHtmlPath + $"#/map?type={model}&routeId={routeId}{param}&lang=" + PubCommData.Lauguage;
+                MapWorkOutWindow.url = ConfigHelper.MapHtmlPath + $"#/map?type={model}&routeId={routeId}{param}&lang=" + PubCommData.Language;
                 Views.MainWindow.MapWorkOutWindow.Show();
             });
         }
@@ -85,7 +85,7 @@ namespace Rhino.ZalriTra.CefGis.Units
             {
                 Views.MainWindow.MapWorkOutWindow = new MapWorkOutWindow();
                 // The selection is sent as URL-encoded JSON in a single query parameter.
-                MapWorkOutWindow.url = ConfigHelper.MapHtmlPath + $"#/map?type={model}&param={System.Net.WebUtility.UrlEncode(Newtonsoft.Json.JsonConvert.SerializeObject(param))}&lang=" + PubCommData.Lauguage;
+                MapWorkOutWindow.url = ConfigHelper.MapHtmlPath + $"#/map?type={model}&param={System.Net.WebUtility.UrlEncode(Newtonsoft.Json.JsonConvert.SerializeObject(param))}&lang=" + PubCommData.Language;
                 Views.MainWindow.MapWorkOutWindow.Show();
             });
         }
