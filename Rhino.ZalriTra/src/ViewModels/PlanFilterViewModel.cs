@@ -65,11 +65,11 @@ namespace Rhino.ZalriTra.ViewModels
 
             // Only the initial collection instance is observed; assigning a new SelectedTypes
             // collection stops change notifications to the callback.
-            SelectedTypes.CollectionChanged += SelectedTimes_CollectionChanged;
+            SelectedTypes.CollectionChanged += SelectedTypes_CollectionChanged;
         }
 
 
-        private void SelectedTimes_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void SelectedTypes_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             Change?.Invoke();
         }
