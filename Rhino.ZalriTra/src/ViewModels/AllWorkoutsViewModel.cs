@@ -130,17 +130,17 @@ namespace Rhino.ZalriTra.ViewModels
         {
             Load();
         }
-        bool flag = false;
+        bool isLoading = false;
         /// <summary>
         /// Loads the next page of 20 and appends it. Setting pageIndex to -1 first makes this call
-        /// fetch page 0 and clear the list, which starts a fresh query. The flag makes any call
+        /// fetch page 0 and clear the list, which starts a fresh query. The isLoading flag makes any call
         /// that arrives while a load is still running return without doing anything.
         /// </summary>
         public void Load()
         {
-            if (flag)
+            if (isLoading)
                 return;
-            flag = true;
+            isLoading = true;
             try
             {
                 // Incrementing before the fetch means a value of -1 becomes page 0, and every later
@@ -183,7 +183,7 @@ namespace Rhino.ZalriTra.ViewModels
             }
             finally
             {
-                flag = false;
+                isLoading = false;
             }
         }
 

@@ -99,18 +99,18 @@ namespace Rhino.ZalriTra.ViewModels
 
         int pageIndex;
 
-        private bool flag;
+        private bool isLoading;
         /// <summary>
         /// 加载数据
         /// </summary>
         public void Load()
         {
             //鉴定一下，如果正在加载，那么直接返回
-            if (flag)
+            if (isLoading)
             {
                 return;
             }
-            flag = true;
+            isLoading = true;
             try
             {
                 pageIndex += 1;
@@ -127,7 +127,7 @@ namespace Rhino.ZalriTra.ViewModels
             }
             finally
             {
-                flag = false;
+                isLoading = false;
             }
         }
         object _view;

@@ -167,21 +167,21 @@ namespace Rhino.ZalriTra.ViewModels
         }
 
         /// <summary>
-        /// flag blocks a reentrant Load while one is running; it is reset even if the service call
+        /// isLoading blocks a reentrant Load while one is running; it is reset even if the service call
         /// throws, so later loads still run.
         /// </summary>
-        bool flag = false;
+        bool isLoading = false;
         int pageIndex = -1;
         string sort = "热门";
         string sortRule = "desc";
         public void Load()
         {
-            if (flag)
+            if (isLoading)
             {
                 return;
             }
 
-            flag = true;
+            isLoading = true;
             try
             {
                 pageIndex++;
@@ -220,7 +220,7 @@ namespace Rhino.ZalriTra.ViewModels
             }
             finally
             {
-                flag = false;
+                isLoading = false;
             }
         }
 

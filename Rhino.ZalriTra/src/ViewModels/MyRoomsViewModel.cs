@@ -56,18 +56,18 @@ namespace Rhino.ZalriTra.ViewModels
             Load();
         }
 
-        bool flag = false;
+        bool isLoading = false;
         /// <summary>
-        /// async void: exceptions from the service are not observed by callers, and flag stays true
+        /// async void: exceptions from the service are not observed by callers, and isLoading stays true
         /// if one occurs.
         /// </summary>
         public async void Load()
         {
-            if (flag)
+            if (isLoading)
             {
                 return;
             }
-            flag = true;
+            isLoading = true;
 
             pageIndex++;
 
@@ -94,7 +94,7 @@ namespace Rhino.ZalriTra.ViewModels
             // user.
             this.CanAdd = List.All(m => m.MemberId != PubCommData.CurrentUser.Id);
 
-            flag = false;
+            isLoading = false;
         }
 
     }

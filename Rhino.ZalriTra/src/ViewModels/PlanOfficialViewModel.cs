@@ -98,11 +98,11 @@ namespace Rhino.ZalriTra.ViewModels
         private int pageIndex = -1;
         private String sort = "热门";
         private String sortRule = "desc";
-        private bool flag;
+        private bool isLoading;
         public void Load()
         {
-            if (flag) return;
-            flag = true;
+            if (isLoading) return;
+            isLoading = true;
             try
             {
                 pageIndex++;
@@ -117,7 +117,7 @@ namespace Rhino.ZalriTra.ViewModels
             }
             finally
             {
-                flag = false;
+                isLoading = false;
             }
         }
     }

@@ -312,11 +312,11 @@ namespace Rhino.ZalriTra.ViewModels
 
 
         private int workoutRecordPageIndex;
-        private bool flag;
+        private bool isLoading;
         public async void LoadWorkout()
         {
-            if (flag) return;
-            flag = true;
+            if (isLoading) return;
+            isLoading = true;
 
             workoutRecordPageIndex++;
 
@@ -334,7 +334,7 @@ namespace Rhino.ZalriTra.ViewModels
                 }
             }
 
-            flag = false;
+            isLoading = false;
         }
 
     }

@@ -18,7 +18,7 @@ namespace Rhino.ZalriTra.ViewModels
         /// </summary>
         private int pageIndex = -1;
         private bool? _IsEmpty;
-        private bool flag;
+        private bool isLoading;
         private string _type = "all";
         private readonly RoomService _roomService;
         public string SearchWord
@@ -51,13 +51,13 @@ namespace Rhino.ZalriTra.ViewModels
         public async void Load()
         {
             // Guards against overlapping loads while a request is in flight.
-            if (flag) { return; }
-            flag = true;
+            if (isLoading) { return; }
+            isLoading = true;
             pageIndex++;
             if (pageIndex == 0) { List.Clear(); }
             var res = _type == "all" ? await _roomService.GetRemoteList(pageIndex, SearchWord) : await _roomService.GetRemoteMyJoin(pageIndex, SearchWord);
             // Reset before the result check so a failed page does not block later loads.
-            flag = false;
+            isLoading = false;
             // The search word changed while this page loaded: drop it and load the new word's
             // first page.
             if (pageIndex == -1)
