@@ -205,12 +205,12 @@ namespace Rhino.ZalriTra.ViewModels
             // language shows Name.
             Types.AddRange(_planService.GetTypes().Select(d =>
             {
-                var o = new PlanService.PlanType() { Id = d.Id, Name = d.Name };
+                var type = new PlanService.PlanType() { Id = d.Id, Name = d.Name };
                 if (PubCommData.Lauguage == "en")
                 {
-                    o.Name = d.EnglishName;
+                    type.Name = d.EnglishName;
                 }
-                return o;
+                return type;
             }));
 
             AddWeekCommand = new DelegateCommand(() =>
@@ -238,8 +238,8 @@ namespace Rhino.ZalriTra.ViewModels
             {
                 // A true answer means save and publish. Any other answer, including a closed
                 // dialog, means save only.
-                var flag = MyMessageBox.Show(GetLang("Common.Tips"), GetLang("PlanEdit.ConfirmPublish"), GetLang("WorkoutEdit.SaveAndPublish") , false , GetLang("PlanEdit.SaveOnly"));
-                if (flag == true)
+                var answer = MyMessageBox.Show(GetLang("Common.Tips"), GetLang("PlanEdit.ConfirmPublish"), GetLang("WorkoutEdit.SaveAndPublish") , false , GetLang("PlanEdit.SaveOnly"));
+                if (answer == true)
                 {
                     IsPublish = true;
                 }
@@ -286,7 +286,7 @@ namespace Rhino.ZalriTra.ViewModels
             {
                 // State 0 is a plan that has not been saved yet, so there is nothing to make
                 // public.
-                if (_plan.State == 0)
+                if (_plan.State == PlanState.Edited)
                 {
                     return;
                 }
@@ -565,7 +565,7 @@ namespace Rhino.ZalriTra.ViewModels
             CanEdit = true;
             if (PlanId == 0)
             {
-                _plan = new Plan { IsPublic = false, State = 0 };
+                _plan = new Plan { IsPublic = false, State = PlanState.Edited };
                 Title = GetLang("CustomPlan.Create");
                 for (int i = 0; i < 1; i++)
                 {
@@ -587,20 +587,20 @@ namespace Rhino.ZalriTra.ViewModels
 
             // Private and Complete plans are read-only. This disables SaveCommand through
             // ObservesCanExecute.
-            if (md.State == (int)PlanState.Private || md.State == (int)PlanState.Complete)
+            if (md.State == PlanState.Private || md.State == PlanState.Complete)
             {
                 CanEdit = false;
             }
 
             switch (md.State)
             {
-                case (int)PlanState.Private:
+                case PlanState.Private:
                     StateStr = GetLang("PlanEdit.State1");
                     break;
-                case (int)PlanState.Audit:
+                case PlanState.Audit:
                     StateStr = GetLang("PlanEdit.State2");
                     break;
-                case (int)PlanState.Complete:
+                case PlanState.Complete:
                     StateStr = GetLang("PlanEdit.State3");
                     break;
                 default: break;
@@ -638,8 +638,7 @@ namespace Rhino.ZalriTra.ViewModels
             var item = list.SingleOrDefault(w => w.DayOfWeek == dayOfWeek);
             if (item != null)
             {
-                var data = _workoutService.GetTrainingPlanDataDetail(item.WorkoutId);
-                return data;
+                return _workoutService.GetTrainingPlanDataDetail(item.WorkoutId);
             }
             return null;
         }
@@ -798,7 +797,7 @@ namespace Rhino.ZalriTra.ViewModels
                     return GetLang("PlanEdit.PInputContent");
                 }
                 // A published plan becomes Complete, so it is read-only on reload.
-                _plan.State = (int)PlanState.Complete;
+                _plan.State = PlanState.Complete;
             }
             var weeklist = new List<PlanWeek>();
             foreach (var item in List)
@@ -843,14 +842,14 @@ namespace Rhino.ZalriTra.ViewModels
         public void OnNavigatedTo(NavigationContext navigationContext)
         {
             NavigationContext = navigationContext;
-            var id = navigationContext.Parameters["plan"];
+            var plan = navigationContext.Parameters["plan"];
             // The "origin" parameter must be present, or ToString throws. Only the power-room
             // origin sets IsRoom.
             var origin = navigationContext.Parameters["origin"].ToString();
 
             // With no plan passed (the add button), PlanId is 0 and a new plan opens, although
             // the instance is kept alive.
-            PlanId = (id as Plan)?.Id ?? 0;
+            PlanId = (plan as Plan)?.Id ?? 0;
             IsRoom = origin == "功率房计划";
             LoadData();
         }
