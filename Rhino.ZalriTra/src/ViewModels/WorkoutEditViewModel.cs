@@ -240,8 +240,8 @@ namespace Rhino.ZalriTra.ViewModels
                         // matches. OnNavigatedTo does the reverse lookup.
                         if (PubCommData.Lauguage == "en")
                         {
-                            var reuslt = _workoutService.GetTypes().Single(s => s.EnglishName == courseIntervalData.Name);
-                            courseIntervalData.Name = reuslt.Name;
+                            var type = _workoutService.GetTypes().Single(s => s.EnglishName == courseIntervalData.Name);
+                            courseIntervalData.Name = type.Name;
                         }
                         IntervalList.Add(courseIntervalData);
                     }
@@ -273,10 +273,10 @@ namespace Rhino.ZalriTra.ViewModels
                 {
                     // The prompt only decides whether to publish; the workout is saved whichever
                     // answer is given.
-                    var r = MyMessageBox.Show(GetLang("Common.Tips"), GetLang("WorkoutEdit.PublicToMyCourse"), GetLang("WorkoutEdit.SaveAndPublish"), false, GetLang("Common.Save"));
+                    var answer = MyMessageBox.Show(GetLang("Common.Tips"), GetLang("WorkoutEdit.PublicToMyCourse"), GetLang("WorkoutEdit.SaveAndPublish"), false, GetLang("Common.Save"));
                     SaveData(WorkoutEditModel, ConvertFrom(CourseList), IntervalList);
                     CanSave = true;
-                    if (r == true)
+                    if (answer == true)
                     {
                         WorkoutEditModel.IsActive = 1;
                         IsActive = true;
@@ -334,7 +334,7 @@ namespace Rhino.ZalriTra.ViewModels
             }
             sb.AppendLine("[END INTERVAL DATA]");
 
-            string filePath = Path.Combine(Services.Helper.FileHelper.GetDataDire("DataFile"), string.Concat($"{id}.txt"));
+            string filePath = Path.Combine(Services.Helper.FileHelper.GetDataDire("DataFile"), $"{id}.txt");
 
             // The file on disk holds the encrypted text, while DataTxt below keeps the plain text.
             using (MemoryStream inStream = new MemoryStream(WorkoutEncryptService.Encrypt(sb.ToString())))
@@ -355,17 +355,17 @@ namespace Rhino.ZalriTra.ViewModels
             // 3600 seconds gives 0.64 × 1 × 100 = 64.
             workout.Tss = (float)Math.Round(workout.IntensityFactor * workout.IntensityFactor / 3600f * workout.TotalTicks * 100f);
             workout.AverageFtpPercent = CalculateAverageFtpPercent(reader);
-            workout.FileLocal = string.Concat($"workouts:{id}.txt");
-            workout.ThumbnailLocal = string.Concat($"workouts:{id}.png");
+            workout.FileLocal = $"workouts:{id}.txt";
+            workout.ThumbnailLocal = $"workouts:{id}.png";
             workout.Updated = DateTime.Now;
             workout.IsPublic = IsPublic;
             _workoutService.Update(workout);
             _workoutService.Sync(workout);
             // ThumbnailLocal has the form "workouts:{id}.png". The part after ':' is the file name
             // Draw wrote into the data folder.
-            string[] array = workout.ThumbnailLocal.Split(new char[1] { ':' });
-            string v = $"{GetDataDire("DataFile")}/{array[1]}";
-            ImageSource = BitmapFromLocalUri(new Uri(v, UriKind.RelativeOrAbsolute));
+            string[] parts = workout.ThumbnailLocal.Split(new char[1] { ':' });
+            string thumbnailPath = $"{GetDataDire("DataFile")}/{parts[1]}";
+            ImageSource = BitmapFromLocalUri(new Uri(thumbnailPath, UriKind.RelativeOrAbsolute));
             StateStr = _workoutService.GetStateStr(workout);
             CanPublic = !workout.IsPublic;
         }
@@ -419,10 +419,10 @@ namespace Rhino.ZalriTra.ViewModels
             for (int i = 0; i < data.Count; i += 2)
             {
                 // For example, 450 seconds gives 7 minutes and 30 seconds.
-                int num = data[i + 1].Seconds - data[i].Seconds;
-                int num2 = num / 60;
-                int secs = num % 60;
-                list.Add(new CourseDataViewModel(MinuteChange, num2, secs)
+                int seconds = data[i + 1].Seconds - data[i].Seconds;
+                int mins = seconds / 60;
+                int secs = seconds % 60;
+                list.Add(new CourseDataViewModel(MinuteChange, mins, secs)
                 {
                     Start = Convert.ToInt32(data[i].FtpPercent),
                     End = Convert.ToInt32(data[i + 1].FtpPercent),
@@ -438,7 +438,7 @@ namespace Rhino.ZalriTra.ViewModels
         /// </summary>
         private List<CourseData> ConvertFrom(IList<CourseDataViewModel> data)
         {
-            int num = 0;
+            int seconds = 0;
             List<CourseData> list = new List<CourseData>();
             foreach (CourseDataViewModel item in data)
             {
@@ -446,13 +446,13 @@ namespace Rhino.ZalriTra.ViewModels
                 {
                     list.Add(new CourseData
                     {
-                        Seconds = num,
+                        Seconds = seconds,
                         FtpPercent = item.Start
                     });
-                    num += item.Mins * 60 + item.Secs;
+                    seconds += item.Mins * 60 + item.Secs;
                     list.Add(new CourseData
                     {
-                        Seconds = num,
+                        Seconds = seconds,
                         FtpPercent = item.End
                     });
                 }
@@ -463,17 +463,17 @@ namespace Rhino.ZalriTra.ViewModels
         public void OnNavigatedTo(NavigationContext navigationContext)
         {
             NavigationContext = navigationContext;
-            Workout result = navigationContext.Parameters["workout"] as Workout;
+            Workout workout = navigationContext.Parameters["workout"] as Workout;
             // An "origin" parameter is required on every navigation here; ToString on a missing
             // one throws.
-            string origin = ((object)navigationContext.Parameters["origin"]).ToString();
-            if (result == null)
+            string origin = navigationContext.Parameters["origin"].ToString();
+            if (workout == null)
             {
                 WorkoutEditModel = new Workout();
-                Workout result2 = navigationContext.Parameters["from-workout"] as Workout;
-                if (result2 != null)
+                Workout fromWorkout = navigationContext.Parameters["from-workout"] as Workout;
+                if (fromWorkout != null)
                 {
-                    WorkoutEditModel = result2;
+                    WorkoutEditModel = fromWorkout;
                     WorkoutFileReader workoutFileReader = new WorkoutFileReader(WorkoutEditModel.Id);
                     var courseDatas = workoutFileReader.CourseData();
                     CourseList = new ObservableCollection<CourseDataViewModel>(ConvertTo(courseDatas));
@@ -490,8 +490,8 @@ namespace Rhino.ZalriTra.ViewModels
                             {
                                 if (PubCommData.Lauguage == "en")
                                 {
-                                    var reuslt = _workoutService.GetTypes().Single(d => d.Name == interval.Name);
-                                    item.Desc = reuslt.EnglishName;
+                                    var type = _workoutService.GetTypes().Single(d => d.Name == interval.Name);
+                                    item.Desc = type.EnglishName;
                                 }
                                 else
                                 {
@@ -517,7 +517,7 @@ namespace Rhino.ZalriTra.ViewModels
             }
             else
             {
-                WorkoutEditModel = result;
+                WorkoutEditModel = workout;
 
                 WorkoutFileReader workoutFileReader = new WorkoutFileReader(WorkoutEditModel.Id);
                 var courseDatas = workoutFileReader.CourseData();
@@ -539,8 +539,8 @@ namespace Rhino.ZalriTra.ViewModels
                         {
                             if (PubCommData.Lauguage == "en")
                             {
-                                var reuslt = _workoutService.GetTypes().Single(d => d.Name == interval.Name);
-                                item.Desc = reuslt.EnglishName;
+                                var type = _workoutService.GetTypes().Single(d => d.Name == interval.Name);
+                                item.Desc = type.EnglishName;
                             }
                             else
                             {
