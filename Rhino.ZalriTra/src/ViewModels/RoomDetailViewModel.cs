@@ -33,11 +33,11 @@ namespace Rhino.ZalriTra.ViewModels
                     {
                         byte[] buffer;
                         using (var client = new WebClient()) buffer = client.DownloadData(_Model.LogoUrl);
-                        BitmapImage ii = new BitmapImage();
-                        ii.BeginInit();
-                        ii.StreamSource = new MemoryStream(buffer);
-                        ii.EndInit();
-                        Logo = ii;
+                        BitmapImage logo = new BitmapImage();
+                        logo.BeginInit();
+                        logo.StreamSource = new MemoryStream(buffer);
+                        logo.EndInit();
+                        Logo = logo;
                     }
                     catch (Exception)
                     {
@@ -169,10 +169,10 @@ namespace Rhino.ZalriTra.ViewModels
                 }
 
 
-                var aa = _planRecordService.GetActiveByMemberId(PubCommData.CurrentUser.Id);
-                if (aa != null && aa.RoomId == Id)
+                var activePlanRecord = _planRecordService.GetActiveByMemberId(PubCommData.CurrentUser.Id);
+                if (activePlanRecord != null && activePlanRecord.RoomId == Id)
                 {
-                    _planRecordService.StopPlanNotSync(aa);
+                    _planRecordService.StopPlanNotSync(activePlanRecord);
                 }
 
 
