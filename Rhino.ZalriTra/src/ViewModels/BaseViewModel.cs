@@ -91,25 +91,25 @@ namespace Rhino.ZalriTra.ViewModels
                 return null;
             }
 
-            var i = new BitmapImage();
-            i.BeginInit();
-            i.StreamSource = new MemoryStream(bytes);
-            i.EndInit();
+            var image = new BitmapImage();
+            image.BeginInit();
+            image.StreamSource = new MemoryStream(bytes);
+            image.EndInit();
 
-            return i;
+            return image;
         }
 
         public ImageSource BitmapFromRemoteUrl(string url)
         {
-            var i = new BitmapImage();
-            i.BeginInit();
+            var image = new BitmapImage();
+            image.BeginInit();
             // These options skip the image cache and decode the full image during EndInit, so each
             // call fetches the URL again.
-            i.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
-            i.CacheOption = BitmapCacheOption.OnLoad;
-            i.UriSource = new Uri(url);
-            i.EndInit();
-            return i;
+            image.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
+            image.CacheOption = BitmapCacheOption.OnLoad;
+            image.UriSource = new Uri(url);
+            image.EndInit();
+            return image;
         }
 
         public string GetDataDire(string dirName)
