@@ -24,7 +24,6 @@ namespace Rhino.ZalriTra.ViewModels
             set
             {
                 SetProperty(ref _device, value);
-                var name = Device.Name;
                 SetTimerParam();
             }
         }
@@ -167,14 +166,14 @@ namespace Rhino.ZalriTra.ViewModels
         /// </summary>
         private void SetTimerParam()
         {
-            aTimer.Elapsed += test;
+            aTimer.Elapsed += ATimer_Elapsed;
             aTimer.Interval = 1000;
             aTimer.AutoReset = true;
 
             aTimer.Enabled = true;
         }
 
-        private void test(Object source, System.Timers.ElapsedEventArgs e)
+        private void ATimer_Elapsed(Object source, System.Timers.ElapsedEventArgs e)
         {
             BindData();
         }
