@@ -352,7 +352,7 @@ namespace Rhino.ZalriTra.ViewModels
                 var pageSize= 200;
                 // With 450 ids and 200 per page, the count is 3 and requests hold 200, 200 and 50
                 // ids.
-                decimal pageCount = (decimal)Math.Ceiling((decimal)needUpdateList.Count / pageSize);
+                decimal pageCount = Math.Ceiling((decimal)needUpdateList.Count / pageSize);
                 for (var i = 0; i < pageCount; i++)
                 {
                     var workouts = await _workoutService.GetRemoteWorkouts(needUpdateList.Skip(i * pageSize).Take(pageSize).ToArray());
