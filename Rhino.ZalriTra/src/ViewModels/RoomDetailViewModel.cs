@@ -33,11 +33,11 @@ namespace Rhino.ZalriTra.ViewModels
                     {
                         byte[] buffer;
                         using (var client = new WebClient()) buffer = client.DownloadData(_Model.LogoUrl);
-                        BitmapImage ii = new BitmapImage();
-                        ii.BeginInit();
-                        ii.StreamSource = new MemoryStream(buffer);
-                        ii.EndInit();
-                        Logo = ii;
+                        BitmapImage logo = new BitmapImage();
+                        logo.BeginInit();
+                        logo.StreamSource = new MemoryStream(buffer);
+                        logo.EndInit();
+                        Logo = logo;
                     }
                     catch (Exception)
                     {
@@ -169,10 +169,10 @@ namespace Rhino.ZalriTra.ViewModels
                 }
 
 
-                var aa = _planRecordService.GetActiveByMemberId(PubCommData.CurrentUser.Id);
-                if (aa != null && aa.RoomId == Id)
+                var activePlanRecord = _planRecordService.GetActiveByMemberId(PubCommData.CurrentUser.Id);
+                if (activePlanRecord != null && activePlanRecord.RoomId == Id)
                 {
-                    _planRecordService.StopPlanNotSync(aa);
+                    _planRecordService.StopPlanNotSync(activePlanRecord);
                 }
 
 
@@ -312,11 +312,11 @@ namespace Rhino.ZalriTra.ViewModels
 
 
         private int workoutRecordPageIndex;
-        private bool flag;
+        private bool isLoading;
         public async void LoadWorkout()
         {
-            if (flag) return;
-            flag = true;
+            if (isLoading) return;
+            isLoading = true;
 
             workoutRecordPageIndex++;
 
@@ -334,7 +334,7 @@ namespace Rhino.ZalriTra.ViewModels
                 }
             }
 
-            flag = false;
+            isLoading = false;
         }
 
     }
