@@ -75,7 +75,7 @@ namespace Rhino.ZalriTra.Views
         /// <summary>
         /// 需要立即启动计时器时，该线程赋值为为真
         /// </summary>
-        private int flag { get; set; }
+        private int _tickState { get; set; }
 
         /// <summary>
         /// 取消令牌
@@ -90,7 +90,7 @@ namespace Rhino.ZalriTra.Views
         private void StopNewTimer()
         {
             // This only parks the loop. The thread keeps running until DisposeNewTimer cancels it.
-            flag = 0;
+            _tickState = 0;
         }
 
         private void DisposeNewTimer()
@@ -154,10 +154,10 @@ namespace Rhino.ZalriTra.Views
             this.bdstart.Focus();
             // Subscribed on the main window rather than this view, so Unloaded must remove it or
             // keys would still reach a closed view.
-            MainWindow.getInstance().KeyUp += StartPlan_KeyUp1;
+            MainWindow.getInstance().KeyUp += MainWindow_KeyUp;
         }
 
-        private void StartPlan_KeyUp1(object sender, KeyEventArgs e)
+        private void MainWindow_KeyUp(object sender, KeyEventArgs e)
         {
             // Enter or Space is ignored during the get-ready countdown. It starts when idle,
             // pauses and shows the controls when running, and resumes when paused.
@@ -221,7 +221,7 @@ namespace Rhino.ZalriTra.Views
 
         private void StartPlan_Unloaded(object sender, RoutedEventArgs e)
         {
-            MainWindow.getInstance().KeyUp -= StartPlan_KeyUp1;
+            MainWindow.getInstance().KeyUp -= MainWindow_KeyUp;
             DisposeNewTimer();
         }
         #endregion
@@ -234,9 +234,9 @@ namespace Rhino.ZalriTra.Views
         /// </summary>
         private void SetTimerParam()
         {
-            // Tick loop. flag below 1 idles. flag 1 is a fresh start: it is bumped to 2 and the
-            // timer is restarted, so the first tick comes one full interval after starting. Each
-            // timeout runs one UI update and rearms the timer.
+            // Tick loop. _tickState below 1 idles. _tickState 1 is a fresh start: it is bumped to 2
+            // and the timer is restarted, so the first tick comes one full interval after starting.
+            // Each timeout runs one UI update and rearms the timer.
             Action taskAction = new Action(() =>
             {
 
@@ -253,15 +253,15 @@ namespace Rhino.ZalriTra.Views
                     }
 
                     //线程发送停止指令时不做处理
-                    if (flag < 1)
+                    if (_tickState < 1)
                     {
                         continue;
                     }
 
                     //线程发送开始指令，且线程状态第一次被改为开始状态时
-                    if (flag == 1)
+                    if (_tickState == 1)
                     {
-                        flag = flag + 1;
+                        _tickState = _tickState + 1;
                         deviceTimer.Restart((1000));
                     }
 
@@ -270,7 +270,7 @@ namespace Rhino.ZalriTra.Views
                     {
 
                         //需要执行的代码段
-                        test(null, null);
+                        Tick(null, null);
 
                         deviceTimer.Start((1000));
                     }
@@ -280,9 +280,9 @@ namespace Rhino.ZalriTra.Views
             });
 
 
-            // flag is set before the task starts, so its first pass already sees the start
+            // _tickState is set before the task starts, so its first pass already sees the start
             // request.
-            flag = 1; //线程设置为未启动状态
+            _tickState = 1; //线程设置为未启动状态
 
             _mainTask = Task.Factory.StartNew(taskAction, source.Token);
 
@@ -299,7 +299,7 @@ namespace Rhino.ZalriTra.Views
         /// this thread on the UI thread. A TaskCanceledException from Invoke is ignored. Any other
         /// exception is rethrown and ends the loop task.
         /// </summary>
-        private void test(object source, ElapsedEventArgs e) //主函数
+        private void Tick(object source, ElapsedEventArgs e) //主函数
         {
             try
             {
@@ -451,8 +451,8 @@ namespace Rhino.ZalriTra.Views
                 if (device is ISpeedDevice)
                 {
                     _Speed = (device as ISpeedDevice).Speed;
-                    var b = CalculateSpeedHelper.CalculateSpeed(100, 0, _Power.GetValueOrDefault(0));
-                    Console.WriteLine(string.Format("{0}, {1}", _Speed, b));
+                    var calculatedSpeed = CalculateSpeedHelper.CalculateSpeed(100, 0, _Power.GetValueOrDefault(0));
+                    Console.WriteLine(string.Format("{0}, {1}", _Speed, calculatedSpeed));
                 }
             }
             UpdateCadence();
@@ -493,7 +493,6 @@ namespace Rhino.ZalriTra.Views
             #region 计算当前值与NP
             if (_TimeCount % 30 == 0)
             {
-                var index = _TimeCount / 30;
                 GetNP(_PlanWorkoutRecordList);
             }
             #endregion
@@ -566,7 +565,7 @@ namespace Rhino.ZalriTra.Views
             else
             {
                 pbPowerRate.Maximum = 100;
-                pbPowerRate.Value = (double)powerRate;
+                pbPowerRate.Value = powerRate;
             }
 
             // Within ±10 points of target is green, further below is grey, further above is red.
@@ -608,7 +607,7 @@ namespace Rhino.ZalriTra.Views
                     else
                     {
                         pbHeartRate.Maximum = 100;
-                        pbHeartRate.Value = (double)heartRateRate;
+                        pbHeartRate.Value = heartRateRate;
                     }
 
                     if (Math.Abs(heartRateRate - 100) <= 5)
@@ -642,7 +641,7 @@ namespace Rhino.ZalriTra.Views
                 // cadence target leave the bar as it was.
                 if (part.Cadence != null)
                 {
-                    var cadenceRate = (int)Math.Round((double)part.Cadence.Value / courseIntervalData.TargetCad * 100);
+                    var cadenceRate = (int)Math.Round(part.Cadence.Value / courseIntervalData.TargetCad * 100);
 
                     if (cadenceRate > 100)
                     {
@@ -651,7 +650,7 @@ namespace Rhino.ZalriTra.Views
                     else
                     {
                         pbCadRate.Maximum = 100;
-                        pbCadRate.Value = (double)cadenceRate;
+                        pbCadRate.Value = cadenceRate;
                     }
 
                     if (Math.Abs(cadenceRate - 100) <= 5)
@@ -690,11 +689,11 @@ namespace Rhino.ZalriTra.Views
             {
                 case 0: //ErgMode
                     {
-                        SeedFecErg(_zhixing);
+                        SendFecErg(_zhixing);
                         break;
                     }
                 case 1:
-                    SeedFecResistance();
+                    SendFecResistance();
                     break;
                 case 2:
                     if (_device is ds_AntPlus_Fit)
@@ -736,7 +735,7 @@ namespace Rhino.ZalriTra.Views
         }
 
 
-        public void SeedFecErg(double targetPower)
+        public void SendFecErg(double targetPower)
         {
             // Only a ds_AntPlus_Fit trainer is driven. The target is passed as four times the
             // watts, e.g. 200 W gives 800.
@@ -748,7 +747,7 @@ namespace Rhino.ZalriTra.Views
             }
         }
 
-        public void SeedFecResistance(int? value = null)
+        public void SendFecResistance(int? value = null)
         {
             if (_device == null || !(_device is ds_AntPlus_Fit)) return;
             if (value != null)
@@ -804,13 +803,13 @@ namespace Rhino.ZalriTra.Views
             cbMode.SelectedIndex = 0;
             // One grid step of 300 per started hour. Example: TotalTicks 5400 gives 5400 / 3600 ×
             // 300 = 300, plus 300 for the remaining 1800, so 600.
-            int i = _currDataModel.TotalTicks / 3600 * 300;
+            int gridSpacing = _currDataModel.TotalTicks / 3600 * 300;
             if (_currDataModel.TotalTicks % 3600 > 0)
             {
-                i += 300;
+                gridSpacing += 300;
             }
 
-            dxcAreaY.GridSpacing = i;
+            dxcAreaY.GridSpacing = gridSpacing;
 
             radChart.Animate();
 
@@ -1105,10 +1104,10 @@ namespace Rhino.ZalriTra.Views
 
             // Only positive cadence readings count, so coasting does not lower the average. With
             // none, AverageCadence stays unset.
-            var xUst = _PlanWorkoutRecordList.Where(a => a.Cadence.HasValue && a.Cadence.Value > 0);
-            if (xUst.Any())
+            var pedallingSamples = _PlanWorkoutRecordList.Where(a => a.Cadence.HasValue && a.Cadence.Value > 0);
+            if (pedallingSamples.Any())
             {
-                workoutRecordRanking.AverageCadence = Math.Floor(xUst.Average(a => a.Cadence.GetValueOrDefault(0)));
+                workoutRecordRanking.AverageCadence = Math.Floor(pedallingSamples.Average(a => a.Cadence.GetValueOrDefault(0)));
             }
             workoutRecordRanking.MaxCadence =
                 Math.Floor(_PlanWorkoutRecordList.Max(a => a.Cadence.GetValueOrDefault(0)));
@@ -1201,29 +1200,29 @@ namespace Rhino.ZalriTra.Views
                     {
                         var list = _PlanWorkoutRecordList.Where(w => w.Ticks >= item.Start && w.Ticks <= item.End).ToList();
                         var np = GetNP(list);
-                        var vi = list.Any() ? list.Average(w => w.Power) : 0;
-                        double ftp = 0;
+                        var avgPower = list.Any() ? list.Average(w => w.Power) : 0;
+                        double targetPower = 0;
                         // Recorded Ticks start at 1, so an interval starting at 0 is checked
                         // against tick 1. The target stays 0 if that tick was never recorded.
-                        var watch = item.Start == 0 ? 1 : item.Start;
-                        if (_PlanWorkoutRecordList.Any(w => w.Ticks == watch))
+                        var firstTick = item.Start == 0 ? 1 : item.Start;
+                        if (_PlanWorkoutRecordList.Any(w => w.Ticks == firstTick))
                         {
                             // Uses the plain plan percentage of FTP, without the _Percent scaling
                             // applied on screen.
-                            ftp = _workoutFileReader.TargetPowerPercent(item.Start).Last() / 100 * GetFtp();
+                            targetPower = _workoutFileReader.TargetPowerPercent(item.Start).Last() / 100 * GetFtp();
                         }
 
                         // Averages over nullable values skip nulls, so ticks without a reading do
                         // not pull these down. An interval with no readings gives 0.
-                        var avgHts = list.Any() ? list.Average(w => w.HeartRate).GetValueOrDefault(0) : 0;
-                        var penccaden = list.Any() ? list.Average(w => w.Cadence).GetValueOrDefault() : 0;
+                        var avgHeartRate = list.Any() ? list.Average(w => w.HeartRate).GetValueOrDefault(0) : 0;
+                        var avgCadence = list.Any() ? list.Average(w => w.Cadence).GetValueOrDefault() : 0;
                         var kJoules = list.Sum(w => w.Power) / 1000;
                         var intensityFactor = np / GetFtp();
                         // Interval TSS uses the planned length End − Start, not the number of
                         // recorded samples.
                         var tss = (item.End - item.Start) * np * intensityFactor / (GetFtp() * 3600) * 100;
-                        string strainstr = $"{item.Start},{item.End},{item.Name},{Math.Floor(np)},{Math.Floor(vi)},{Math.Floor(ftp)},{Math.Floor(avgHts)},{Math.Floor(penccaden)},{Math.Floor(kJoules)},{Math.Floor(tss)}";
-                        sw.Write(strainstr + "\r\n");
+                        string intervalLine = $"{item.Start},{item.End},{item.Name},{Math.Floor(np)},{Math.Floor(avgPower)},{Math.Floor(targetPower)},{Math.Floor(avgHeartRate)},{Math.Floor(avgCadence)},{Math.Floor(kJoules)},{Math.Floor(tss)}";
+                        sw.Write(intervalLine + "\r\n");
                     }
                     sw.Flush();
                     sw.Close();
@@ -1262,14 +1261,14 @@ namespace Rhino.ZalriTra.Views
             // The stream must stay open while the GDI+ image made from it is in use, so it is
             // disposed only after.
             encoder.Save(stream);
-            using (var i = System.Drawing.Image.FromStream(stream))
+            using (var image = System.Drawing.Image.FromStream(stream))
             {
                 // Always scaled to 930×250, whatever the captured size, so the aspect ratio is not
                 // kept.
-                using (var j = i.GetThumbnailImage(930, 250, null, IntPtr.Zero))
+                using (var thumbnail = image.GetThumbnailImage(930, 250, null, IntPtr.Zero))
                 {
                     string strFilePath = GetDataDire("WorkoutRecords") + "/" + id + ".png";
-                    j.Save(strFilePath, System.Drawing.Imaging.ImageFormat.Png);
+                    thumbnail.Save(strFilePath, System.Drawing.Imaging.ImageFormat.Png);
                 }
             }
             stream.Dispose();
@@ -1459,9 +1458,9 @@ namespace Rhino.ZalriTra.Views
         /// clears them and lets the system and display sleep again. Running sets this; Close clears
         /// it.
         /// </summary>
-        private void BlockSleep(bool flag)
+        private void BlockSleep(bool block)
         {
-            if (flag)
+            if (block)
             {
                 SetThreadExecutionState(ES_CONTINUOUS | ES_DISPLAY_REQUIRED | ES_SYSTEM_REQUIRED);
             }
