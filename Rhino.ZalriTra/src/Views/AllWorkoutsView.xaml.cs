@@ -30,11 +30,11 @@ namespace Rhino.ZalriTra.Views
         /// Set only while the synchronous Load call runs, so ScrollChanged events raised during
         /// Load are ignored.
         /// </summary>
-        private bool flag;
+        private bool isLoading;
 
         private void ScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            if (flag)
+            if (isLoading)
             {
                 return;
             }
@@ -47,9 +47,9 @@ namespace Rhino.ZalriTra.Views
             // viewport 480 leaves 120.
             if ((e.ExtentHeight - (e.VerticalOffset + e.ViewportHeight)) < 150)
             {
-                flag = true;
+                isLoading = true;
                 this.ViewModel.Load();
-                flag = false;
+                isLoading = false;
             }
         }
 

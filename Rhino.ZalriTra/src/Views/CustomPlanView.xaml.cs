@@ -13,7 +13,7 @@ namespace Rhino.ZalriTra.Views
         /// <summary>
         /// Blocks re-entrant loads while ViewModel.Load runs from a scroll event.
         /// </summary>
-        bool flag = false;
+        bool isLoading = false;
         public CustomPlanView(string origin)
         {
             InitializeComponent();
@@ -25,7 +25,7 @@ namespace Rhino.ZalriTra.Views
 
         private void ScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            if (flag)
+            if (isLoading)
             {
                 return;
             }
@@ -38,9 +38,9 @@ namespace Rhino.ZalriTra.Views
             // 1000, offset 700, viewport 200 leaves 100, so it loads.
             if (e.ExtentHeight - (e.VerticalOffset + e.ViewportHeight) < 150)
             {
-                flag = true;
+                isLoading = true;
                 ViewModel.Load();
-                flag = false;
+                isLoading = false;
             }
         }
 

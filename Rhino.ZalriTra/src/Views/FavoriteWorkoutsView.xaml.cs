@@ -14,7 +14,7 @@ namespace Rhino.ZalriTra.Views
     {
 
         FavoriteWorkoutsViewModel ViewModel;
-        bool flag;
+        bool isLoading;
         string type = "";
         public FavoriteWorkoutsView(string type = "")
         {
@@ -39,7 +39,7 @@ namespace Rhino.ZalriTra.Views
         private void ScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
             // Keeps a scroll event raised during Load from starting another load.
-            if (flag) return;
+            if (isLoading) return;
             // An offset of 0 never loads, so the initial layout does not page.
             if (e.VerticalOffset <= 0)
                 return;
@@ -47,9 +47,9 @@ namespace Rhino.ZalriTra.Views
             // viewport 480 leave 120, so it loads.
             if (e.ExtentHeight - (e.VerticalOffset + e.ViewportHeight) < 150)
             {
-                flag = true;
+                isLoading = true;
                 ViewModel.Load();
-                flag = false;
+                isLoading = false;
             }
         }
 

@@ -9,7 +9,7 @@ namespace Rhino.ZalriTra.Views
 {
     public partial class MyRoomsView : View
     {
-        private bool flag;
+        private bool isLoading;
         private MyRoomsViewModel ViewModel;
         private WorkoutMainView _parentView;
 
@@ -32,18 +32,18 @@ namespace Rhino.ZalriTra.Views
 
         private void ScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            // flag stops a second Load while one is running. A zero or negative offset, such as at
-            // the top of the list, never triggers paging.
-            if (flag || e.VerticalOffset <= 0)
+            // isLoading stops a second Load while one is running. A zero or negative offset, such as
+            // at the top of the list, never triggers paging.
+            if (isLoading || e.VerticalOffset <= 0)
                 return;
 
             // Loads more when less than 150 pixels remain below the viewport. For example, extent
             // 1000, offset 700 and viewport 200 leave 100, so Load runs.
             if (e.ExtentHeight - (e.VerticalOffset + e.ViewportHeight) < 150)
             {
-                flag = true;
+                isLoading = true;
                 ViewModel.Load();
-                flag = false;
+                isLoading = false;
             }
         }
 

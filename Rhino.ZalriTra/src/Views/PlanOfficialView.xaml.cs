@@ -14,7 +14,7 @@ namespace Rhino.ZalriTra.Views
     {
         ViewModels.PlanOfficialViewModel ViewModel;
         private readonly PlanService _planService;
-        bool flag = false;
+        bool isLoading = false;
         public PlanOfficialView()
         {
             InitializeComponent();
@@ -35,7 +35,7 @@ namespace Rhino.ZalriTra.Views
 
         private void ScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            if (flag)
+            if (isLoading)
             {
                 return;
             }
@@ -43,13 +43,13 @@ namespace Rhino.ZalriTra.Views
             {
                 return;
             }
-            // Less than 150 px left below the viewport triggers Load; the flag blocks re-entry
-            // while it runs.
+            // Less than 150 px left below the viewport triggers Load; isLoading blocks re-entry while
+            // it runs.
             if (e.ExtentHeight - (e.VerticalOffset + e.ViewportHeight) < 150)
             {
-                flag = true;
+                isLoading = true;
                 ViewModel.Load();
-                flag = false;
+                isLoading = false;
             }
         }
 

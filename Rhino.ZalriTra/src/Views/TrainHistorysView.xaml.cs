@@ -83,11 +83,11 @@ namespace Rhino.ZalriTra.Views
             txtcount.Text = ViewModel.List.Count.ToString();
         }
 
-        bool flag = false;
+        bool isLoading = false;
         private void ScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
             // Keeps ScrollChanged events raised while Load adds items from starting another load.
-            if (flag)
+            if (isLoading)
             {
                 return;
             }
@@ -101,9 +101,9 @@ namespace Rhino.ZalriTra.Views
             // 1700 and viewport 200 leave 100, so it loads.
             if (e.ExtentHeight - (e.VerticalOffset + e.ViewportHeight) < 150)
             {
-                flag = true;
+                isLoading = true;
                 Load();
-                flag = false;
+                isLoading = false;
             }
         }
 
