@@ -127,8 +127,8 @@ namespace Rhino.ZalriTra.Views
 
             txtVersion.Text = "V" + App.Version + " Beta";
             gdmain.Visibility = Visibility.Collapsed;
-            var cs = Container.Resolve<UserService>();
-            var now = cs.GetNow();
+            var userService = Container.Resolve<UserService>();
+            var now = userService.GetNow();
             ServerTime = new CustomDateTime(now);
 
             await AppUpdateHelper.UpdateApp(progress =>
@@ -159,7 +159,7 @@ namespace Rhino.ZalriTra.Views
             fadeOut = this.FindResource("fadeOut") as Storyboard;
             // After the fade-out, the side panel's views are cleared. Until then they stay visible
             // while the panel fades.
-            fadeOut.Completed += Sb2_Completed;
+            fadeOut.Completed += FadeOut_Completed;
             gdmain.Visibility = Visibility.Collapsed;
 
 
@@ -203,7 +203,7 @@ namespace Rhino.ZalriTra.Views
         /// Workout and map views are cached and reused. Plan, support, my and edit views are
         /// rebuilt on every switch.
         /// </summary>
-        public void Switch(string menumane)
+        public void Switch(string menuName)
         {
             Grid_Races.Child = null;
             Grid_Races.Visibility = Visibility.Visible;
@@ -212,7 +212,7 @@ namespace Rhino.ZalriTra.Views
             {
                 CloseRight();
             }
-            switch (menumane)
+            switch (menuName)
             {
                 case "rbxlkc":
                     if (workoutMainView == null)
@@ -220,8 +220,8 @@ namespace Rhino.ZalriTra.Views
                     Grid_Races.Child = workoutMainView;
                     break;
                 case "rbxljh":
-                    var v = new PlanMainView();
-                    Grid_Races.Child = v;
+                    var planMainView = new PlanMainView();
+                    Grid_Races.Child = planMainView;
                     break;
                 case "rbljsb":
                     // Setting IsChecked on an unchecked button raises Checked, which re-enters
@@ -234,8 +234,8 @@ namespace Rhino.ZalriTra.Views
                     // only toggle visibility between the two hosts.
                     if (Grid_Config.Children.Count == 0)
                     {
-                        var d = new DevicesView();
-                        Grid_Config.Children.Add(d);
+                        var devicesView = new DevicesView();
+                        Grid_Config.Children.Add(devicesView);
                     }
                     break;
                 case "rbSupport":
@@ -312,7 +312,7 @@ namespace Rhino.ZalriTra.Views
 
         }
 
-        private void Sb2_Completed(object sender, EventArgs e)
+        private void FadeOut_Completed(object sender, EventArgs e)
         {
             gdright.Children.Clear();
         }
@@ -433,15 +433,15 @@ namespace Rhino.ZalriTra.Views
         private void UpdateToNextVersion()
         {
             var globalSettingService = new GlobalSettingService();
-            var currentDbVision = CommonHelper.ConvertToInt(globalSettingService.GetValue("db.update-version"));
+            var currentDbVersion = CommonHelper.ConvertToInt(globalSettingService.GetValue("db.update-version"));
             var stream = Assembly.GetExecutingAssembly()
-                .GetManifestResourceStream($"Rhino.ZalriTra.Resources.update.{currentDbVision + 1}.sql");
+                .GetManifestResourceStream($"Rhino.ZalriTra.Resources.update.{currentDbVersion + 1}.sql");
             if (stream != null)
             {
                 #region 需要重置设备
                 // Going from 38 to 39 drops and recreates the Workout and Plan tables before
                 // script 39 runs, so every existing row in both is lost.
-                if (currentDbVision == 38)
+                if (currentDbVersion == 38)
                 {
                     var conn = globalSettingService.GetConn();
                     conn.DropTable<Workout>();
@@ -459,7 +459,7 @@ namespace Rhino.ZalriTra.Views
                 // The version bump goes into the same batch as the script, so the stored number
                 // only advances when that batch is applied.
                 sql += $@"
-UPDATE GlobalSetting SET Value={currentDbVision + 1} WHERE Id = 'db.update-version';";
+UPDATE GlobalSetting SET Value={currentDbVersion + 1} WHERE Id = 'db.update-version';";
                 globalSettingService.UpdateDb(sql);
                 UpdateToNextVersion();
             }
@@ -472,27 +472,27 @@ UPDATE GlobalSetting SET Value={currentDbVision + 1} WHERE Id = 'db.update-versi
         {
             // The current culture is cloned because it may be read-only, and its date format is
             // changed below. Unknown language values keep the clone.
-            var currentCultreInfo = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
+            var currentCultureInfo = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
             var lang = this._globalSettingService.GetValue("Language");
             switch (lang)
             {
                 case "en":
-                    currentCultreInfo = new CultureInfo("en-US");
+                    currentCultureInfo = new CultureInfo("en-US");
                     break;
                 case "zh-CN":
-                    currentCultreInfo = new CultureInfo("zh-CN");
+                    currentCultureInfo = new CultureInfo("zh-CN");
                     break;
             }
             // The date and time patterns are fixed to yyyy/MM/dd and HH:mm:ss whatever language is
             // chosen.
-            currentCultreInfo.DateTimeFormat.ShortDatePattern = "yyyy/MM/dd";
-            currentCultreInfo.DateTimeFormat.LongTimePattern = "HH:mm:ss";
-            currentCultreInfo.DateTimeFormat.DateSeparator = "/";
+            currentCultureInfo.DateTimeFormat.ShortDatePattern = "yyyy/MM/dd";
+            currentCultureInfo.DateTimeFormat.LongTimePattern = "HH:mm:ss";
+            currentCultureInfo.DateTimeFormat.DateSeparator = "/";
 
 
             // Only this thread's CurrentCulture is replaced. CurrentUICulture is left unchanged.
-            Thread.CurrentThread.CurrentCulture = currentCultreInfo;
-            (Application.Current as App).ChangeLang(currentCultreInfo.Name);
+            Thread.CurrentThread.CurrentCulture = currentCultureInfo;
+            (Application.Current as App).ChangeLang(currentCultureInfo.Name);
         }
         private void RunRouteBtn_Click(object sender, RoutedEventArgs e)
         {

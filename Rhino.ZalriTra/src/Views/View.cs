@@ -255,7 +255,7 @@ namespace Rhino.ZalriTra.Views
                 OpenUrl("http://www.vendor-site.example/Download");
                 return;
             }
-            if (!ShowConfirmMsg1(GetLang("Common.RunZalriTra")))
+            if (!ShowConfirmMsgStatic(GetLang("Common.RunZalriTra")))
                 return;
             Process p = new Process();
             p.StartInfo.FileName = path;
@@ -268,7 +268,7 @@ namespace Rhino.ZalriTra.Views
         /// <summary>
         /// Static copy of ShowConfirmMsg, so the static RunRouteVersion can use it.
         /// </summary>
-        private static bool ShowConfirmMsg1(string msg, string btnText = "")
+        private static bool ShowConfirmMsgStatic(string msg, string btnText = "")
         {
             if (string.IsNullOrWhiteSpace(btnText))
                 btnText = GetLang("Common.SubmitBtn");
