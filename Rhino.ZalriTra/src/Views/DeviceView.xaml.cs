@@ -14,7 +14,7 @@ namespace Rhino.ZalriTra.Views
         private DeviceViewModel ViewModel;
         private AntConnector antConnector;
         public AbstractAntDevice device;
-        public DeviceView(AntConnector avgdmgr, AbstractAntDevice device)
+        public DeviceView(AntConnector connector, AbstractAntDevice device)
         {
             this.InitializeComponent();
             ViewModel = new DeviceViewModel(device, (state) =>
@@ -39,7 +39,7 @@ namespace Rhino.ZalriTra.Views
             _ = VisualStateManager.GoToState(this, $"{device.State}", false);
             this.DataContext = ViewModel;
 
-            antConnector = avgdmgr;
+            antConnector = connector;
 
             this.device = device;
             this.MouseEnter += this.DeviceView_MouseEnter;

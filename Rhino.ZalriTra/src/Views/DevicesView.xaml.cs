@@ -128,25 +128,25 @@ namespace Rhino.ZalriTra.Views
                         // numbered 12 are both hidden.
                         bool delete = antConnector.discoveredDevices.Count(d => d.searchProfile.deviceNumber == item.searchProfile.deviceNumber) > 1 && item.Sensor == SensorType.HeartRate;
 
-                        bool createFlag = false;
+                        bool hasTile = false;
 
-                        foreach (DeviceView mDev in gdDevices.Children)
+                        foreach (DeviceView tile in gdDevices.Children)
                         {
                             // Tiles are matched to devices by reference.
-                            if (mDev.device == item)
+                            if (tile.device == item)
                             {
-                                createFlag = true;
+                                hasTile = true;
                                 if (delete)
                                 {
                                     // The break right after this removal stops the enumeration
                                     // before the changed Children collection is read again.
-                                    gdDevices.Children.Remove(mDev);
+                                    gdDevices.Children.Remove(tile);
                                 }
                                 break;
                             }
                         }
 
-                        if (!createFlag && !delete)
+                        if (!hasTile && !delete)
                         {
                             gdDevices.Children.Add(new DeviceView(antConnector,item));
                         }    
@@ -156,10 +156,10 @@ namespace Rhino.ZalriTra.Views
                 // Drops tiles whose device is no longer in discoveredDevices.
                 for (int i = gdDevices.Children.Count - 1; i >= 0; i--)
                 {
-                    var mDev = gdDevices.Children[i] as DeviceView;
-                    if (!antConnector.discoveredDevices.Any(d => d == mDev.device))
+                    var tile = gdDevices.Children[i] as DeviceView;
+                    if (!antConnector.discoveredDevices.Any(d => d == tile.device))
                     {
-                        gdDevices.Children.Remove(mDev);
+                        gdDevices.Children.Remove(tile);
                     }
                 }
 

@@ -21,8 +21,8 @@ namespace Rhino.ZalriTra.Views
         private async void BtnSave_Click(object sender, RoutedEventArgs e)
         {
             // Any value not above zero is rejected and the user is left unchanged.
-            var vl = CommonHelper.ConvertToInt(this.txtFtp.Text);
-            if (vl <= 0)
+            var ftp = CommonHelper.ConvertToInt(this.txtFtp.Text);
+            if (ftp <= 0)
             {
                 this.ShowErrMsg("ftp值必须大于0");
                 return;
@@ -30,7 +30,7 @@ namespace Rhino.ZalriTra.Views
             // The shared current user is changed before the sync, so the new value stays in memory
             // even if the await throws. The message and the close run only after the sync
             // completes.
-            PubCommData.CurrentUser.FTP = vl;
+            PubCommData.CurrentUser.FTP = ftp;
             await _userService.UpdateAndSync(PubCommData.CurrentUser);
             this.ShowMsg("保存成功");
             this.CloseRight(false);

@@ -37,9 +37,9 @@ namespace Rhino.ZalriTra.Views
                     var virtualPower = new VirtualPowerDevice();
                     // Matched by DeviceNumber, so logging in again never adds a second virtual
                     // device to the shared list.
-                    var ifExistdevice = AntConnector.Instance().discoveredDevices.Exists(d =>
+                    var deviceExists = AntConnector.Instance().discoveredDevices.Exists(d =>
                          d.DeviceNumber == virtualPower.DeviceNumber);
-                    if (!ifExistdevice)
+                    if (!deviceExists)
                     {
                         AntConnector.Instance().discoveredDevices.Add(virtualPower);
                     }
