@@ -228,7 +228,7 @@ namespace Rhino.ZalriTra.Tests
                 Assert.Equal(new Size(390, 260), image.Size);
             }
 
-            // WorkoutItemView.Xlkc_SelecetOK: the active plan's record for the card's week and day
+            // WorkoutItemView.Xlkc_SelectOK: the active plan's record for the card's week and day
             // opens instead; a list card (week and day -1) is no plan day and opens WorkoutView.
             var ride = new WorkoutRecord { MemberId = member.Id, WorkoutId = card.id, DateTime = DateTime.Now, Updated = DateTime.Now };
             new WorkoutRecordService().Add(ride);

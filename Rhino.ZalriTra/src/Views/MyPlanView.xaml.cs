@@ -91,15 +91,15 @@ namespace Rhino.ZalriTra.Views
                     }
                 }
                 
-                ucWeekInfoTop UcWeekInfo = new ucWeekInfoTop(pw, lstData, lstWorkout);
-                UcWeekInfo.SelecetOK += UcWeekInfo_SelecetOK;
-                spPlans.Children.Add(UcWeekInfo);
+                ucWeekInfoTop weekInfoTop = new ucWeekInfoTop(pw, lstData, lstWorkout);
+                weekInfoTop.SelectOK += WeekInfoTop_SelectOK;
+                spPlans.Children.Add(weekInfoTop);
             }
         }
 
-        private void UcWeekInfo_SelecetOK(object sender, EventArgs e)
+        private void WeekInfoTop_SelectOK(object sender, EventArgs e)
         {
-            // The week control raises SelecetOK with the tile's TrainingPlanData as sender, not
+            // The week control raises SelectOK with the tile's TrainingPlanData as sender, not
             // with itself.
             TrainingPlanData model = sender as TrainingPlanData;
 

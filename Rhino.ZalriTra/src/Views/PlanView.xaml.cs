@@ -36,12 +36,12 @@ namespace Rhino.ZalriTra.Views
         readonly PlanWeekRecordService _planWeekRecordService;
         readonly PlanWorkoutService _planWorkoutService;
         readonly PlanWorkoutRecordService _planWorkoutRecordService;
-        public PlanView(Plan pm)
+        public PlanView(Plan plan)
         {
             this.InitializeComponent();
-            planModel = pm;
-            this.gdcontrol.DataContext = pm;
-            this.txtDruation.Text = pm.Description;
+            planModel = plan;
+            this.gdcontrol.DataContext = plan;
+            this.txtDescription.Text = plan.Description;
             this.Loaded += UcPlanInfo_Loaded;
             _planRecordService = new PlanRecordService();
             _planWeekService = new PlanWeekService();
@@ -67,11 +67,11 @@ namespace Rhino.ZalriTra.Views
             var allWeeks = _planWeekService.GetList(this.planModel.Id).OrderBy(w => w.SortOrder).ToList();
             for (int i = 0; i < allWeeks.Count; i++)
             {
-                var wm = allWeeks[i];
+                var week = allWeeks[i];
                 var dayWorks = allWorks.Where(w => w.Week == i).ToList();
-                ucWeekInfo uc = new ucWeekInfo(wm, dayWorks);
-                uc.SelecetOK += Uc_SelecetOK;
-                this.spPlans.Children.Add(uc);
+                ucWeekInfo weekInfo = new ucWeekInfo(week, dayWorks);
+                weekInfo.SelectOK += WeekInfo_SelectOK;
+                this.spPlans.Children.Add(weekInfo);
             }
         }
 
@@ -79,13 +79,13 @@ namespace Rhino.ZalriTra.Views
         /// The sender must be a TrainingPlanData. Source values are copied onto it before the view
         /// is opened.
         /// </summary>
-        private void Uc_SelecetOK(object sender, EventArgs e)
+        private void WeekInfo_SelectOK(object sender, EventArgs e)
         {
-            var dm = sender as TrainingPlanData;
-            WorkoutView wv = new WorkoutView(dm);
-            dm.Source = this.Source;
-            dm.SourceId = this.SourceId;
-            OpenRight(wv);
+            var data = sender as TrainingPlanData;
+            WorkoutView workoutView = new WorkoutView(data);
+            data.Source = this.Source;
+            data.SourceId = this.SourceId;
+            OpenRight(workoutView);
         }
 
         private void Image_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -139,24 +139,24 @@ namespace Rhino.ZalriTra.Views
             var addPlanRecord = _planRecordService.GetActiveByMemberId(PubCommData.CurrentUser.Id);
             // Week records are built in the same SortOrder as the display, so a workout's
             // zero-based Week indexes this list.
-            var weekWmodels = _planWeekService.GetList(addPlanRecord.PlanId).OrderBy(w => w.SortOrder).ToList();
+            var weeks = _planWeekService.GetList(addPlanRecord.PlanId).OrderBy(w => w.SortOrder).ToList();
             List<PlanWeekRecord> weekRecords = new List<PlanWeekRecord>();
-            foreach (var m in weekWmodels)
+            foreach (var week in weeks)
             {
-                PlanWeekRecord ri = new PlanWeekRecord()
+                PlanWeekRecord weekRecord = new PlanWeekRecord()
                 {
-                    PlanWeekId = m.Id,
+                    PlanWeekId = week.Id,
                     PlanRecordId = addPlanRecord.Id,
-                    Name = m.Name,
-                    Description = m.Description,
+                    Name = week.Name,
+                    Description = week.Description,
                     Tips = "",
-                    SortOrder = m.SortOrder,
+                    SortOrder = week.SortOrder,
                     IsNew = false,
                     Updated = now,
                     SyncState = 0
                 };
-                _planWeekRecordService.Add(ri);
-                weekRecords.Add(ri);
+                _planWeekRecordService.Add(weekRecord);
+                weekRecords.Add(weekRecord);
             }
 
 
@@ -167,7 +167,7 @@ namespace Rhino.ZalriTra.Views
             {
                 // weekRecords[w.Week] throws ArgumentOutOfRangeException if a workout's Week is
                 // not below the number of weeks.
-                PlanWorkoutRecord ri = new PlanWorkoutRecord
+                PlanWorkoutRecord workoutRecord = new PlanWorkoutRecord
                 {
                     PlanRecordId = addPlanRecord.Id,
                     PlanWeekRecordId = weekRecords[w.Week].Id,
@@ -182,8 +182,8 @@ namespace Rhino.ZalriTra.Views
                     SyncState = 0,
                     Updated = now
                 };
-                _planWorkoutRecordService.Add(ri);
-                works.Add(ri);
+                _planWorkoutRecordService.Add(workoutRecord);
+                works.Add(workoutRecord);
             }
             _planRecordService.Add(record, weekRecords, works);
 

@@ -52,7 +52,7 @@ namespace Rhino.ZalriTra.Views
         private void gd2_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
           
-                Xlkc_SelecetOK();
+                Xlkc_SelectOK();
         }
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace Rhino.ZalriTra.Views
 
        
 
-        private void Xlkc_SelecetOK()
+        private void Xlkc_SelectOK()
         {
             var currModel = this.currDataModel;
 

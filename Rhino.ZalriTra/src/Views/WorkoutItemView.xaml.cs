@@ -92,14 +92,14 @@ namespace Rhino.ZalriTra.Views
 
         private void gd2_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            Xlkc_SelecetOK();
+            Xlkc_SelectOK();
         }
 
         /// <summary>
         /// If the active plan already holds a record for this workout on the same week and day, its
         /// result opens instead of the workout.
         /// </summary>
-        private void Xlkc_SelecetOK()
+        private void Xlkc_SelectOK()
         {
             var workout = this.currDataModel;
 

@@ -16,7 +16,7 @@ namespace Rhino.ZalriTra.Views
         public ucPlanWeekOne()
         {
             InitializeComponent();
-            this.Loaded += XmItem_Loaded;
+            this.Loaded += UcPlanWeekOne_Loaded;
             this.DataContextChanged += UcPlanWeekOne_DataContextChanged;
         }
 
@@ -34,7 +34,7 @@ namespace Rhino.ZalriTra.Views
 
         }
 
-        private void XmItem_Loaded(object sender, RoutedEventArgs e)
+        private void UcPlanWeekOne_Loaded(object sender, RoutedEventArgs e)
         {
         }
 

@@ -21,7 +21,7 @@ namespace Rhino.ZalriTra.Views
         private readonly WorkoutService _workoutService;
         private readonly PlanWeekService _planWeekService;
 
-        public event EventHandler SelecetOK;
+        public event EventHandler SelectOK;
 
         /// <summary>
         /// The plan data for the week's workouts is loaded once here. Both the Loaded handler and
@@ -57,7 +57,7 @@ namespace Rhino.ZalriTra.Views
         /// </summary>
         public void BindData()
         {
-            foreach (var item in gdMian.Children)
+            foreach (var item in gdMain.Children)
             {
                 if (item is Border)
                 {
@@ -84,7 +84,7 @@ namespace Rhino.ZalriTra.Views
         private void UcPlanWeekOne_SelectOK(object sender, EventArgs e)
         {
             // Re-raises the event with the inner day control as sender.
-            SelecetOK?.Invoke(sender, e);
+            SelectOK?.Invoke(sender, e);
         }
 
         private void StackPanel_MouseDown(object sender, MouseButtonEventArgs e)

@@ -12,7 +12,7 @@ using System.Windows.Input;
 namespace Rhino.ZalriTra.Views
 {
     /// <summary>
-    /// ucWeekInfo.xaml 的交互逻辑
+    /// ucWeekInfoTop.xaml 的交互逻辑
     /// </summary>
     public partial class ucWeekInfoTop : View
     {
@@ -26,19 +26,19 @@ namespace Rhino.ZalriTra.Views
         private readonly WorkoutService _workoutService;
         private readonly PlanWeekService _planWeekService;
 
-        public event EventHandler SelecetOK;
+        public event EventHandler SelectOK;
      
         /// <summary>
         /// The plan data is passed in here, and the texts and days are filled in the constructor
-        /// rather than on Loaded. Entries in tpdlsit are changed in place by BindData.
+        /// rather than on Loaded. Entries in trainingPlanDataList are changed in place by BindData.
         /// </summary>
-        public ucWeekInfoTop(PlanWeek model,List<TrainingPlanData> tpdlsit, List<PlanWorkout> planworkoutlist)
+        public ucWeekInfoTop(PlanWeek model,List<TrainingPlanData> trainingPlanDataList, List<PlanWorkout> planworkoutlist)
         {
             InitializeComponent();
             this.planWeek = model;
-            this.currTrainingPlanDataList = tpdlsit;
+            this.currTrainingPlanDataList = trainingPlanDataList;
             this.planWorkoutList = planworkoutlist;
-            this.Loaded += UcWeekInfo_Loaded;
+            this.Loaded += UcWeekInfoTop_Loaded;
             _planRecordService = new PlanRecordService();
             _planWeekRecordService = new PlanWeekRecordService();
             _planWorkoutRecordService = new PlanWorkoutRecordService();
@@ -49,36 +49,36 @@ namespace Rhino.ZalriTra.Views
             txtDescription.Text = planWeek.Description;
             BindData();
         }
-        private void UcWeekInfo_Loaded(object sender, RoutedEventArgs e)
+        private void UcWeekInfoTop_Loaded(object sender, RoutedEventArgs e)
         {
         }
         public void BindData()
         {
             // Planned total in seconds. Single throws unless every workout has exactly one
             // matching entry.
-            TimeSpan tss = TimeSpan.FromSeconds(planWorkoutList.Sum(s => currTrainingPlanDataList.Single(w => w.id == s.WorkoutId).TotalTicks));
+            TimeSpan plannedTime = TimeSpan.FromSeconds(planWorkoutList.Sum(s => currTrainingPlanDataList.Single(w => w.id == s.WorkoutId).TotalTicks));
 
             // Completed time comes from the member's active plan record, narrowed to this week's
-            // record. Both res and aa are dereferenced, so they must not be null.
-            var res = _planRecordService.GetActiveByMemberId(PubCommData.CurrentUser.Id);
-            var aa = _planWeekRecordService.Get(planWeek.Id, res.Id);
-            var plist = _planWorkoutRecordService.GetList(res.Id).Where(r => aa.Id == r.PlanWeekRecordId);
+            // record. Both planRecord and weekRecord are dereferenced, so they must not be null.
+            var planRecord = _planRecordService.GetActiveByMemberId(PubCommData.CurrentUser.Id);
+            var weekRecord = _planWeekRecordService.Get(planWeek.Id, planRecord.Id);
+            var weekWorkoutRecords = _planWorkoutRecordService.GetList(planRecord.Id).Where(r => weekRecord.Id == r.PlanWeekRecordId);
             int totalTime = 0;
-            foreach (var item in plist)
+            foreach (var item in weekWorkoutRecords)
             {
-                var r = _workoutRecordService.GetById(item.WorkoutRecordId);
+                var workoutRecord = _workoutRecordService.GetById(item.WorkoutRecordId);
                 // A missing workout record adds 0, because Convert.ToInt32(null) returns 0.
-                totalTime += Convert.ToInt32(r?.TotalTicks);
+                totalTime += Convert.ToInt32(workoutRecord?.TotalTicks);
             }
-            TimeSpan ts = TimeSpan.FromSeconds(totalTime);
+            TimeSpan doneTime = TimeSpan.FromSeconds(totalTime);
             // Shows done/planned as hours:minutes, so 5400 s done of 7200 s reads "01:30/02:00".
             // Hours leaves out whole days, so 25 h shows as "01".
-            txtTime.Text = string.Format("{0}:{1}/{2}:{3}", ts.Hours.ToString("00"), ts.Minutes.ToString("00"), tss.Hours.ToString("00"), tss.Minutes.ToString("00"));
+            txtTime.Text = string.Format("{0}:{1}/{2}:{3}", doneTime.Hours.ToString("00"), doneTime.Minutes.ToString("00"), plannedTime.Hours.ToString("00"), plannedTime.Minutes.ToString("00"));
             // Every tagged Border whose Tag equals a workout's weekday gets a new xmItem. A later
             // workout on the same day replaces an earlier one.
             for (int j = 0; j < planWorkoutList.Count; j++)
             {
-                foreach (var item in gdMian.Children)
+                foreach (var item in gdMain.Children)
                 {
                     if (item is Border)
                     {
@@ -93,7 +93,7 @@ namespace Rhino.ZalriTra.Views
                                 trainingPlanData.Week = Convert.ToInt32(planWeek.SortOrder);
                                 trainingPlanData.DayOfWeek = planWorkoutList[j].DayOfWeek;
                                 xmItem uc = new xmItem(trainingPlanData);
-                                uc.SelectOK += UcPlanWeekOne_SelectOK;
+                                uc.SelectOK += XmItem_SelectOK;
                                 bd.Child = uc;
                             }
                         }
@@ -101,9 +101,9 @@ namespace Rhino.ZalriTra.Views
                 }
             }
         }
-        private void UcPlanWeekOne_SelectOK(object sender, EventArgs e)
+        private void XmItem_SelectOK(object sender, EventArgs e)
         {
-            SelecetOK?.Invoke(sender, e);
+            SelectOK?.Invoke(sender, e);
         }
         private void StackPanel_MouseDown(object sender, MouseButtonEventArgs e)
         {
