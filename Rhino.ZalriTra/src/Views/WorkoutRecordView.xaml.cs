@@ -90,8 +90,8 @@ namespace Rhino.ZalriTra.Views
                 this.img.Source = View.BitmapFromUri(new Uri(imgpath ,UriKind.RelativeOrAbsolute));
             }
             // TotalTicks is read as seconds. For example, 3725 shows as 01:02:05.
-            var source = new TimeSpan(0, 0, _workoutRecord.TotalTicks);
-            string totalDuration = $"{source.Hours:00}:{source.Minutes:00}:{source.Seconds:00}";
+            var totalTime = new TimeSpan(0, 0, _workoutRecord.TotalTicks);
+            string totalDuration = $"{totalTime.Hours:00}:{totalTime.Minutes:00}:{totalTime.Seconds:00}";
             this.txtDuration.Text = totalDuration;
             this.txtTSS.Text = Convert.ToDouble(_workoutRecord.Tss).ToString("0");
             this.txtIF.Text = Convert.ToDouble(_workoutRecord.IntensityFactor).ToString("0.0");
@@ -121,9 +121,9 @@ namespace Rhino.ZalriTra.Views
             {
                 // Interval bounds are in seconds. For example, Start 60 and End 360 give
                 // "00:05:00".
-                var aa = new TimeSpan(0, 0, 0, interval.End - interval.Start);
+                var duration = new TimeSpan(0, 0, 0, interval.End - interval.Start);
                 // The property names here must match the list's XAML column bindings.
-                list.Add(new { interval.Name, Duration = aa.ToString(), interval.NP, interval.Power, interval.TargetPower, interval.Heart, interval.Cadence, interval.KJ, interval.TSS });
+                list.Add(new { interval.Name, Duration = duration.ToString(), interval.NP, interval.Power, interval.TargetPower, interval.Heart, interval.Cadence, interval.KJ, interval.TSS });
             }
             IntervalsList.ItemsSource = list;
             BindData();
@@ -143,16 +143,16 @@ namespace Rhino.ZalriTra.Views
         {
             // The averages count only rows with a value; with none they are 0.
             var hearts = _workoutRecordFileReader.WorkoutRecords.Sum(w => w.HeartRate);
-            var hearCount = _workoutRecordFileReader.WorkoutRecords.Count(w => w.HeartRate != null);
+            var heartCount = _workoutRecordFileReader.WorkoutRecords.Count(w => w.HeartRate != null);
             // Integer division truncates. For example, a sum of 1425 over 10 rows gives 142.
-            var averageHeart = hearCount == 0 ? 0 : hearts / hearCount;
+            var averageHeart = heartCount == 0 ? 0 : hearts / heartCount;
             var maxHeart = _workoutRecordFileReader.WorkoutRecords.Max(w => w.HeartRate);
             var cadenceSum = _workoutRecordFileReader.WorkoutRecords.Sum(w => w.Cadence);
-            var cadencCount = _workoutRecordFileReader.WorkoutRecords.Count(w => w.Cadence != null);
+            var cadenceCount = _workoutRecordFileReader.WorkoutRecords.Count(w => w.Cadence != null);
             // Cadence stays double, so the fraction survives until the "0" format rounds it.
-            var averageCadence = cadencCount == 0 ? 0 : cadenceSum / cadencCount;
+            var averageCadence = cadenceCount == 0 ? 0 : cadenceSum / cadenceCount;
             var maxCadence = _workoutRecordFileReader.WorkoutRecords.Max(w => w.Cadence);
-            var source = new TimeSpan(0, 0, _workoutRecord.TotalTicks);
+            var totalTime = new TimeSpan(0, 0, _workoutRecord.TotalTicks);
 
             string normalizedPower = Convert.ToDouble(_workoutRecord.NormalizedPower).ToString("0");
             string tss = Convert.ToDouble(_workoutRecord.Tss).ToString("0");
@@ -161,15 +161,12 @@ namespace Rhino.ZalriTra.Views
             string kj = Convert.ToDouble(_workoutRecord.Kj).ToString("0");
             string averagePower = Convert.ToDouble(_workoutRecord.AveragePower).ToString("0");
             string ftp = Convert.ToDouble(_workoutRecord.Ftp).ToString("0");
-            string totalDuration = $"{source.Hours:00}:{source.Minutes:00}:{source.Seconds:00}";
+            string totalDuration = $"{totalTime.Hours:00}:{totalTime.Minutes:00}:{totalTime.Seconds:00}";
             string maxPower = Convert.ToDouble(_workoutRecord.MaxPower).ToString("0");
-            int? averageHeart2 = averageHeart;
-            int? maxHeart2 = maxHeart;
-            string averageCadence2 = averageCadence.GetValueOrDefault().ToString("0");
-            double? maxCadence2 = maxCadence;
+            string averageCadenceText = averageCadence.GetValueOrDefault().ToString("0");
             // Ridden share of the planned duration, truncated. For example, 1800 of 3600 gives 50.
             // The plan's TotalTicks is assumed above zero.
-            int percgent = (int)(((double)_workoutRecord.TotalTicks / currTrainingPlanData.TotalTicks) * 100);
+            int percent = (int)(((double)_workoutRecord.TotalTicks / currTrainingPlanData.TotalTicks) * 100);
             // This replaces the DataContext. XAML binds to these property names, so a rename
             // breaks the binding without a compile error.
             this.DataContext = new
@@ -183,11 +180,11 @@ namespace Rhino.ZalriTra.Views
                 Ftp = ftp,
                 TotalDuration = totalDuration,
                 MaxPower = maxPower,
-                AverageHeart = averageHeart2,
-                MaxHeart = maxHeart2,
-                AverageCadence = averageCadence2,
-                MaxCadence = maxCadence2,
-                Percent = percgent.ToString("0")
+                AverageHeart = averageHeart,
+                MaxHeart = maxHeart,
+                AverageCadence = averageCadenceText,
+                MaxCadence = maxCadence,
+                Percent = percent.ToString("0")
             };
         }
 
