@@ -82,13 +82,13 @@ namespace Rhino.ZalriTra.Views
         {
             //加载json文件
             List<string> countrys = new List<string>();
-            var vAssembly = Assembly.GetExecutingAssembly().GetManifestResourceStream(
+            var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(
                     "Rhino.ZalriTra.Resources.country-by-abbreviation.json");
-            if (vAssembly != null)
+            if (stream != null)
             {
-                var buffer = new byte[vAssembly.Length];
-                vAssembly.Read(buffer, 0, (int)vAssembly.Length);
-                vAssembly.Close();
+                var buffer = new byte[stream.Length];
+                stream.Read(buffer, 0, (int)stream.Length);
+                stream.Close();
                 // 加载国家和地区列表
                 JArray regionArray = JArray.Parse(Encoding.UTF8.GetString(buffer));
                 foreach (JToken jToken in regionArray)

@@ -39,10 +39,10 @@ namespace Rhino.ZalriTra.Views
         /// </summary>
         private async void BindData()
         {
-            var jjr = await _userService.GetBindQrCode();
-            if (jjr.result)
+            var qrCodeResult = await _userService.GetBindQrCode();
+            if (qrCodeResult.result)
             {
-                imgQrCode.Source = new BitmapImage(new Uri(jjr.data.ToString()));
+                imgQrCode.Source = new BitmapImage(new Uri(qrCodeResult.data.ToString()));
                 hasBindPanel.Visibility = Visibility.Hidden;
                 unBindPanel.Visibility = Visibility.Visible;
 
@@ -66,16 +66,16 @@ namespace Rhino.ZalriTra.Views
             // Polls every 300 ms until the link is reported or the view unloads.
             while (!this.isStop)
             {
-                var jr = _userService.HasBindWx();
-                if (jr.result && jr.data != null)
+                var bindResult = _userService.HasBindWx();
+                if (bindResult.result && bindResult.data != null)
                 {
                     // Controls and shared user data are only touched on the dispatcher thread.
                     this.Dispatcher.Invoke(() =>
                     {
                         hasBindPanel.Visibility = Visibility.Visible;
                         unBindPanel.Visibility = Visibility.Hidden;
-                        PubCommData.CurrentUser.WxHeadImg = jr.data.WxHeadImg;
-                        PubCommData.CurrentUser.Nickname = jr.data.Nickname;
+                        PubCommData.CurrentUser.WxHeadImg = bindResult.data.WxHeadImg;
+                        PubCommData.CurrentUser.Nickname = bindResult.data.Nickname;
                         _userService.Update(PubCommData.CurrentUser);
                         this.EventAggregator.GetEvent<UpdateUserInfoEvent>().Publish();
                     });
@@ -98,10 +98,10 @@ namespace Rhino.ZalriTra.Views
             {
                 return;
             }
-            var jr = _userService.UnbindWx();
-            if (jr.result)
+            var unbindResult = _userService.UnbindWx();
+            if (unbindResult.result)
             {
-                PubCommData.CurrentUser = jr.data;
+                PubCommData.CurrentUser = unbindResult.data;
                 _userService.Update(PubCommData.CurrentUser);
                 this.EventAggregator.GetEvent<UpdateUserInfoEvent>().Publish();
                 // Reloads the QR code so the account can be linked again.
@@ -109,7 +109,7 @@ namespace Rhino.ZalriTra.Views
             }
             else
             {
-                this.ShowErrMsg(jr.errMsg);
+                this.ShowErrMsg(unbindResult.errMsg);
             }
         }
     }

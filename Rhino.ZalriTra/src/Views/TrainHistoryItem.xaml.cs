@@ -44,7 +44,7 @@ namespace Rhino.ZalriTra.Views
                 if (workoutRecord.Id == currDataModel?.Id)
                 {
                     currDataModel = workoutRecord;
-                    KCitem_Loaded();
+                    BindRecord();
                 }
             }, Prism.Events.ThreadOption.UIThread);
             this.Loaded += TrainHistoryItem_Loaded;
@@ -85,7 +85,7 @@ namespace Rhino.ZalriTra.Views
             var total = _workoutService.GetById(currDataModel.WorkoutId)?.TrainNumber ?? 0;
             tbTotal.Text = total.ToString();
 
-            KCitem_Loaded();
+            BindRecord();
 
         }
 
@@ -93,19 +93,18 @@ namespace Rhino.ZalriTra.Views
         /// Runs on every DataContext change and on every matching update event. As async void, the
         /// image appears only after the text fields are already filled.
         /// </summary>
-        private async void KCitem_Loaded()
+        private async void BindRecord()
         {
 
-            var job = _workoutService.GetTrainingPlanDataDetail(currDataModel.WorkoutId);
-            if (job != null)
+            var planData = _workoutService.GetTrainingPlanDataDetail(currDataModel.WorkoutId);
+            if (planData != null)
             {
-                txtName.Text = job.name;
+                txtName.Text = planData.name;
             }
 
             // TotalTicks is in seconds, e.g. 3725 becomes "01:02:05".
             var ts = new TimeSpan(0, 0, currDataModel.TotalTicks);
-            var str = $"{ts.Hours:00}:{ts.Minutes:00}:{ts.Seconds:00}";
-            txtDuration.Text = str;
+            txtDuration.Text = $"{ts.Hours:00}:{ts.Minutes:00}:{ts.Seconds:00}";
 
             // TSS is shown as a whole number and IF with two decimals, e.g. 0.8456 becomes "0.85".
             txtTSS.Text = Convert.ToDouble(currDataModel.Tss).ToString("0");
@@ -174,15 +173,15 @@ namespace Rhino.ZalriTra.Views
             _workoutRecordRankingService.Delete(currDataModel.Id);
 
             //如果是计划日程的子项,要对相关数据进行清理
-            var pwr = _planWorkoutRecordService.GetByWorkoutRecordId(currDataModel.Id);
-            if (pwr != null)
+            var planWorkoutRecord = _planWorkoutRecordService.GetByWorkoutRecordId(currDataModel.Id);
+            if (planWorkoutRecord != null)
             {
                 // Clearing both the link and the completion state leaves the plan day as if never
                 // trained.
-                pwr.WorkoutRecordId = null;
-                pwr.Completed = null;
+                planWorkoutRecord.WorkoutRecordId = null;
+                planWorkoutRecord.Completed = null;
 
-                _planWorkoutRecordService.Update(pwr);
+                _planWorkoutRecordService.Update(planWorkoutRecord);
             }
 
 
