@@ -63,16 +63,16 @@ namespace Rhino.ZalriTra.Views
         public List<CourseDataVerbose> TargetPowerPercent(int ticks)
         {
             var crslist = new List<CourseDataVerbose>();
-            CourseData icd = null;
+            CourseData currentCd = null;
             //第几秒
             var currCds = this.currDataModel.cdlist.Where(a => a.Seconds == ticks);
             if (currCds.ToList().Count > 0)
             {
-                icd = currCds.ToList()[0];
+                currentCd = currCds.ToList()[0];
             }
             //之前一个
             var lastCds = this.currDataModel.cdlist.Where(a => a.Seconds < ticks);
-            var std = 0;
+            var gap = 0;
             if (lastCds == null || lastCds.ToList().Count == 0)
             {
                 // At second 0 there is nothing before the point, so the result is empty.
@@ -83,13 +83,13 @@ namespace Rhino.ZalriTra.Views
                 //这里是第一个坑位数据
                 TimeSpan t1 = new TimeSpan(0, 0, ticks);
                 // Before the first point, every earlier second takes that point's percent. For
-                // example, ticks 5 gives std 4 and entries for seconds 1, 2, 3 and 4.
-                std = (int)t1.TotalSeconds - 1;
-                for (int i = std; i > 0; i--)
+                // example, ticks 5 gives gap 4 and entries for seconds 1, 2, 3 and 4.
+                gap = (int)t1.TotalSeconds - 1;
+                for (int i = gap; i > 0; i--)
                 {
                     var newTicksPer = (int)t1.TotalSeconds - i;
                     var newcrs = new CourseDataVerbose();
-                    newcrs.FtpPercent = (float)icd.FtpPercent;
+                    newcrs.FtpPercent = currentCd.FtpPercent;
                     newcrs.Seconds = newTicksPer;
                     crslist.Add(newcrs);
                 }
@@ -100,15 +100,15 @@ namespace Rhino.ZalriTra.Views
 
 
                 CourseData lastCd = lastCds.ToList()[lastCds.ToList().Count - 1];
-                TimeSpan t1 = new TimeSpan(0, 0, icd.Seconds);
+                TimeSpan t1 = new TimeSpan(0, 0, currentCd.Seconds);
                 TimeSpan t2 = new TimeSpan(0, 0, lastCd.Seconds);
-                std = (int)(t1.TotalSeconds - t2.TotalSeconds) - 1;
+                gap = (int)(t1.TotalSeconds - t2.TotalSeconds) - 1;
 
                 // This is the change per step between the two points. For example, 50% at 10s and
-                // 70% at 15s give std 4 and percentPer 5. Points one second apart give std 0, and
+                // 70% at 15s give gap 4 and percentPer 5. Points one second apart give gap 0, and
                 // the double division yields infinity or NaN instead of throwing.
-                double percentPer = (double)(icd.FtpPercent - lastCd.FtpPercent) / (std);
-                for (int i = std; i > 0; i--)
+                double percentPer = (double)(currentCd.FtpPercent - lastCd.FtpPercent) / (gap);
+                for (int i = gap; i > 0; i--)
                 {
                     var newTicksPer = (int)t1.TotalSeconds - i;
                     var newPer = lastCd.FtpPercent + percentPer * (newTicksPer - lastCd.Seconds);
@@ -127,11 +127,10 @@ namespace Rhino.ZalriTra.Views
 
         private void Xlkc_SelectOK()
         {
-            var currModel = this.currDataModel;
 
           
                 // With no callback, clicking an item does nothing.
-                this.Selected?.Invoke(currModel);
+                this.Selected?.Invoke(this.currDataModel);
             
         }
     }

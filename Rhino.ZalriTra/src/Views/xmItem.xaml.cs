@@ -106,7 +106,7 @@ namespace Rhino.ZalriTra.Views
                 dNext = new CourseDataVerbose()
                 {
                     Seconds = cdNexts.ToList()[0].Seconds,
-                    FtpPercent = (float)cdNexts.ToList()[0].FtpPercent
+                    FtpPercent = cdNexts.ToList()[0].FtpPercent
                 };
             }
 
@@ -124,10 +124,10 @@ namespace Rhino.ZalriTra.Views
                 biancha = (int)ts.TotalSeconds - 1;
                 for (int i = biancha; i > 0; i--)
                 {
-                    int fisrtTicks = (int)ts.TotalSeconds - i;
+                    int fillSecond = (int)ts.TotalSeconds - i;
                     var cdv = new CourseDataVerbose();
                     cdv.FtpPercent = dNext.FtpPercent;
-                    cdv.Seconds = fisrtTicks;
+                    cdv.Seconds = fillSecond;
                     lstCdv.Add(cdv);
                 }
             }
@@ -146,11 +146,11 @@ namespace Rhino.ZalriTra.Views
                 double xielu = (dNext.FtpPercent - preCd.FtpPercent) / biancha;
                 for (int i = biancha; i > 0; i--)
                 {
-                    int fisrtTicks = (int)nextTs.TotalSeconds - i;
-                    double baifenbi = preCd.FtpPercent + xielu * (fisrtTicks - preCd.Seconds);
+                    int fillSecond = (int)nextTs.TotalSeconds - i;
+                    double baifenbi = preCd.FtpPercent + xielu * (fillSecond - preCd.Seconds);
                     var cdv = new CourseDataVerbose();
                     cdv.FtpPercent = (float)baifenbi;
-                    cdv.Seconds = fisrtTicks;
+                    cdv.Seconds = fillSecond;
                     lstCdv.Add(cdv);
                 }
             }
