@@ -16,10 +16,10 @@ namespace Rhino.ZalriTra.Views
         {
             InitializeComponent();
 
-            this.DataContextChanged += FilterView_DataContextChanged;
+            this.DataContextChanged += PlanFilterView_DataContextChanged;
         }
 
-        private void FilterView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void PlanFilterView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             this.ViewModel = DataContext as PlanFilterViewModel;
             if (ViewModel == null)

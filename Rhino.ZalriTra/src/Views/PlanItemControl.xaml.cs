@@ -59,8 +59,8 @@ namespace Rhino.ZalriTra.Views
             {
                 // Rides per week is the mean workout count over the weeks that have at least one
                 // workout. For example, weeks 0,0,1 give counts 2 and 1, shown as 1.5.
-                var s = list.GroupBy(w => w.Week).Select(d => d.Count());
-                this.txtRides.Text = s?.Average().ToString("0.#") + GetLang("Common.Time");
+                var workoutsPerWeek = list.GroupBy(w => w.Week).Select(d => d.Count());
+                this.txtRides.Text = workoutsPerWeek?.Average().ToString("0.#") + GetLang("Common.Time");
             }
 
         }

@@ -59,8 +59,8 @@ namespace Rhino.ZalriTra.Views
                     break;
 
                 case "custom":
-                    var plan = new CustomPlanView("训练计划");
-                    this.gdMain.Children.Add(plan);
+                    var customPlanView = new CustomPlanView("训练计划");
+                    this.gdMain.Children.Add(customPlanView);
                     break;
 
                 case "xlhg":

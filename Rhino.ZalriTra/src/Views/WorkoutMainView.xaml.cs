@@ -119,12 +119,12 @@ namespace Rhino.ZalriTra.Views
                     break;
 
                 case "customWorkout":
-                    var customWorkout2 = new CustomWorkoutsView("功率房课程");
-                    gdMain.Children.Add(customWorkout2);
+                    var roomCustomWorkout = new CustomWorkoutsView("功率房课程");
+                    gdMain.Children.Add(roomCustomWorkout);
                     break;
                 case "customPlan":
-                    var planCustomView2 = new CustomPlanView("功率房计划");
-                    gdMain.Children.Add(planCustomView2);
+                    var roomPlanCustomView = new CustomPlanView("功率房计划");
+                    gdMain.Children.Add(roomPlanCustomView);
                     break;
             }
 
