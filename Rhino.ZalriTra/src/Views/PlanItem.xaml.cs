@@ -34,7 +34,7 @@ namespace Rhino.ZalriTra.Views
             if (plan.MemberId == PubCommData.CurrentUser.Id)
             {
                 btnDel.Visibility = Visibility.Visible;
-                if (plan.State == 3 && !plan.IsPublic)
+                if (plan.State == PlanState.Complete && !plan.IsPublic)
                 {
                     btnPublic.Visibility = Visibility.Visible;
                 }

@@ -123,7 +123,7 @@ namespace Rhino.ZalriTra.Views
             record.IsDeleted = 0;
             record.IsNew = 0;
             record.IsActive = 1;
-            record.SyncState = 0;
+            record.SyncState = SyncState.WaitUpload;
             record.Started = now;
             record.Updated = now;
             // Source defaults to an empty string, so this only fails when it is explicitly set to
@@ -153,7 +153,7 @@ namespace Rhino.ZalriTra.Views
                     SortOrder = week.SortOrder,
                     IsNew = false,
                     Updated = now,
-                    SyncState = 0
+                    SyncState = SyncState.WaitUpload
                 };
                 _planWeekRecordService.Add(weekRecord);
                 weekRecords.Add(weekRecord);
@@ -179,7 +179,7 @@ namespace Rhino.ZalriTra.Views
                     Completed = null,
                     Skipped = false,
                     OutdoorRide = false,
-                    SyncState = 0,
+                    SyncState = SyncState.WaitUpload,
                     Updated = now
                 };
                 _planWorkoutRecordService.Add(workoutRecord);

@@ -1077,7 +1077,7 @@ namespace Rhino.ZalriTra.Views
             // recorded samples, which need the running state after that start.
             record.DateTime = _StartTime.Value;
             record.Updated = currentTime;
-            record.SyncState = 0;
+            record.SyncState = SyncState.WaitUpload;
             record.InitMaxHeartRate = PubCommData.CurrentUser.MaxHeartRate;
             record.Distance = Distance;
             if (_currDataModel.Source == "room" && _currDataModel.SourceId > 0)
@@ -1132,7 +1132,7 @@ namespace Rhino.ZalriTra.Views
                     {
                         planWorkoutRecord.WorkoutRecordId = record.Id;
                         planWorkoutRecord.Completed = currentTime;
-                        planWorkoutRecord.SyncState = 0;
+                        planWorkoutRecord.SyncState = SyncState.WaitUpload;
                         _planWorkoutRecordService.Update(planWorkoutRecord);
                         waitAsyncPlanWorkoutRecord = planWorkoutRecord;
                     }
