@@ -61,7 +61,7 @@ namespace Rhino.ZalriTra.Views
                 // A record counts as done once it has a workout record or is skipped. For example,
                 // 10 records with 3 trained and 1 skipped give 40. The Count check above avoids
                 // dividing by zero.
-                progress.Value = ((double)(list.Count(p => !(string.IsNullOrWhiteSpace(p.WorkoutRecordId) && p.Skipped==false))) / (double)list.Count)*100;
+                progress.Value = ((double)(list.Count(p => !(string.IsNullOrWhiteSpace(p.WorkoutRecordId) && p.Skipped==false))) / list.Count)*100;
             }
             else
             {
@@ -74,7 +74,7 @@ namespace Rhino.ZalriTra.Views
             var lstWeeks = _planWeekService.GetList(_planRecord.PlanId);
             for (int i = 0; i < lstWeeks.Count; i++)
             {
-                var pw = lstWeeks[i];
+                var week = lstWeeks[i];
                 // Workouts are matched to a week by its zero-based position in lstWeeks, so Week
                 // values must start at 0 and follow the order of the week list.
                 var lstWorkout = lstWorkouts.Where(l => l.Week == i).ToList();
@@ -91,7 +91,7 @@ namespace Rhino.ZalriTra.Views
                     }
                 }
                 
-                ucWeekInfoTop weekInfoTop = new ucWeekInfoTop(pw, lstData, lstWorkout);
+                ucWeekInfoTop weekInfoTop = new ucWeekInfoTop(week, lstData, lstWorkout);
                 weekInfoTop.SelectOK += WeekInfoTop_SelectOK;
                 spPlans.Children.Add(weekInfoTop);
             }
