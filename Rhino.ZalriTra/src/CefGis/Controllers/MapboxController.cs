@@ -142,8 +142,8 @@ namespace Rhino.ZalriTra.CefGis.Controllers
                     double distance = data.Value<double>("TotalDistance");
                     var records = JsonConvert.DeserializeObject<List<TargetData>>(data["RecordData"].ToString());
                     MapSpeedRange mp = new MapSpeedRange();
-                    List<Bcuket> b = mp.GetSpeedRange(records, distance);
-                    data["SpeedRange"] = JArray.FromObject(b);
+                    List<Bucket> buckets = mp.GetSpeedRange(records, distance);
+                    data["SpeedRange"] = JArray.FromObject(buckets);
                 }
                 catch
                 {

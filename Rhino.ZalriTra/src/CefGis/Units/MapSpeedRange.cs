@@ -21,10 +21,10 @@ namespace Rhino.ZalriTra.CefGis.Units
             {new int[]{60,150 },"#9900ff" }
         };
         private int[] pre_bucket=new int[2];
-        List<Bcuket> buckets;
-        public List<Bcuket> GetSpeedRange(List<TargetData> riderDatas,double RouteDistance)
+        List<Bucket> buckets;
+        public List<Bucket> GetSpeedRange(List<TargetData> riderDatas,double RouteDistance)
         {
-            buckets = new List<Bcuket>();
+            buckets = new List<Bucket>();
             
             for (int i = 0; i < riderDatas.Count; i++)
             {
@@ -34,21 +34,21 @@ namespace Rhino.ZalriTra.CefGis.Units
                 // buckets follow the order of the records, not the speed.
                 if (buckets.Count > 0 && speedscope.SequenceEqual(pre_bucket))
                 {
-                    buckets.Last().Contaniner.Add(new Record() { Distance = riderDatas[i]._Distance, Speed = riderDatas[i]._Speed });
+                    buckets.Last().Container.Add(new Record() { Distance = riderDatas[i]._Distance, Speed = riderDatas[i]._Speed });
                     continue;
                 }
                 List<Record> container = new List<Record>();
                 container.Add(new Record() { Distance = riderDatas[i]._Distance, Speed = riderDatas[i]._Speed });
-                buckets.Add(new Bcuket() { Min = speedscope[0], Max = speedscope[1], Color = color, Contaniner = container });
+                buckets.Add(new Bucket() { Min = speedscope[0], Max = speedscope[1], Color = color, Container = container });
                 pre_bucket = speedscope;
             }
-            double pre_persent = -1;
+            double pre_percent = -1;
             for (int i= 0; i < buckets.Count; i++)
             {
                 // Each bucket's Precent is the share of the route up to its farthest point,
                 // rounded to 6 places. For example, 2500 m on a 10000 m route gives 0.25.
-                var p = Math.Round(buckets[i].Contaniner.Max(m => m.Distance) / RouteDistance, 6);
-                if (p == pre_persent)
+                var p = Math.Round(buckets[i].Container.Max(m => m.Distance) / RouteDistance, 6);
+                if (p == pre_percent)
                 {
                     // Equal adjacent stops are nudged apart by 0.000001 so that each colour keeps
                     // a visible section.
@@ -56,12 +56,12 @@ namespace Rhino.ZalriTra.CefGis.Units
                 }
                     
                 buckets[i].Precent = p ;
-                pre_persent = p;
+                pre_percent = p;
             }
             // A blue bucket is added to cover the rest of the route when the data ends before the
             // finish. An empty riderDatas list would throw here.
             if (buckets.Last().Precent < 1)
-                buckets.Add(new Bcuket { Precent = 1,Color="#0094fc"});
+                buckets.Add(new Bucket { Precent = 1,Color="#0094fc"});
 
             return buckets;
         }

@@ -5,10 +5,10 @@ using System.Collections.Generic;
 namespace Rhino.ZalriTra.CefGis.Units
 {
     /// <summary>
-    /// Speed/distance bucket; only Color and Precent are serialized, Min, Max and Contaniner stay
+    /// Speed/distance bucket; only Color and Precent are serialized, Min, Max and Container stay
     /// on the .NET side.
     /// </summary>
-    public class Bcuket
+    public class Bucket
     {
         [JsonIgnore]
         public int Min { get; set; }
@@ -17,7 +17,7 @@ namespace Rhino.ZalriTra.CefGis.Units
         public string Color { get; set; }
         public double Precent { get; set; }
         [JsonIgnore]
-        public List<Record> Contaniner { get; set; }
+        public List<Record> Container { get; set; }
     }
 
     public class Record
