@@ -321,7 +321,7 @@ namespace Rhino.ZalriTra.CefGis.SocketService
                 // Points exactly at {0,0} are treated as keep-alives or invalid positions and are
                 // discarded before the de-duplication step.
                 retval.RemoveAll(item => item.Point[0] == 0 && item.Point[1] == 0);
-                return retval.Distinct(new OlineUserComparer()).ToList();
+                return retval.Distinct(new OnlineUserComparer()).ToList();
             }
         }
     }

@@ -6,7 +6,7 @@ namespace Rhino.ZalriTra.CefGis.Model
     /// <summary>
     /// Treats messages with the same MemberId as one online user.
     /// </summary>
-    public class OlineUserComparer : IEqualityComparer<ReceiveMsgModel>
+    public class OnlineUserComparer : IEqualityComparer<ReceiveMsgModel>
     {
         public bool Equals(ReceiveMsgModel x, ReceiveMsgModel y)
         {
