@@ -46,7 +46,7 @@ namespace Rhino.ZalriTra.CefGis.Controllers
             this._webBrowser = webBrowser;
             CefSharp.IFrame framer = webBrowser.GetBrowser().MainFrame;
             CefBrowserPool.SetFrame(BrowserWindow.Cycling, framer);
-            CefBrowserPool.currentBrower = BrowserWindow.Cycling;
+            CefBrowserPool.currentBrowser = BrowserWindow.Cycling;
         }
 
 

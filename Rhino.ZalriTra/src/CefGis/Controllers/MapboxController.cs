@@ -40,7 +40,7 @@ namespace Rhino.ZalriTra.CefGis.Controllers
         {
             CefSharp.IFrame framer = webBrowser.GetBrowser().MainFrame;
             CefBrowserPool.SetFrame(BrowserWindow.Main, framer);
-            CefBrowserPool.currentBrower = BrowserWindow.Main;
+            CefBrowserPool.currentBrowser = BrowserWindow.Main;
             LocationHelp.InitLocation();
         }
 
@@ -90,7 +90,7 @@ namespace Rhino.ZalriTra.CefGis.Controllers
         public static void CyclingModelDispose()
         {
             baseExit = true;
-            CefBrowserPool.currentBrower = BrowserWindow.Main;
+            CefBrowserPool.currentBrowser = BrowserWindow.Main;
             try
             {
                 var frame = CefBrowserPool.GetFrame(BrowserWindow.Main);

@@ -12,7 +12,7 @@ namespace Rhino.ZalriTra.CefGis.Units
         /// come from one thread.
         /// </summary>
         private static Dictionary<BrowserWindow, IFrame> browsers = new Dictionary<BrowserWindow, IFrame>();
-        public static BrowserWindow currentBrower;
+        public static BrowserWindow currentBrowser;
 
 
         public static IFrame GetFrame(BrowserWindow browser)
