@@ -240,7 +240,7 @@ namespace Rhino.ZalriTra.Tests
         public void Map2_ARideStartsInEachModeOnTheCloudRoute()
         {
             Rider();
-            var route = RouteFactory.GetNewInstace(1);
+            var route = RouteFactory.GetNewInstance(1);
             var ridden = RideOfAnother(route, 30, 30, 30);
             var me = Rider();
             Assert.InRange(route.TotalDistance, 1.9, 2.0);
@@ -275,7 +275,7 @@ namespace Rhino.ZalriTra.Tests
         public void Map3_TheRideLoopTakesSpeedFromPowerAndPlacesTheRiderAlongTheRoute()
         {
             Rider();
-            var route = RouteFactory.GetNewInstace(1);
+            var route = RouteFactory.GetNewInstance(1);
             var ride = new Single(route, new SelectParamModel { RouteId = 1 });
             ride.recorderData.CyclingState = CyclingStateEnum.Cycling;
             var sample = new TargetData { _Power = 200 };
@@ -301,7 +301,7 @@ namespace Rhino.ZalriTra.Tests
         public void Map4_SlopeModeReportsTheRouteGradeUnderTheRider()
         {
             Rider();
-            var route = RouteFactory.GetNewInstace(1);
+            var route = RouteFactory.GetNewInstance(1);
             // The loop climbs first and comes down in the middle.
             var climb = route.GetPatchByIndex(route.GetStepIndex(0.05), false);
             Assert.Equal(route.JsonData.List[0].Grade, climb);
@@ -319,7 +319,7 @@ namespace Rhino.ZalriTra.Tests
         public void Map3_AtItsFinishARideKeepsItsDistanceAndAStageAsksThePageForTheNextOnce()
         {
             Rider();
-            var route = RouteFactory.GetNewInstace(1);
+            var route = RouteFactory.GetNewInstance(1);
             var page = new Page();
             CefBrowserPool.SetFrame(BrowserWindow.Cycling, page);
 
@@ -339,7 +339,7 @@ namespace Rhino.ZalriTra.Tests
         public void Map5_PausingAndSavingARideUploadsItsMetricsAndFileAndGivesTheRanking()
         {
             Rider();
-            var route = RouteFactory.GetNewInstace(1);
+            var route = RouteFactory.GetNewInstance(1);
             var param = new SelectParamModel { RouteId = 1 };
             // Nothing ridden: nothing is written or sent.
             var empty = new Single(route, param).SaveData(param, "", 0, null, null);
@@ -375,7 +375,7 @@ namespace Rhino.ZalriTra.Tests
         [Fact]
         public void Map6_AReviewRaceRanksTheRiderAgainstTheGhostOfASavedRide()
         {
-            var route = RouteFactory.GetNewInstace(1);
+            var route = RouteFactory.GetNewInstance(1);
             var ridden = RideOfAnother(route, Enumerable.Repeat(36.0, 10).ToArray());
             var me = Rider();
             var review = new Review(route, new SelectParamModel { RouteId = 1, RankingsId = new List<string> { ridden } });
@@ -402,7 +402,7 @@ namespace Rhino.ZalriTra.Tests
         [Fact]
         public void Map6_AReviewOfTheRidersOwnRecordRanksTheLiveRiderApartFromIt()
         {
-            var route = RouteFactory.GetNewInstace(1);
+            var route = RouteFactory.GetNewInstance(1);
             var me = Rider();
             var param = new SelectParamModel { RouteId = 1 };
             var mine = Ridden(route, param, Enumerable.Repeat(36.0, 10).ToArray()).SaveData(param, "", 0, null, null).data.RankingId.ToString();
@@ -424,7 +424,7 @@ namespace Rhino.ZalriTra.Tests
         public void Map7_ARecordIsShownWithItsSpeedColoursAndCanBeDeleted()
         {
             Rider();
-            var route = RouteFactory.GetNewInstace(1);
+            var route = RouteFactory.GetNewInstance(1);
             var param = new SelectParamModel { RouteId = 1 };
             var rankingId = Ridden(route, param, 18, 18, 36, 36).SaveData(param, "", 0, null, null).data.RankingId;
             var service = new MapWorkoutService();
@@ -452,7 +452,7 @@ namespace Rhino.ZalriTra.Tests
         [Fact]
         public void Map9_ARaceWhoseDetailFailsToLoadTicksWithoutAStart()
         {
-            var route = RouteFactory.GetNewInstace(1);
+            var route = RouteFactory.GetNewInstance(1);
             var me = Rider();
             // What CompetitionModel's constructor leaves when the race's detail fails to load;
             // the constructor itself shows that error through the UI helper, which needs MainWindow.

@@ -204,7 +204,7 @@ namespace Rhino.ZalriTra.CefGis.Controllers
                 baseExit = false;
             }
 
-            Route = RouteFactory.GetNewInstace(param.RouteId);
+            Route = RouteFactory.GetNewInstance(param.RouteId);
             switch (m)
             {
                 case Model.CyclingModel.Single:

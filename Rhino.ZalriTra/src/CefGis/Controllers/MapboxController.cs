@@ -101,7 +101,7 @@ namespace Rhino.ZalriTra.CefGis.Controllers
 
         public Route GetRoute(int id)
         {
-            return RouteFactory.GetNewInstace(id);
+            return RouteFactory.GetNewInstance(id);
         }
 
         public void SetCyclingModel(string mode, SelectParamModel param)

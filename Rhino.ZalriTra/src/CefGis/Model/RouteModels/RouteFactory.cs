@@ -12,7 +12,7 @@ namespace Rhino.ZalriTra.CefGis.Model.RouteModels
         /// Returns null when no route has this id. The point data comes from the route's
         /// ElevationPath.
         /// </summary>
-        public static Route GetNewInstace(int id)
+        public static Route GetNewInstance(int id)
         {
             MapRoute mapRoute = service.GetMapRouteById(id);
             if (mapRoute == null)
@@ -22,12 +22,12 @@ namespace Rhino.ZalriTra.CefGis.Model.RouteModels
             return new Route(JsonConvert.DeserializeObject<MapDataModel>(service.GetElevation(mapRoute.ElevationPath)), mapRoute);
         }
 
-        public static Route GetNewInstace(MapRoute mapRoute, MapDataModel mapData)
+        public static Route GetNewInstance(MapRoute mapRoute, MapDataModel mapData)
         {
             return new Route(mapData, mapRoute);
         }
 
-        public static Route GetNewInstace(MapDataModel mapData)
+        public static Route GetNewInstance(MapDataModel mapData)
         {
             return new Route(mapData);
         }
@@ -35,7 +35,7 @@ namespace Rhino.ZalriTra.CefGis.Model.RouteModels
         /// <summary>
         /// Routes built this way have no RouteInstance, and SaveData dereferences it.
         /// </summary>
-        public static Route GetNewInstace(string mapDataPath)
+        public static Route GetNewInstance(string mapDataPath)
         {
             return new Route(JsonConvert.DeserializeObject<MapDataModel>(service.GetElevation(mapDataPath)));
         }
