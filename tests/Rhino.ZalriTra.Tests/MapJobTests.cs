@@ -34,7 +34,7 @@ namespace Rhino.ZalriTra.Tests
     /// stand-in's route 1 and the rider channel over the position stand-in. BaseCycling.Run reads
     /// the controllers' exit flag and CompetitionModel and LocationHelp hold WPF and System.Device
     /// types, none of which load here; the ride models' clock (Now) reads MainWindow. So the ride
-    /// below is driven through the steps Run calls (BeforeRun, BeforeRunAfterPakcData) on the local
+    /// below is driven through the steps Run calls (BeforeRun, BeforeRunAfterPackData) on the local
     /// clock, as Now does before the server time is known.
     /// </summary>
     [Collection("cloud")]
@@ -91,7 +91,7 @@ namespace Rhino.ZalriTra.Tests
             public OutModel Frame()
             {
                 var frame = new OutModel();
-                BeforeRunAfterPakcData(frame);
+                BeforeRunAfterPackData(frame);
                 return frame;
             }
         }
@@ -462,7 +462,7 @@ namespace Rhino.ZalriTra.Tests
             typeof(BaseCycling).GetField("realRiders", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(race, new List<OutUser>());
 
             var frame = new OutModel();
-            typeof(CompetitionModel).GetMethod("BeforeRunAfterPakcData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(race, new object[] { frame });
+            typeof(CompetitionModel).GetMethod("BeforeRunAfterPackData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(race, new object[] { frame });
             Assert.False(frame.CanStart);
             Assert.Equal(0, frame.StartCountDown);
             Assert.Empty(frame.CompetitionRanking.Results);

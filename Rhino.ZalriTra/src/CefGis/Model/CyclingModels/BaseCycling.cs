@@ -81,7 +81,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
             _turfHelper = new TurfHelper(route.JsonData.List.Select(d => d.Point));
         }
 
-        protected virtual void BeforeRunAfterPakcData(OutModel outData)
+        protected virtual void BeforeRunAfterPackData(OutModel outData)
         {
 
         }
@@ -141,7 +141,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
 
             SendUserPositionToServer();
 
-            BeforeRunAfterPakcData(outData);
+            BeforeRunAfterPackData(outData);
 
             CallJs($"CyclingAnimate({JsonConvert.ToString(JsonConvert.SerializeObject(outData), '\'')})");
             // On completion, CacheAnimate pauses the ride and asks the page to show the play
@@ -196,7 +196,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
             //记录一下下标，后面需要传爬坡床给前端
             var distanceStep = route.GetStepIndex(currentDistance);
 
-            // Rebuilt every tick from riders. Subclasses read it in BeforeRunAfterPakcData.
+            // Rebuilt every tick from riders. Subclasses read it in BeforeRunAfterPackData.
             realRiders = new List<OutUser>();
 
             riders.ForEach(r =>

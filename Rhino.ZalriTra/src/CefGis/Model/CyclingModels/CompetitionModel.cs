@@ -97,7 +97,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
             FirstEndTime = mapCompetition.FirstEndTime;
         }
 
-        protected override void BeforeRunAfterPakcData(OutModel outData)
+        protected override void BeforeRunAfterPackData(OutModel outData)
         {
             outData.CanStart = CanStart();
             outData.StartCountDown = StartCountdown();

@@ -58,7 +58,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
             me.Point = _turfHelper.Along(me.EndDistance);
             riders.Add(me);
         }
-        protected override void BeforeRunAfterPakcData(OutModel outData)
+        protected override void BeforeRunAfterPackData(OutModel outData)
         {
             // Starting is allowed only while Ticks is zero or less, so once the clock runs the
             // start control stays disabled.

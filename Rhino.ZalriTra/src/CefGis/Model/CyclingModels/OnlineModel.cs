@@ -84,7 +84,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
             SelectUserId = param.OnlineUserId; //选中的用户
         }
 
-        protected override void BeforeRunAfterPakcData(OutModel outData)
+        protected override void BeforeRunAfterPackData(OutModel outData)
         {
         }
         protected override void Run(TargetData targetData)

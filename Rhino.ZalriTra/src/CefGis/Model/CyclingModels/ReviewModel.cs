@@ -60,7 +60,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
         }
 
 
-        protected override void BeforeRunAfterPakcData(OutModel outData)
+        protected override void BeforeRunAfterPackData(OutModel outData)
         {
             // There is no ranking on tick 0, so the ranking data keeps its previous value until
             // the first tick.
