@@ -207,14 +207,14 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
                 }
                 else if (r.riderType == RiderType.Review)
                 {
-                    var ghhhh = ((ReviewRiderModel)r);
-                    realRiders.Add(ghhhh.GetOutUser(Ticks, _turfHelper));
+                    var reviewRider = ((ReviewRiderModel)r);
+                    realRiders.Add(reviewRider.GetOutUser(Ticks, _turfHelper));
                 }
             });
 
             OutModel outModel = new OutModel();
             //界面显示的玩家数
-            var showaCount = 30;
+            var shownRiderCount = 30;
             // Above zoom 14 with known bounds, only the self rider and riders inside the visible
             // polygon are sent. Otherwise every rider is sent.
             if (Zoom > 14 && !string.IsNullOrWhiteSpace(Bounds))
@@ -238,12 +238,12 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
                 // With more than 30 in view, up to 50 are kept: 10 furthest ahead, the 30 closest
                 // in distance to self, and 10 furthest behind. The loop below removes riders
                 // picked twice.
-                if (otherRidersInView.Count() > showaCount)
+                if (otherRidersInView.Count() > shownRiderCount)
                 {
-                    var rider1 = otherRidersInView.Take(10).ToList();
-                    rider1.AddRange(otherRidersInView.Where(r => !r.IsSelf).OrderBy(r => Math.Abs(me.NextDistance - r.NextDistance)).Take(showaCount));
-                    rider1.AddRange(otherRidersInView.Reverse().Take(10));
-                    foreach (var r in rider1)
+                    var pickedRiders = otherRidersInView.Take(10).ToList();
+                    pickedRiders.AddRange(otherRidersInView.Where(r => !r.IsSelf).OrderBy(r => Math.Abs(me.NextDistance - r.NextDistance)).Take(shownRiderCount));
+                    pickedRiders.AddRange(otherRidersInView.Reverse().Take(10));
+                    foreach (var r in pickedRiders)
                     {
                         //这里有可能处理相等，中间一部分是距离比较近的
                         if (!outModel.baseRiders.Any(d => d.UserId == r.UserId))
@@ -252,8 +252,8 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
                 }
                 else
                 {
-                    var d1 = otherRidersInView.Where(r => !r.IsSelf).OrderBy(r => Math.Abs(me.NextDistance - r.NextDistance));
-                    outModel.baseRiders.AddRange(d1);
+                    var closestRiders = otherRidersInView.Where(r => !r.IsSelf).OrderBy(r => Math.Abs(me.NextDistance - r.NextDistance));
+                    outModel.baseRiders.AddRange(closestRiders);
                 }
             }
             else
@@ -359,7 +359,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
                     var pre = recorderData.PreDistance;
 
                     // Watts per kilogram. Weight 0 gives Infinity or NaN.
-                    var spp = Math.Round(targetData._Power / recorderData.CurrentUser.Weight, 2);
+                    var wattsPerKg = Math.Round(targetData._Power / recorderData.CurrentUser.Weight, 2);
 
 
                     MapUDPService.Send(
@@ -374,7 +374,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
                         targetData._Speed,                  //速度
                         false,                              //是否是主播
                         pre,                                //上一个距离
-                        spp,
+                        wattsPerKg,
                         recorderData.Competitionid,         //比赛
                         recorderData.Saved);
                 }
