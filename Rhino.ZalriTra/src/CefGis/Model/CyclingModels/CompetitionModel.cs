@@ -130,7 +130,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
             int index = 0;
             List<CompetitionRankingSortModel> sorts = new List<CompetitionRankingSortModel>();
 
-            bool ddd = false;
+            bool pastSelf = false;
             if (users.Any())
             {
                 var me = new double[] { outData.targetData._Lat, outData.targetData._Lon };
@@ -169,14 +169,14 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
                     var distance = Math.Round(TurfHelper.GetDistances(new double[] { me[1], me[0] }, new double[] { u.Point[1], u.Point[0] }), 2);
                     // Riders listed after self are behind, so their gap is negative. Riders ahead
                     // have a positive straight-line gap.
-                    if (ddd)
+                    if (pastSelf)
                     {
                         distance = distance * -1;
                     }
                     if (u.IsSelf)
                     {
                         distance = 0;
-                        ddd = true;
+                        pastSelf = true;
                     }
                     sorts.Add(new CompetitionRankingSortModel()
                     {
@@ -203,9 +203,9 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
                 if ((rankings.Any() && rankings.Any(d => mapWorkoutRecordRankings.All(u => u.UserId != d.Id))) || mapWorkoutRecordRankings.All(u => u.UserId != recorderData.BelongUserId))
                 {
                     //获取最后结果
-                    var j = mapCompetitionService.GetRankingList(recorderData.Competitionid);
-                    if (j.result)
-                        mapWorkoutRecordRankings = j.data;
+                    var rankingResult = mapCompetitionService.GetRankingList(recorderData.Competitionid);
+                    if (rankingResult.result)
+                        mapWorkoutRecordRankings = rankingResult.data;
                 }
                 foreach (var u in mapWorkoutRecordRankings)
                 {
@@ -300,9 +300,9 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
             int count = (int)Math.Floor((this.mapCompetition.EndTime - Now).TotalSeconds);
             if (FirstEndTime == null)
                 return (count, false);
-            int count1 = (int)Math.Floor((FirstEndTime.Value.AddMinutes(this.mapCompetition.CloseTime) - Now).TotalSeconds);
-            if (count < count1) return (count, false);
-            return (count1, true);
+            int closeCount = (int)Math.Floor((FirstEndTime.Value.AddMinutes(this.mapCompetition.CloseTime) - Now).TotalSeconds);
+            if (count < closeCount) return (count, false);
+            return (closeCount, true);
         }
 
         public override void Dispose()
