@@ -98,8 +98,8 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
             riders.RemoveAll(r => r.IsSelf == false);
 
             //添加在骑行中（当天和同一天未完成 还在骑行中的好友）
-            var unselfUser = MapUDPService.GetOnlineUsers(recorderData.CurrentRoute.RouteInstance.Id).Where(d => d.IsSelf == false).ToList();
-            foreach (var item in unselfUser)
+            var otherUsers = MapUDPService.GetOnlineUsers(recorderData.CurrentRoute.RouteInstance.Id).Where(d => d.IsSelf == false).ToList();
+            foreach (var item in otherUsers)
             {
                 riders.Add(new OnlineRiderModel
                 {

@@ -16,7 +16,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
         /// <summary>
         /// This is a single static lock shared by every instance of this class.
         /// </summary>
-        public static object lokcer = new object();
+        public static object locker = new object();
 
         int SelectUserId { get; set; }
         /// <summary>
@@ -29,13 +29,13 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
             #region
             // The start distance comes from the selected online rider's last known distance, or 0
             // if that rider is not found. This lets the user join at the other rider's position.
-            double ed = 0d;
+            double startDistance = 0d;
             var onlineUser = MapUDPService.GetOnlineUserLastDataById(param.OnlineUserId);
             if (onlineUser != null)
-                ed = onlineUser.EndDistance;
+                startDistance = onlineUser.EndDistance;
             // This overwrites the caller's EndDistance, so whatever value was passed in is
             // replaced by the selected rider's distance.
-            param.EndDistance = ed;
+            param.EndDistance = startDistance;
             #endregion
 
             //骑行记录数据
@@ -45,7 +45,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
                 Competitionid = 0,
                 ContinueIndex = 0,
                 ContinueMark = Guid.NewGuid().ToString(), //上一个骑行记录的 骑行标记
-                EndDistance = ed,
+                EndDistance = startDistance,
                 IsCompleted = false,
                 IsNeedRanking = false,
                 CyclingState = CyclingStateEnum.Prepare,
@@ -99,8 +99,8 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
             //移除自己以外的骑手
             riders.RemoveAll(r => r.IsSelf == false);
             //添加在骑行中（当天和同一天未完成 还在骑行中的好友）
-            var unselfUser = MapUDPService.GetOnlineUsers(recorderData.CurrentRoute.RouteInstance.Id).Where(d => d.IsSelf == false).ToList();
-            foreach (var item in unselfUser)
+            var otherUsers = MapUDPService.GetOnlineUsers(recorderData.CurrentRoute.RouteInstance.Id).Where(d => d.IsSelf == false).ToList();
+            foreach (var item in otherUsers)
             {
                 riders.Add(new OnlineRiderModel
                 {
