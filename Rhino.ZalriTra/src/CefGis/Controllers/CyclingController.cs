@@ -437,8 +437,8 @@ namespace Rhino.ZalriTra.CefGis.Controllers
                 Dispose();
                 return;
             }
-            _Speed = UpDateSpeed();
-            _HeartRate = UpDataHeart();
+            _Speed = UpdateSpeed();
+            _HeartRate = UpdateHeartRate();
             _Power = UpdatePower();
             _Cadence = UpdateCadence();
             // Distance builds up once per tick, so it is only correct when the interval is one
@@ -457,12 +457,12 @@ namespace Rhino.ZalriTra.CefGis.Controllers
             CyclingModel.RunMain(target);
         }
 
-        private double UpDateSpeed()
+        private double UpdateSpeed()
         {
             return SpeedDevice?.Speed ?? 0;
         }
 
-        private int? UpDataHeart()
+        private int? UpdateHeartRate()
         {
             return HeartDevice?.HeartRate;
         }
@@ -481,7 +481,7 @@ namespace Rhino.ZalriTra.CefGis.Controllers
         {
             // Speed in km/h divided by 3600 gives km per second; for example, 36 km/h adds 0.01 km
             // per tick.
-            return Math.Round((double)(speed / 3600d), 4);
+            return Math.Round(speed / 3600d, 4);
         }
         #endregion
         #endregion
