@@ -73,7 +73,7 @@ namespace Rhino.ZalriTra.CefGis.Controllers
                 //atp增加配置当前体重
                 if (null != _device && _device is IRequiresRiderWeight fitDevice)
                 {
-                    (_device as IRequiresRiderWeight).RiderWeight = PubCommData.CurrentUser.Weight;
+                    fitDevice.RiderWeight = PubCommData.CurrentUser.Weight;
                 }
 
                 //骑行启动获取 设备信息
