@@ -50,7 +50,7 @@ namespace Rhino.ZalriTra.CefGis.SocketService
                 Pause = false;
                 if (_udpService == null)
                 {
-                    _udpService = new TcpService1();
+                    _udpService = new TcpService();
                     // Each batch received replaces the stored list and refreshes LastActiveTime,
                     // which the heartbeat uses to decide whether the server has gone quiet.
                     _udpService.Start(new Action<List<ReceiveMsgModel>>(list =>
@@ -275,11 +275,11 @@ namespace Rhino.ZalriTra.CefGis.SocketService
                     List<ReceiveMsgModel> received = RemoveExceptionData(mes);
                     // Member ids that are new to the list are looked up in one service call before
                     // their positions are applied.
-                    IEnumerable<int> needAddtUsers = received.Where(m => onlineUsers.All(u => u.Id != m.MemberId)).Select(m => m.MemberId);
+                    IEnumerable<int> newUserIds = received.Where(m => onlineUsers.All(u => u.Id != m.MemberId)).Select(m => m.MemberId);
 
-                    if (needAddtUsers.Any())
+                    if (newUserIds.Any())
                     {
-                        List<OnlineUser> userInfos = apiService.GetOnlineUserInfo(needAddtUsers);
+                        List<OnlineUser> userInfos = apiService.GetOnlineUserInfo(newUserIds);
                         lock (locker) onlineUsers.AddRange(userInfos);
                     }
 
@@ -326,7 +326,7 @@ namespace Rhino.ZalriTra.CefGis.SocketService
         }
     }
 
-    public class TcpService1 : IService
+    public class TcpService : IService
     {
         private PfTcpClient _tcpClient;
         private IPEndPoint iPEndPoint;
@@ -448,7 +448,7 @@ namespace Rhino.ZalriTra.CefGis.SocketService
                 const int SIO_UDP_CONNRESET = unchecked((int)(IOC_IN | IOC_VENDOR | 12));
                 // This turns off the Windows reset report for UDP. Without it, an ICMP
                 // port-unreachable would make the next Receive throw.
-                udpClient.Client.IOControl((int)SIO_UDP_CONNRESET, new byte[] { Convert.ToByte(false) }, null);
+                udpClient.Client.IOControl(SIO_UDP_CONNRESET, new byte[] { Convert.ToByte(false) }, null);
                 udpClient.Client.ReceiveTimeout = 5000;
                 udpClient.Client.SendTimeout = 5000;
                 udpClient.Connect(iPEndPoint);
