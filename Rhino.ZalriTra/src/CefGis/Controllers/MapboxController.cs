@@ -121,7 +121,7 @@ namespace Rhino.ZalriTra.CefGis.Controllers
                 return;
             }
 
-            UIHelper.OpenCyclingWindow1(md, param);
+            UIHelper.OpenCyclingWindow(md, param);
         }
 
         public string GetRecordById(int rankingId)

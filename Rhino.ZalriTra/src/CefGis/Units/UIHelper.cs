@@ -79,7 +79,7 @@ namespace Rhino.ZalriTra.CefGis.Units
                 Views.MainWindow.MapWorkOutWindow.Show();
             });
         }
-        public static void OpenCyclingWindow1(CyclingModel model, SelectParamModel param)
+        public static void OpenCyclingWindow(CyclingModel model, SelectParamModel param)
         {
             UIInvoke(() =>
             {
