@@ -9,13 +9,13 @@ namespace Rhino.ZalriTra.CefGis.Units
         public static event Action<double,double> GetLatLng;
         private static System.Device.Location.GeoCoordinateWatcher watcher;
 
-        private static readonly object obj = new object();
+        private static readonly object locker = new object();
         /// <summary>
         /// Once set, isGet is never reset, so GetLatLng is raised at most once per process,
         /// whichever watcher reports first.
         /// </summary>
         private static bool isGet = false;
-        public static string GetIpAdress()
+        public static string GetIpAddress()
         {
             string hostName = Dns.GetHostName();   //获取本机名
             IPHostEntry localhost = Dns.GetHostEntry(hostName);
@@ -44,16 +44,16 @@ namespace Rhino.ZalriTra.CefGis.Units
                 {
                     // The user's area is queried first, falling back to the city. The region used
                     // is the city, falling back to the province.
-                    var lng = WebServiceHelper.GetLocationByText(new Rhino.ZalriTra.Model.BMapQuery
+                    var mapResult = WebServiceHelper.GetLocationByText(new Rhino.ZalriTra.Model.BMapQuery
                     {
                         output = "json",
                         query = string.IsNullOrEmpty(Rhino.ZalriTra.Model.PubCommData.CurrentUser.Area) ? Rhino.ZalriTra.Model.PubCommData.CurrentUser.City : Rhino.ZalriTra.Model.PubCommData.CurrentUser.Area,
                         region = string.IsNullOrEmpty(Rhino.ZalriTra.Model.PubCommData.CurrentUser.City) ? Rhino.ZalriTra.Model.PubCommData.CurrentUser.Province : Rhino.ZalriTra.Model.PubCommData.CurrentUser.City
                     });
 
-                    if (lng.status == 0 && lng.message == "ok" && lng.results.Count > 0)
+                    if (mapResult.status == 0 && mapResult.message == "ok" && mapResult.results.Count > 0)
                 {
-                    Rhino.ZalriTra.Model.PubCommData.location = new double[] { lng.results[0].location.lat, lng.results[0].location.lng };
+                    Rhino.ZalriTra.Model.PubCommData.location = new double[] { mapResult.results[0].location.lat, mapResult.results[0].location.lng };
                 }
                 }
                 catch (Exception)
@@ -79,7 +79,7 @@ namespace Rhino.ZalriTra.CefGis.Units
 
         private static void Watcher_StatusChanged(object sender, System.Device.Location.GeoPositionStatusChangedEventArgs e)
         {
-            lock (obj)
+            lock (locker)
             {
                 if (e.Status == System.Device.Location.GeoPositionStatus.Ready)
                 {
@@ -123,7 +123,7 @@ namespace Rhino.ZalriTra.CefGis.Units
 
         private static void PrintPosition(double Latitude, double Longitude)
         {
-            lock (obj)
+            lock (locker)
             {
                 if (!isGet)
                 {
