@@ -35,8 +35,8 @@ namespace Rhino.ZalriTra.CefGis.Units
         {
             // Each point needs at least two elements; p[0] and p[1] go to GeographicPosition in
             // that order.
-            var ghoPoints = points.Select(p => new GeographicPosition(p[0], p[1]));
-            _line = new LineString(ghoPoints);
+            var geoPoints = points.Select(p => new GeographicPosition(p[0], p[1]));
+            _line = new LineString(geoPoints);
         }
 
         /// <summary>
@@ -131,44 +131,43 @@ namespace Rhino.ZalriTra.CefGis.Units
             double EPSILON = 0.0000000002;
             location start, end;
 
-            var point1 = point;
             // An empty pts list throws here, since only null is checked above.
             start = pts[0];
 
             // i runs to n so that pts[i % n] closes the ring back to pts[0].
             for (var i = 1; i <= n; i++)
             {
-                if (point1.lat.Equals(start.lat) && point1.lng.Equals(start.lng))
+                if (point.lat.Equals(start.lat) && point.lng.Equals(start.lng))
                 {
                     return inside;
                 }
                 end = pts[i % n];
 
                 //特定情形：point.lat 在射线范围之外
-                if (point1.lat < Math.Min(start.lat, end.lat) ||
-                    point1.lat > Math.Max(start.lat, end.lat))
+                if (point.lat < Math.Min(start.lat, end.lat) ||
+                    point.lat > Math.Max(start.lat, end.lat))
                 {
                     start = end;
                     continue;
                 }
 
                 //特定情形：point.lat 在射线范围之中
-                if (point1.lat > Math.Min(start.lat, end.lat) &&
-                    point1.lat < Math.Max(start.lat, end.lat))
+                if (point.lat > Math.Min(start.lat, end.lat) &&
+                    point.lat < Math.Max(start.lat, end.lat))
                 {
                     //特定情形：point.lng 在多边形顶点的lng坐标左侧
-                    if (point1.lng <= Math.Max(start.lng, end.lng))
+                    if (point.lng <= Math.Max(start.lng, end.lng))
                     {
                         // A horizontal edge inside the lat span cannot occur here, since start.lat
                         // == end.lat excludes strict betweenness.
-                        if (start.lat == end.lat && point1.lng >= Math.Min(start.lng, end.lng))
+                        if (start.lat == end.lat && point.lng >= Math.Min(start.lng, end.lng))
                         {
                             return inside;
                         }
                         //特定情形：两条边重合
                         if (start.lng == end.lng)
                         {
-                            if (start.lng == point1.lng)
+                            if (start.lng == point.lng)
                             {
                                 return inside;
                             }
@@ -178,12 +177,12 @@ namespace Rhino.ZalriTra.CefGis.Units
                         {
                             // Longitude where the edge crosses the point's latitude, by linear
                             // interpolation.
-                            var at_lng = (point1.lat - start.lat) * (end.lng - start.lng) / (end.lat - start.lat) + start.lng;
-                            if (Math.Abs(point1.lng - at_lng) < EPSILON)
+                            var at_lng = (point.lat - start.lat) * (end.lng - start.lng) / (end.lat - start.lat) + start.lng;
+                            if (Math.Abs(point.lng - at_lng) < EPSILON)
                             {
                                 return inside;
                             }
-                            if (point1.lng < at_lng)
+                            if (point.lng < at_lng)
                             {
                                 count += 1;
                             }
@@ -193,13 +192,13 @@ namespace Rhino.ZalriTra.CefGis.Units
                 else
                 {
                     //特定情形：射线穿越多边形的顶点
-                    if (point1.lat == end.lat && point1.lng <= end.lng)
+                    if (point.lat == end.lat && point.lng <= end.lng)
                     {
                         // Looks at the vertex after end to tell whether the ray crosses at end or
                         // only touches it.
                         var pre = pts[(i + 1) % n];
-                        if (point1.lat >= Math.Min(start.lat, pre.lat) &&
-                            point1.lat <= Math.Max(start.lat, pre.lat))
+                        if (point.lat >= Math.Min(start.lat, pre.lat) &&
+                            point.lat <= Math.Max(start.lat, pre.lat))
                         {
                             count += 1;
                         }
