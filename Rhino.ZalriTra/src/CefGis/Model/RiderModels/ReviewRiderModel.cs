@@ -20,7 +20,6 @@ namespace Rhino.ZalriTra.CefGis.Model.RiderModels
         public OutUser GetOutUser(int ticks, TurfHelper turfHelper)
         {
             TargetData data = null;
-            ReviewRiderModel rider = this;
             if (ticks >= record.Length)
             {
                 data = TargetData.Read(record[record.Length - 1]);
@@ -35,12 +34,12 @@ namespace Rhino.ZalriTra.CefGis.Model.RiderModels
 
             OutUser outUser = new OutUser
                 {
-                    UserId = rider.UserId,
-                    InMapId = rider.InMapId,
+                    UserId = this.UserId,
+                    InMapId = this.InMapId,
                     PreDistance = preDistance,
                     NextDistance = ticks == 0 ? 0 : data._Distance,//回看起始距离为0， 有数据那么记录中的数据就是骑手的下一个位置
-                    NickName = rider.NickName,
-                    WxHeadImg = rider.WxHeadImg,
+                    NickName = this.NickName,
+                    WxHeadImg = this.WxHeadImg,
                 };
             outUser.Point = turfHelper.Along(outUser.NextDistance);
 
