@@ -157,16 +157,16 @@ namespace Rhino.ZalriTra.CefGis.Model
                 string imagePath = directory + $@"/{ Guid.NewGuid().ToString()}.png";
                 // Strips the data-URL prefix so only the base64 payload reaches
                 // Convert.FromBase64String, which throws on the prefix.
-                string dummyData = base64Image.Replace("data:image/png;base64,", "").Replace("data:image/jgp;base64,", "").Replace("data:image/jpg;base64,", "").Replace("data:image/jpeg;base64,", "");
-                byte[] bytes1 = Convert.FromBase64String(dummyData);
+                string base64Data = base64Image.Replace("data:image/png;base64,", "").Replace("data:image/jgp;base64,", "").Replace("data:image/jpg;base64,", "").Replace("data:image/jpeg;base64,", "");
+                byte[] imageBytes = Convert.FromBase64String(base64Data);
 
-                using (MemoryStream ms = new MemoryStream(bytes1))
+                using (MemoryStream ms = new MemoryStream(imageBytes))
                 {
                     // Decoding and re-saving stores the file as PNG whatever format the input
                     // image used.
-                    using (Image imag = Image.FromStream(ms))
+                    using (Image image = Image.FromStream(ms))
                     {
-                        imag.Save(imagePath, ImageFormat.Png);
+                        image.Save(imagePath, ImageFormat.Png);
                     }
                 }
                 filePaths.Add(imagePath);
