@@ -23,10 +23,10 @@ namespace Rhino.ZalriTra.CefGis.Model
     {
         public string address { get; set; }
         public BaiduIpPoint point { get; set; }
-        public BaiduAddressDetial address_detail { get; set; }
+        public BaiduAddressDetail address_detail { get; set; }
     }
 
-    public class BaiduAddressDetial
+    public class BaiduAddressDetail
     {
         public string province { get; set; }
         public string city { get; set; }
