@@ -44,8 +44,8 @@ namespace Rhino.ZalriTra.CefGis.Controllers
         public CyclingController(ChromiumWebBrowser webBrowser)
         {
             this._webBrowser = webBrowser;
-            CefSharp.IFrame framer = webBrowser.GetBrowser().MainFrame;
-            CefBrowserPool.SetFrame(BrowserWindow.Cycling, framer);
+            CefSharp.IFrame frame = webBrowser.GetBrowser().MainFrame;
+            CefBrowserPool.SetFrame(BrowserWindow.Cycling, frame);
             CefBrowserPool.currentBrowser = BrowserWindow.Cycling;
         }
 

@@ -38,8 +38,8 @@ namespace Rhino.ZalriTra.CefGis.Controllers
         /// </summary>
         public MapboxController(ChromiumWebBrowser webBrowser)
         {
-            CefSharp.IFrame framer = webBrowser.GetBrowser().MainFrame;
-            CefBrowserPool.SetFrame(BrowserWindow.Main, framer);
+            CefSharp.IFrame frame = webBrowser.GetBrowser().MainFrame;
+            CefBrowserPool.SetFrame(BrowserWindow.Main, frame);
             CefBrowserPool.currentBrowser = BrowserWindow.Main;
             LocationHelp.InitLocation();
         }
