@@ -101,9 +101,9 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
         {
             outData.CanStart = CanStart();
             outData.StartCountDown = StartCountdown();
-            var endTime = this.EndCountDown();
-            outData.EndCountDown = endTime.Item1;
-            outData.IsClosed = endTime.Item2;
+            var endCountDown = this.EndCountDown();
+            outData.EndCountDown = endCountDown.Item1;
+            outData.IsClosed = endCountDown.Item2;
             //排徐数据
             #region 比赛排名
             if (this.FirstEndTime == null)
