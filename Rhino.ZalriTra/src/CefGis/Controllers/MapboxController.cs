@@ -38,9 +38,9 @@ namespace Rhino.ZalriTra.CefGis.Controllers
         /// </summary>
         public MapboxController(ChromiumWebBrowser webBrowser)
         {
-            CefSharp.IFrame framer = webBrowser.GetBrowser().MainFrame;
-            CefBrowserPool.SetFrame(BrowserWindow.Main, framer);
-            CefBrowserPool.currentBrower = BrowserWindow.Main;
+            CefSharp.IFrame frame = webBrowser.GetBrowser().MainFrame;
+            CefBrowserPool.SetFrame(BrowserWindow.Main, frame);
+            CefBrowserPool.currentBrowser = BrowserWindow.Main;
             LocationHelp.InitLocation();
         }
 
@@ -90,7 +90,7 @@ namespace Rhino.ZalriTra.CefGis.Controllers
         public static void CyclingModelDispose()
         {
             baseExit = true;
-            CefBrowserPool.currentBrower = BrowserWindow.Main;
+            CefBrowserPool.currentBrowser = BrowserWindow.Main;
             try
             {
                 var frame = CefBrowserPool.GetFrame(BrowserWindow.Main);
@@ -101,7 +101,7 @@ namespace Rhino.ZalriTra.CefGis.Controllers
 
         public Route GetRoute(int id)
         {
-            return RouteFactory.GetNewInstace(id);
+            return RouteFactory.GetNewInstance(id);
         }
 
         public void SetCyclingModel(string mode, SelectParamModel param)
@@ -121,7 +121,7 @@ namespace Rhino.ZalriTra.CefGis.Controllers
                 return;
             }
 
-            UIHelper.OpenCyclingWindow1(md, param);
+            UIHelper.OpenCyclingWindow(md, param);
         }
 
         public string GetRecordById(int rankingId)
@@ -142,8 +142,8 @@ namespace Rhino.ZalriTra.CefGis.Controllers
                     double distance = data.Value<double>("TotalDistance");
                     var records = JsonConvert.DeserializeObject<List<TargetData>>(data["RecordData"].ToString());
                     MapSpeedRange mp = new MapSpeedRange();
-                    List<Bcuket> b = mp.GetSpeedRange(records, distance);
-                    data["SpeedRange"] = JArray.FromObject(b);
+                    List<Bucket> buckets = mp.GetSpeedRange(records, distance);
+                    data["SpeedRange"] = JArray.FromObject(buckets);
                 }
                 catch
                 {

@@ -58,7 +58,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
             me.Point = _turfHelper.Along(me.EndDistance);
             riders.Add(me);
         }
-        protected override void BeforeRunAfterPakcData(OutModel outData)
+        protected override void BeforeRunAfterPackData(OutModel outData)
         {
             // Starting is allowed only while Ticks is zero or less, so once the clock runs the
             // start control stays disabled.
@@ -98,8 +98,8 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
             riders.RemoveAll(r => r.IsSelf == false);
 
             //添加在骑行中（当天和同一天未完成 还在骑行中的好友）
-            var unselfUser = MapUDPService.GetOnlineUsers(recorderData.CurrentRoute.RouteInstance.Id).Where(d => d.IsSelf == false).ToList();
-            foreach (var item in unselfUser)
+            var otherUsers = MapUDPService.GetOnlineUsers(recorderData.CurrentRoute.RouteInstance.Id).Where(d => d.IsSelf == false).ToList();
+            foreach (var item in otherUsers)
             {
                 riders.Add(new OnlineRiderModel
                 {
