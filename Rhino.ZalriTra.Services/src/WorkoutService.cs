@@ -32,7 +32,7 @@ namespace Rhino.ZalriTra.Services
         /// Builds one SQL filter from every non-empty option. pageIndex is zero-based: page 2 with
         /// size 20 skips 40 rows. An option list containing "不限" adds no filter.
         /// </summary>
-        public PagedList<TrainingPlanData> GerAllTrainingPlanDataAndGZ(t_user currentUser, int pageIndex, int pageSize, string name = "", string sort = "", string sortRule = "", string[] times = null, string[] targets = null, string[] tss = null, string[] ifs = null, string[] intervals = null, bool? isFavorite = null, bool? isRecommend = null, bool? hasVideo = null,
+        public PagedList<TrainingPlanData> GetAllTrainingPlanDataAndGZ(t_user currentUser, int pageIndex, int pageSize, string name = "", string sort = "", string sortRule = "", string[] times = null, string[] targets = null, string[] tss = null, string[] ifs = null, string[] intervals = null, bool? isFavorite = null, bool? isRecommend = null, bool? hasVideo = null,
             bool? isCreated = null)
         {
             var parameters = new List<object>();

@@ -22,16 +22,16 @@ namespace Rhino.ZalriTra.Tests
             service.AddOrUpdate(Workout(4, "My own", 2000, isPublic: false, memberId: 9));
             var user = new t_user { Id = 9, FTP = 200 };
 
-            var all = service.GerAllTrainingPlanDataAndGZ(user, 0, 2);
+            var all = service.GetAllTrainingPlanDataAndGZ(user, 0, 2);
             Assert.Equal(3, all.TotalCount);
             Assert.Equal(new[] { 3, 2 }, all.Select(w => w.id));
 
-            var byTime = service.GerAllTrainingPlanDataAndGZ(user, 0, 10, sort: "时长", sortRule: "asc", times: new[] { "≤30", "60-90" });
+            var byTime = service.GetAllTrainingPlanDataAndGZ(user, 0, 10, sort: "时长", sortRule: "asc", times: new[] { "≤30", "60-90" });
             Assert.Equal(new[] { 1, 3 }, byTime.Select(w => w.id));
             Assert.Equal("01:06:40", byTime[1].Duration);
 
-            Assert.Equal(new[] { 2 }, service.GerAllTrainingPlanDataAndGZ(user, 0, 10, name: "Long").Select(w => w.id));
-            Assert.Equal(new[] { 4 }, service.GerAllTrainingPlanDataAndGZ(user, 0, 10, isCreated: true).Select(w => w.id));
+            Assert.Equal(new[] { 2 }, service.GetAllTrainingPlanDataAndGZ(user, 0, 10, name: "Long").Select(w => w.id));
+            Assert.Equal(new[] { 4 }, service.GetAllTrainingPlanDataAndGZ(user, 0, 10, isCreated: true).Select(w => w.id));
         }
 
         [Fact]

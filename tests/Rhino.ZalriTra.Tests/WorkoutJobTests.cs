@@ -42,7 +42,7 @@ namespace Rhino.ZalriTra.Tests
         PagedList<TrainingPlanData> List(t_user user, string search = "", string sort = "热门", string sortRule = "desc", string[] times = null,
             string[] targets = null, string[] tss = null, string[] ifs = null, string[] intervals = null, bool isRecommend = false, bool? isFavorite = null, bool? isCreated = null)
         {
-            return workouts.GerAllTrainingPlanDataAndGZ(user, 0, 20, search, sort, sortRule, times ?? None, targets ?? None, tss ?? None, ifs ?? None,
+            return workouts.GetAllTrainingPlanDataAndGZ(user, 0, 20, search, sort, sortRule, times ?? None, targets ?? None, tss ?? None, ifs ?? None,
                 intervals ?? None, isFavorite, isRecommend, false, isCreated);
         }
 

@@ -151,7 +151,7 @@ namespace Rhino.ZalriTra.ViewModels
                 // already shown.
                 if (pageIndex == 0)
                     List.Clear();
-                var list = _workoutService.GerAllTrainingPlanDataAndGZ(
+                var list = _workoutService.GetAllTrainingPlanDataAndGZ(
                     PubCommData.CurrentUser,
                     pageIndex,
                     pageSize,

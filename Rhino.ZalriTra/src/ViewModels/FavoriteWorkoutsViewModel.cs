@@ -194,7 +194,7 @@ namespace Rhino.ZalriTra.ViewModels
 
                 // Unselected tabs pass null instead of false so the service omits that filter rather
                 // than excluding matching workouts.
-                var data = _workoutService.GerAllTrainingPlanDataAndGZ(PubCommData.CurrentUser, pageIndex, pageSize, SearchWord, sort, sortRule,
+                var data = _workoutService.GetAllTrainingPlanDataAndGZ(PubCommData.CurrentUser, pageIndex, pageSize, SearchWord, sort, sortRule,
                     FilterViewModel.SelectedTimes.ToArray(),
                     FilterViewModel.SelectedTargets.ToArray(),
                     FilterViewModel.SelectedTSS.ToArray(),
