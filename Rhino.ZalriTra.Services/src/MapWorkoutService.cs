@@ -62,7 +62,7 @@ namespace Rhino.ZalriTra.Services
         /// <returns></returns>
         public bool DownloadRoute(string url, string filename)
         {
-            return api.GetRouteFromSever(url, filename);
+            return api.GetRouteFromServer(url, filename);
         }
 
         /// <summary>
@@ -125,11 +125,11 @@ namespace Rhino.ZalriTra.Services
         /// <summary>
         /// 从远程服务器上下载 录制记录(频、图片文件等 文件)
         /// </summary>
-        /// <param name="id"></param>
+        /// <param name="ids"></param>
         /// <returns></returns>
-        public List<MapRecordRanking> GetMapRecordRankingsFromServe(List<string> id)
+        public List<MapRecordRanking> GetMapRecordRankingsFromServer(List<string> ids)
         {
-            return api.GetRecordFileFromServer(id);
+            return api.GetRecordFileFromServer(ids);
         }
 
         /// <summary>
@@ -200,10 +200,10 @@ namespace Rhino.ZalriTra.Services
         /// </summary>
         /// <param name="competitionId"></param>
         /// <returns></returns>
-        public bool GetSpecialCompetitionIsCompeleted(int competitionId)
+        public bool GetSpecialCompetitionIsCompleted(int competitionId)
         {
             // The completion flag is the data part of the reply, passed back unchanged.
-            return api.GetSpecialCompetitionIsCompetition(competitionId).data;
+            return api.GetSpecialCompetitionIsCompleted(competitionId).data;
         }
     }
 }

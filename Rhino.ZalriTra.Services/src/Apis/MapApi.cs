@@ -20,10 +20,10 @@ namespace Rhino.ZalriTra.Services.Apis
             return Get("Map/GetMapToken?name="+ name);
         }
 
-        public List<MapRecordRanking> GetRecordFileFromServer(List<string> id)
+        public List<MapRecordRanking> GetRecordFileFromServer(List<string> ids)
         {
             // Only data is returned; result and errMsg are discarded.
-            var result = Post<JsonResult<List<MapRecordRanking>>>("Map/GetCyclingRecordsById",id);
+            var result = Post<JsonResult<List<MapRecordRanking>>>("Map/GetCyclingRecordsById",ids);
             return result.data;
         }
 
@@ -37,7 +37,7 @@ namespace Rhino.ZalriTra.Services.Apis
         /// Opens url with the system's default handler. true only means Process.Start did not
         /// throw.
         /// </summary>
-        public bool GetRouteFromSever(string url,string filename)
+        public bool GetRouteFromServer(string url,string filename)
         {
             try
             {
@@ -111,7 +111,7 @@ namespace Rhino.ZalriTra.Services.Apis
             return result;
         }
 
-        public JsonResult<bool> GetSpecialCompetitionIsCompetition(int competitionId)
+        public JsonResult<bool> GetSpecialCompetitionIsCompleted(int competitionId)
         {
             var result = Get<JsonResult<bool>>(string.Format("Map/GetIsCompeletedSpecialCompetition?competitionId={0}",competitionId));
             return result;

@@ -19,7 +19,7 @@ namespace Rhino.ZalriTra.CefGis.Model.CyclingModels
         /// </summary>
         public ReviewModel(Route route1, SelectParamModel param) : base(route1, CyclingModel.Review)
         {
-            rankings =service.GetMapRecordRankingsFromServe(param.RankingsId);
+            rankings =service.GetMapRecordRankingsFromServer(param.RankingsId);
             riders = new List<BaseRider>();
             //自己信息
             riders.Add(new OnlineRiderModel
