@@ -130,7 +130,7 @@ namespace Rhino.ZalriTra.Services
         {
             // Fetches every online record in light form; its ids and Updated values decide which
             // full records to fetch, and later which local records count as deleted online.
-            var list = await _workoutRecordApi.GetLigthWeightAll();
+            var list = await _workoutRecordApi.GetLightWeightAll();
             var ids = new List<string>();
             foreach (var item in list)
             {

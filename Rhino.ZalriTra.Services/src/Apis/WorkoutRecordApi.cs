@@ -34,8 +34,8 @@ namespace Rhino.ZalriTra.Services.Apis
 
             // Upload is called synchronously inside this async method, so the caller's thread
             // waits for it. The reply is parsed as JSON, and only its "result" flag is returned.
-            JObject re = JObject.Parse(Upload("WorkoutRecord/Add", info, fileList));
-            var result = re.Value<bool>("result");
+            JObject reply = JObject.Parse(Upload("WorkoutRecord/Add", info, fileList));
+            var result = reply.Value<bool>("result");
             return result;
         }
         public async Task<List<WorkoutRecord>> GetList()
@@ -97,7 +97,7 @@ namespace Rhino.ZalriTra.Services.Apis
             var response = await PostAsync<JsonResult>("WorkoutRecord/AddComment", new { id, roomComment, roomCommentTime, roomCommentHeadImg });
             return response;
         }
-        public async Task<List<WorkoutRecord>> GetLigthWeightAll()
+        public async Task<List<WorkoutRecord>> GetLightWeightAll()
         {
             var response = await GetAsync<JsonResult<dynamic>>("WorkoutRecord/GetLigthWeightAll");
             if (response.result)
