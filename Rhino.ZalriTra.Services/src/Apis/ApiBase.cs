@@ -28,11 +28,11 @@ namespace Rhino.ZalriTra.Services.Apis
         /// out of it through `cookies` but give each request its own container, so cookies set in
         /// their responses are not stored here.
         /// </summary>
-        private static CookieContainer _cookieCollection = new CookieContainer();
+        private static CookieContainer _cookieContainer = new CookieContainer();
         /// <summary>
         /// Returns only the cookies that match ConfigHelper.Host.
         /// </summary>
-        public static CookieCollection cookies { get => _cookieCollection.GetCookies(new Uri(ConfigHelper.Host)); }
+        public static CookieCollection cookies { get => _cookieContainer.GetCookies(new Uri(ConfigHelper.Host)); }
 
         /// <summary>
         /// Runs once, before first use of any ApiBase type. ConfigHelper.AppVersion is read only
@@ -42,7 +42,7 @@ namespace Rhino.ZalriTra.Services.Apis
         {
             httpClientHandler = new HttpClientHandler {
                 AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate,
-                CookieContainer = _cookieCollection,
+                CookieContainer = _cookieContainer,
                 UseCookies = true
             };
             httpClient = new HttpClient(httpClientHandler);
@@ -56,7 +56,7 @@ namespace Rhino.ZalriTra.Services.Apis
         /// Writes the body to fileName and replaces any existing file. Returns false and writes
         /// nothing when the status is not a success.
         /// </summary>
-        protected async Task<bool> GetAsFileSync(string url,string fileName)
+        protected async Task<bool> GetAsFileAsync(string url,string fileName)
         {
             var data =  await GetAsync(url);
             if (data != null)

@@ -66,7 +66,7 @@ namespace Rhino.ZalriTra.Services.Apis
             {
                 return true;
             }
-            var result = await GetAsFileSync($"WorkoutRecord/GetRecordDataFile?fileName={fileName}", path);
+            var result = await GetAsFileAsync($"WorkoutRecord/GetRecordDataFile?fileName={fileName}", path);
             return result;
         }
         /// <summary>
