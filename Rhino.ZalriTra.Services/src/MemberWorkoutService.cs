@@ -70,7 +70,7 @@ namespace Rhino.ZalriTra.Services
                 var model = Get(memberId, workoutId);
                 if (model != null)
                 {
-                    model.SyncState = 1;
+                    model.SyncState = SyncState.Uploaded;
                     Update(model);
                 }
             }
@@ -107,7 +107,7 @@ namespace Rhino.ZalriTra.Services
         {
             // Deferred query: enumerated again at each Any, Select and foreach, re-reading the
             // database each time.
-            var localJoinJourneys = GetList(memberId).Where(m => m.IsFavorite && m.SyncState == 0);
+            var localJoinJourneys = GetList(memberId).Where(m => m.IsFavorite && m.SyncState == SyncState.WaitUpload);
             if (localJoinJourneys.Any())
             {
                 var result = await _memberWorkoutApi.BatchAdd(localJoinJourneys.Select(m => m.WorkoutId));
@@ -115,7 +115,7 @@ namespace Rhino.ZalriTra.Services
                 {
                     foreach (var localJoinJourney in localJoinJourneys)
                     {
-                        localJoinJourney.SyncState = 1;
+                        localJoinJourney.SyncState = SyncState.Uploaded;
                         Update(localJoinJourney);
                     }
                 }
@@ -130,7 +130,7 @@ namespace Rhino.ZalriTra.Services
             {
                 foreach (var item in localJourneys)
                 {
-                    if (item.SyncState == 1 && serverJoinJourneys.All(l => l.WorkoutId != item.WorkoutId))
+                    if (item.SyncState == SyncState.Uploaded && serverJoinJourneys.All(l => l.WorkoutId != item.WorkoutId))
 
                         Delete(item);
                 }
@@ -142,7 +142,7 @@ namespace Rhino.ZalriTra.Services
             {
                 if (localJourneys2.All(l => l.WorkoutId != item.WorkoutId))
                 {
-                    item.SyncState = 1;
+                    item.SyncState = SyncState.Uploaded;
                     Add(item);
                 }
             }

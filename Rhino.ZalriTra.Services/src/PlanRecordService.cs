@@ -49,14 +49,14 @@ namespace Rhino.ZalriTra.Services
                 info.Updated = date;
                 info.Completed = date;
                 info.IsActive = 0;
-                info.SyncState = 0;
+                info.SyncState = SyncState.WaitUpload;
                 Update(info);
                 // The plan is stopped locally whatever the server answers, so the method returns
                 // true; the record stays unsynced (SyncState 0) for Async to push unless the server
                 // accepts it now.
                 if (await _planRecordApi.Sync(info))
                 {
-                    info.SyncState = 1;
+                    info.SyncState = SyncState.Uploaded;
                     Update(info);
                 }
 
@@ -131,7 +131,7 @@ namespace Rhino.ZalriTra.Services
                 {
                     if (GetById(model.Id) == null)
                     {
-                        model.SyncState = 1;
+                        model.SyncState = SyncState.Uploaded;
                         Add(model);
                     }
                 }
@@ -143,7 +143,7 @@ namespace Rhino.ZalriTra.Services
                 // records are still attempted.
                 if (await _planRecordApi.Sync(info))
                 {
-                    info.SyncState = 1;
+                    info.SyncState = SyncState.Uploaded;
                     Update(info);
                 }
             }
@@ -159,16 +159,16 @@ namespace Rhino.ZalriTra.Services
             var jsonResult = await _planRecordApi.Add(info, planWeekRecords, planWorkoutRecords);
             if (jsonResult.result)
             {
-                info.SyncState = 1;
+                info.SyncState = SyncState.Uploaded;
                 Update(info);
                 foreach (var week in planWeekRecords)
                 {
-                    week.SyncState = 1;
+                    week.SyncState = SyncState.Uploaded;
                     _planWeekRecordService.Update(week);
                 }
                 foreach (var workout in planWorkoutRecords)
                 {
-                    workout.SyncState = 1;
+                    workout.SyncState = SyncState.Uploaded;
                     _planWorkoutRecordService.Update(workout);
                 }
             }

@@ -61,7 +61,7 @@ namespace Rhino.ZalriTra.Services
             using (var conn = base.GetSQLiteConnection())
             {
                 var parameters = new List<object>();
-                var q = conn.Table<Plan>().Where(d => d.IsPublic && d.State == 3 && d.IsDeleted == false);
+                var q = conn.Table<Plan>().Where(d => d.IsPublic && d.State == PlanState.Complete && d.IsDeleted == false);
                 // The base filter (public, State 3, not deleted) is shared by the page query and
                 // the count query built from this string.
                 var sql = "select * from Plan where IsPublic = 1 and State = 3 and IsDeleted = 0 ";
@@ -160,7 +160,7 @@ namespace Rhino.ZalriTra.Services
             using (var conn = base.GetSQLiteConnection())
             {
                 // The member's room plans, limited to State 3 and not deleted.
-                return conn.Table<Plan>().Where(d => d.IsDeleted == false && d.IsRoom && d.State == 3 && d.MemberId == memberId).ToList();
+                return conn.Table<Plan>().Where(d => d.IsDeleted == false && d.IsRoom && d.State == PlanState.Complete && d.MemberId == memberId).ToList();
             }
         }
 
@@ -356,7 +356,7 @@ namespace Rhino.ZalriTra.Services
             {
                 // A State 3 plan is kept and only flagged IsDeleted. Any other state is removed
                 // locally together with its workouts and weeks.
-                if (info.State == 3)
+                if (info.State == PlanState.Complete)
                 {
                     info.IsDeleted = true;
                     base.Update(info);

@@ -69,7 +69,7 @@ namespace Rhino.ZalriTra.Services
                 if (localWeekRecord == null)
                 {
                     // Marked as synced so the push step below does not upload it back.
-                    item.SyncState = 1;
+                    item.SyncState = SyncState.Uploaded;
                     this.Add(item);
                 }
             }
@@ -81,7 +81,7 @@ namespace Rhino.ZalriTra.Services
             {
                 if (await this._planWeekRecordApi.Sync(info))
                 {
-                    info.SyncState = 1;
+                    info.SyncState = SyncState.Uploaded;
                     base.Update(info);
                 }
             }

@@ -53,7 +53,7 @@ namespace Rhino.ZalriTra.Services
             // it was, to be retried by Async.
             if (await this._planWorkoutRecordApi.Sync(info))
             {
-                info.SyncState = 1;
+                info.SyncState = SyncState.Uploaded;
                 base.Update(info);
             }
         }
@@ -94,10 +94,10 @@ namespace Rhino.ZalriTra.Services
                 var localWorkoutRecord = this.GetById(item.Id);
                 if (localWorkoutRecord == null)
                 {
-                    item.SyncState = 1;
+                    item.SyncState = SyncState.Uploaded;
                     this.Add(item);
                 }
-                else if(localWorkoutRecord.SyncState == 1 && localWorkoutRecord.Updated != item.Updated)
+                else if(localWorkoutRecord.SyncState == SyncState.Uploaded && localWorkoutRecord.Updated != item.Updated)
                 {
                     // The server copy replaces the local row as delivered, including its
                     // SyncState.

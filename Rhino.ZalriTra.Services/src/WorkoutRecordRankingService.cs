@@ -48,7 +48,7 @@ namespace Rhino.ZalriTra.Services
                 var localInfo = GetById(item.Id);
                 if (localInfo == null)
                 {
-                    item.SyncState = 1;
+                    item.SyncState = SyncState.Uploaded;
                     Add(item);
                 }
             }
@@ -69,7 +69,7 @@ namespace Rhino.ZalriTra.Services
             if (successed)
             {
                 // A failed push leaves SyncState at 0, so the next Async call retries it.
-                info.SyncState = 1;
+                info.SyncState = SyncState.Uploaded;
                 this.Update(info);
             }
         }

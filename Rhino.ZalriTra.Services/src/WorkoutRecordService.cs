@@ -61,7 +61,7 @@ namespace Rhino.ZalriTra.Services
             // SyncState stays 0 on failure, so the next Async run retries the upload.
             if (await _workoutRecordApi.Add(info))
             {
-                info.SyncState = 1;
+                info.SyncState = SyncState.Uploaded;
                 this.Update(info);
             }
         }
@@ -160,7 +160,7 @@ namespace Rhino.ZalriTra.Services
                 var local = GetById(item.Id);
                 if (local == null)
                 {
-                    item.SyncState = 1;
+                    item.SyncState = SyncState.Uploaded;
                     this.Add(item);
                 }
                 else if (local.Updated != item.Updated)
@@ -176,7 +176,7 @@ namespace Rhino.ZalriTra.Services
 
             // Only records already marked uploaded are checked against the online list, so unsent
             // local records (SyncState 0) are never removed here and are uploaded below instead.
-            var result = GetAll().Where(w => w.SyncState == 1).ToList();
+            var result = GetAll().Where(w => w.SyncState == SyncState.Uploaded).ToList();
             foreach (var item in result.ToList())
             {
                 // SingleOrDefault throws if the online list holds the same id twice.
