@@ -47,9 +47,9 @@ namespace Rhino.ZalriTra.Services
         /// <returns></returns>
         public string GetValue(string id)
         {
-            var fun = Get(id);
+            var setting = Get(id);
             // A missing row and a null value both read as an empty string.
-            return fun?.Value ?? "";
+            return setting?.Value ?? "";
         }
 
         /// <summary>
@@ -60,15 +60,15 @@ namespace Rhino.ZalriTra.Services
         public T GetValue<T>(string id)
         {
             var data = new JObject();
-            var fun = Get(id);
+            var setting = Get(id);
             // A missing, empty or whitespace value gives default(T), for example 0 for int,
             // instead of a conversion error.
-            if (fun == null || string.IsNullOrWhiteSpace(fun.Value))
+            if (setting == null || string.IsNullOrWhiteSpace(setting.Value))
                 return default(T);
 
             // Converts with the current culture. A stored value like "abc" read as int throws
             // FormatException.
-            return (T)Convert.ChangeType(fun.Value, typeof(T));
+            return (T)Convert.ChangeType(setting.Value, typeof(T));
         }
         /// <summary>
         /// 更新全局设置字符值
@@ -83,13 +83,13 @@ namespace Rhino.ZalriTra.Services
             {
                 throw new Exception("id不能为空");
             }
-            var fun = Get(id);
+            var setting = Get(id);
             // This is an upsert. An existing row is changed in place, and otherwise a new row is
             // inserted under this id.
-            if (fun != null)
+            if (setting != null)
             {
-                fun.Value = value;
-                Update(fun);
+                setting.Value = value;
+                Update(setting);
             }
             else
             {
@@ -135,12 +135,12 @@ namespace Rhino.ZalriTra.Services
 
         public void Test()
         {
-            string sqlstring2 = @"INSERT INTO ""main"".""PlanWeek""(""PlanId"", ""Name"", ""Description"", ""Tips"", ""SortOrder"") VALUES(250, ?, '', '', 0.0)";
-             var sr=Encoding.Default.GetBytes(sqlstring2);
+            string sql = @"INSERT INTO ""main"".""PlanWeek""(""PlanId"", ""Name"", ""Description"", ""Tips"", ""SortOrder"") VALUES(250, ?, '', '', 0.0)";
+             var sr=Encoding.Default.GetBytes(sql);
 
             var db = GetSQLiteConnection();
 
-            db.Execute(sqlstring2, "第一abc周");
+            db.Execute(sql, "第一abc周");
         }
     }
 }

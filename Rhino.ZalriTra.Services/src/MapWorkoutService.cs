@@ -174,11 +174,11 @@ namespace Rhino.ZalriTra.Services
             // becoming Name. The other OnlineUser fields keep their defaults.
             foreach (VirutalUser item in users)
             {
-                OnlineUser oU = new OnlineUser();
-                oU.Id = item.Id;
-                oU.HeadImage = item.icon;
-                oU.Name = item.nickname;
-                ls.Add(oU);
+                OnlineUser onlineUser = new OnlineUser();
+                onlineUser.Id = item.Id;
+                onlineUser.HeadImage = item.icon;
+                onlineUser.Name = item.nickname;
+                ls.Add(onlineUser);
             }
             return ls;
         }

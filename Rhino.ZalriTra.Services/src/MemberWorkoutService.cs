@@ -107,40 +107,40 @@ namespace Rhino.ZalriTra.Services
         {
             // Deferred query: enumerated again at each Any, Select and foreach, re-reading the
             // database each time.
-            var localJoinJourneys = GetList(memberId).Where(m => m.IsFavorite && m.SyncState == SyncState.WaitUpload);
-            if (localJoinJourneys.Any())
+            var unsyncedFavorites = GetList(memberId).Where(m => m.IsFavorite && m.SyncState == SyncState.WaitUpload);
+            if (unsyncedFavorites.Any())
             {
-                var result = await _memberWorkoutApi.BatchAdd(localJoinJourneys.Select(m => m.WorkoutId));
+                var result = await _memberWorkoutApi.BatchAdd(unsyncedFavorites.Select(m => m.WorkoutId));
                 if (result)
                 {
-                    foreach (var localJoinJourney in localJoinJourneys)
+                    foreach (var unsyncedFavorite in unsyncedFavorites)
                     {
-                        localJoinJourney.SyncState = SyncState.Uploaded;
-                        Update(localJoinJourney);
+                        unsyncedFavorite.SyncState = SyncState.Uploaded;
+                        Update(unsyncedFavorite);
                     }
                 }
             }
-            var serverJoinJourneys = await _memberWorkoutApi.AsyncAll();//从服务器拿到所有
+            var serverFavorites = await _memberWorkoutApi.AsyncAll();//从服务器拿到所有
             // Re-read after the push so the delete pass sees current rows; an empty server list
             // deletes every synced local favourite.
-            var localJourneys = GetList(memberId);
+            var localFavorites = GetList(memberId);
 
             //删除：如果在网络上没有本地有，则删除
-            if (localJourneys.Any())
+            if (localFavorites.Any())
             {
-                foreach (var item in localJourneys)
+                foreach (var item in localFavorites)
                 {
-                    if (item.SyncState == SyncState.Uploaded && serverJoinJourneys.All(l => l.WorkoutId != item.WorkoutId))
+                    if (item.SyncState == SyncState.Uploaded && serverFavorites.All(l => l.WorkoutId != item.WorkoutId))
 
                         Delete(item);
                 }
             }
             //添加 如果在网络上有，本地没有，则添加
-            var localJourneys2 = GetList(memberId);
+            var remainingFavorites = GetList(memberId);
             // Rows the server returns that are absent locally are stored as already synced.
-            foreach (var item in serverJoinJourneys)
+            foreach (var item in serverFavorites)
             {
-                if (localJourneys2.All(l => l.WorkoutId != item.WorkoutId))
+                if (remainingFavorites.All(l => l.WorkoutId != item.WorkoutId))
                 {
                     item.SyncState = SyncState.Uploaded;
                     Add(item);

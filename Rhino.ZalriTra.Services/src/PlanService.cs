@@ -68,11 +68,11 @@ namespace Rhino.ZalriTra.Services
                 // A non-blank name matches the plan Name or its Id as a LIKE substring.
                 if (!string.IsNullOrWhiteSpace(name))
                 {
-                    var name2 = name.Replace("p", "");
+                    var idText = name.Replace("p", "");
                     q = q.Where(d => d.Name.ToLower().Contains(name.ToLower()));
                     sql += " and (Name like ? Or Id like ?)";
                     parameters.Add("%" + name + "%");
-                    parameters.Add("%" + name2 + "%");
+                    parameters.Add("%" + idText + "%");
                     parameters.Add(name);
                 }
                 // "不限" means no category filter, and so does a null or empty array.

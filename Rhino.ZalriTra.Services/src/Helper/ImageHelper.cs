@@ -39,12 +39,12 @@ namespace Rhino.ZalriTra.Services.Helper
                 // There is one cache file per user id, and it holds the complete data string,
                 // prefix included. A hit returns it without checking path, so a user's new picture
                 // address has no effect while an old file exists.
-                string tempPath1 = tempPath + "\\headimg-" + id;
+                string cachePath = tempPath + "\\headimg-" + id;
                 // The cache is checked before path is validated, so a cached user gets their
                 // picture even when path is empty.
-                if (File.Exists(tempPath1))
+                if (File.Exists(cachePath))
                 {
-                    return File.ReadAllText(tempPath1);
+                    return File.ReadAllText(cachePath);
                 }
 
                 // An empty or whitespace path returns the built-in default picture. This result is
@@ -72,7 +72,7 @@ namespace Rhino.ZalriTra.Services.Helper
                             // The cache is written only after a successful download and
                             // conversion, so failures are never cached and will be retried on the
                             // next call.
-                            File.WriteAllText(tempPath1, html);
+                            File.WriteAllText(cachePath, html);
                             return html;
                         }
                     }
