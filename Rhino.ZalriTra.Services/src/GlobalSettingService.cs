@@ -59,7 +59,6 @@ namespace Rhino.ZalriTra.Services
         /// <returns></returns>
         public T GetValue<T>(string id)
         {
-            var data = new JObject();
             var setting = Get(id);
             // A missing, empty or whitespace value gives default(T), for example 0 for int,
             // instead of a conversion error.
@@ -136,7 +135,6 @@ namespace Rhino.ZalriTra.Services
         public void Test()
         {
             string sql = @"INSERT INTO ""main"".""PlanWeek""(""PlanId"", ""Name"", ""Description"", ""Tips"", ""SortOrder"") VALUES(250, ?, '', '', 0.0)";
-             var sr=Encoding.Default.GetBytes(sql);
 
             var db = GetSQLiteConnection();
 

@@ -9,7 +9,6 @@ namespace Rhino.ZalriTra.Services
     {
         public List<PlanWorkout> GetList(int PlanId)
         {
-            var list = new List<PlanWorkout>() ;
             var sql = "select * from planworkout where planid=? order by week , dayofweek ;";
             using (var conn = GetSQLiteConnection())
             {

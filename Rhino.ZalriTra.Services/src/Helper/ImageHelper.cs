@@ -104,7 +104,7 @@ namespace Rhino.ZalriTra.Services.Helper
                     // size stretches that area to fill the whole bitmap. Here rec and size both
                     // equal the image size, so both factors are 1, e.g. a 200x150 image gives
                     // 200/200 and 150/150.
-                    brush.ScaleTransform((float)srcBmp.Width / (float)rec.Width, (float)srcBmp.Height / (float)rec.Height);//将画出的图象缩放
+                    brush.ScaleTransform((float)srcBmp.Width / rec.Width, (float)srcBmp.Height / rec.Height);//将画出的图象缩放
                     // Anti-aliasing smooths the curved edge; without it the outline of the cut-out
                     // is jagged.
                     g.SmoothingMode = SmoothingMode.AntiAlias;
@@ -132,7 +132,7 @@ namespace Rhino.ZalriTra.Services.Helper
         {
             // The ring width is 5% of the bitmap width, e.g. 200 pixels gives a 10 pixel ring. The
             // height does not affect it.
-            var Width = Convert.ToSingle(Convert.ToSingle(Backbmp.Width) * 0.05);
+            var Width = Convert.ToSingle(Backbmp.Width * 0.05);
             using (var backG = Graphics.FromImage(Backbmp))
             {
                 using (Brush b = new SolidBrush(Color.FromArgb(255, 255, 255)))
