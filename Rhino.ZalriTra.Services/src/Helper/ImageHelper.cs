@@ -39,12 +39,12 @@ namespace Rhino.ZalriTra.Services.Helper
                 // There is one cache file per user id, and it holds the complete data string,
                 // prefix included. A hit returns it without checking path, so a user's new picture
                 // address has no effect while an old file exists.
-                string tempPath1 = tempPath + "\\headimg-" + id;
+                string cachePath = tempPath + "\\headimg-" + id;
                 // The cache is checked before path is validated, so a cached user gets their
                 // picture even when path is empty.
-                if (File.Exists(tempPath1))
+                if (File.Exists(cachePath))
                 {
-                    return File.ReadAllText(tempPath1);
+                    return File.ReadAllText(cachePath);
                 }
 
                 // An empty or whitespace path returns the built-in default picture. This result is
@@ -72,7 +72,7 @@ namespace Rhino.ZalriTra.Services.Helper
                             // The cache is written only after a successful download and
                             // conversion, so failures are never cached and will be retried on the
                             // next call.
-                            File.WriteAllText(tempPath1, html);
+                            File.WriteAllText(cachePath, html);
                             return html;
                         }
                     }
@@ -104,7 +104,7 @@ namespace Rhino.ZalriTra.Services.Helper
                     // size stretches that area to fill the whole bitmap. Here rec and size both
                     // equal the image size, so both factors are 1, e.g. a 200x150 image gives
                     // 200/200 and 150/150.
-                    brush.ScaleTransform((float)srcBmp.Width / (float)rec.Width, (float)srcBmp.Height / (float)rec.Height);//将画出的图象缩放
+                    brush.ScaleTransform((float)srcBmp.Width / rec.Width, (float)srcBmp.Height / rec.Height);//将画出的图象缩放
                     // Anti-aliasing smooths the curved edge; without it the outline of the cut-out
                     // is jagged.
                     g.SmoothingMode = SmoothingMode.AntiAlias;
@@ -132,7 +132,7 @@ namespace Rhino.ZalriTra.Services.Helper
         {
             // The ring width is 5% of the bitmap width, e.g. 200 pixels gives a 10 pixel ring. The
             // height does not affect it.
-            var Width = Convert.ToSingle(Convert.ToSingle(Backbmp.Width) * 0.05);
+            var Width = Convert.ToSingle(Backbmp.Width * 0.05);
             using (var backG = Graphics.FromImage(Backbmp))
             {
                 using (Brush b = new SolidBrush(Color.FromArgb(255, 255, 255)))
